@@ -1,0 +1,151 @@
+using SelveVik.Helpers.Fonts;
+using Xamarin.Forms;
+
+namespace CustomPackages.UserInterface.ListViews
+{
+    /// <summary>
+    /// List of revision lines: article, expected quantity, scanned quantity and difference, one row
+    /// per item.
+    /// </summary>
+    public class EndRevisionPackageListView : ListView
+    {
+        public EndRevisionPackageListView()
+        {
+            Grid header = new Grid
+            {
+                BackgroundColor = (Color)Application.Current.Resources["backgroundColorPrimary"],
+                ColumnSpacing =2.0,
+                RowSpacing = 2.0
+            };
+
+            // Same star split as the row template below; both must change together to keep
+            // captions aligned with values.
+            header.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.55, GridUnitType.Star) }); //0
+            header.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.15, GridUnitType.Star) });
+            header.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.15, GridUnitType.Star) });
+            header.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.15, GridUnitType.Star) });
+            // Row 0 holds the captions and row 1 the separator under them.
+            header.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto }); //0
+            header.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+            //header
+            Label lblItemNo = new Label
+            {
+                Text = "Артикул",
+                TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
+                FontAttributes = FontAttributes.Bold,
+                HorizontalOptions = LayoutOptions.Start,
+                Margin = new Thickness(5, 6, 0, 6)
+            };
+            Label lblQty = new Label
+            {
+                Text = "Кол.",
+                TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
+                FontAttributes = FontAttributes.Bold,
+                HorizontalOptions = LayoutOptions.Center,
+                Margin = new Thickness(0, 6, 0, 6)
+            };
+            Label lblScannedQty = new Label
+            {
+                Text = "Мар.",
+                TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
+                FontAttributes = FontAttributes.Bold,
+                HorizontalOptions = LayoutOptions.Center,
+                Margin = new Thickness(0, 6, 0, 6)
+            };
+            Label lblDiff = new Label
+            {
+                Text = "Разл.",
+                TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
+                FontAttributes = FontAttributes.Bold,
+                HorizontalOptions = LayoutOptions.Center,
+                Margin = new Thickness(0, 6, 0, 6)
+            };
+
+            BoxView separator = new BoxView
+            {
+                Style = (Style)Application.Current.Resources["separator"],
+            };
+
+            // The caption order must match the template: expected quantity in 1, scanned in 2,
+            // difference in 3.
+            header.Children.Add(lblItemNo, 0, 0);
+            header.Children.Add(lblQty, 1, 0);
+            header.Children.Add(lblScannedQty, 2, 0);
+            header.Children.Add(lblDiff, 3, 0);
+            header.Children.Add(separator, 0, 1);
+            // The separator spans all four columns so it underlines the whole header.
+            Grid.SetColumnSpan(separator, 4);
+
+            // Runs once per created cell, giving each row its own grid and labels.
+            DataTemplate dataTemplate = new DataTemplate(() =>
+            {
+                Grid grid = new Grid
+                {
+                    BackgroundColor = (Color)Application.Current.Resources["backgroundColorPrimary"],
+                    ColumnSpacing = 2.0,
+                    RowSpacing = 2.0
+                };
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.55, GridUnitType.Star) }); //0
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.15, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.15, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.15, GridUnitType.Star) });
+
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto }); //0
+
+                Label lblItem = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
+                    HorizontalOptions = LayoutOptions.Start,
+                    Margin = new Thickness(5, 6, 0, 6)
+                };
+                lblItem.SetBinding(Label.TextProperty, "ItemId");
+
+                Label lblDocQty = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
+                    HorizontalOptions = LayoutOptions.Center,
+                    Margin = new Thickness(0, 6, 0, 6)
+                };
+                // Here the "Кол." column shows QuantityFormatted and "Мар." shows
+                // ScannedQtyFormatted, unlike the purchase list's property names; the item type
+                // must expose these names.
+                lblDocQty.SetBinding(Label.TextProperty, "QuantityFormatted");
+
+                Label lblQty = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
+                    HorizontalOptions = LayoutOptions.Center,
+                    Margin = new Thickness(0, 6, 0, 6)
+                };
+                lblQty.SetBinding(Label.TextProperty, "ScannedQtyFormatted");
+
+                Label lblDiffQty = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
+                    HorizontalOptions = LayoutOptions.Center,
+                    Margin = new Thickness(0, 6, 0, 6)
+                };
+                // String bindings fail silently if the property is missing, leaving the cell
+                // blank.
+                lblDiffQty.SetBinding(Label.TextProperty, "DifferenceQtyFormatted");
+
+                grid.Children.Add(lblItem, 0, 0);
+                grid.Children.Add(lblDocQty, 1, 0);
+                grid.Children.Add(lblQty, 2, 0);
+                grid.Children.Add(lblDiffQty, 3, 0);
+
+                return new ViewCell { View = grid };
+            });
+
+            Header = header;
+            ItemTemplate = dataTemplate;
+            // Rows size to their content because label heights are not fixed.
+            HasUnevenRows = true;
+            SeparatorVisibility = SeparatorVisibility.Default;
+            // Every resource key must exist in the application dictionary, or the lookup throws
+            // when the list is built.
+            SeparatorColor = (Color)Application.Current.Resources["textColorPrimary"];
+        }
+    }
+}

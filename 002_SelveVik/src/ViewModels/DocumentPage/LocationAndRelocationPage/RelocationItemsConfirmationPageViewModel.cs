@@ -1,0 +1,144 @@
+using SelveVik.Helpers;
+using SelveVik.Models.Documents.Relocation;
+using SelveVik.ViewModels.DocumentPage.Base;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Xamarin.Forms;
+
+namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
+{
+    public class RelocationItemsConfirmationPageViewModel : BaseItemDetailedPageViewModel
+    {
+        private string toSheldCode;
+        private string fromShelfCode;
+        private string fromShelfDescr;
+        private string toShelfDescr;
+
+        private string itemsQuantity;
+        private List<ItemRelocationModel> itemsQuantitySource;
+
+        public RelocationItemsConfirmationPageViewModel(INavigation navigation, string toShelfCode, string fromShelfCode,string itemsQuantity,string fromshelfDescr,string toShelfDescr)
+            : base(navigation)
+        {
+            ToShelfCode = toShelfCode;
+            FromShelfCode = fromShelfCode;
+            FromShelfDescr = fromshelfDescr;
+            ToShelfDescr = toShelfDescr;
+            ItemsQuantityCollection = new ObservableCollection<ItemRelocationModel>();
+            itemsQuantitySource = new List<ItemRelocationModel>();
+            // Both lists must exist before these calls: the split fills the source list and the
+            // copy step reads it into the bound collection.
+            SplitItemQuantityString(itemsQuantity);
+            CreateDocumentLinesCollection();
+        }
+
+        public ObservableCollection<ItemRelocationModel> ItemsQuantityCollection { get;  set; }
+
+        public string FromShelfCode
+        {
+            get
+            {
+                return fromShelfCode;
+            }
+            set
+            {
+                SetProperty(ref fromShelfCode, value);
+            }
+        }
+        
+        public string ToShelfCode
+        {
+            get
+            {
+                return toSheldCode;
+            }
+            set
+            {
+                SetProperty(ref toSheldCode, value);
+            }
+        }
+        
+        public string FromShelfDescr
+        {
+            get
+            {
+                return fromShelfDescr;
+            }
+            // Raises no change notification, so the view sees only the value set in the
+            // constructor.
+            set
+            {
+                fromShelfDescr = value;
+            }
+        }
+        
+        public string ToShelfDescr
+        {
+            get
+            {
+                return toShelfDescr;
+            }
+            set
+            {
+                toShelfDescr = value;
+            }
+        }
+
+        /// <summary>
+        /// Copies each parsed entry into a new model instance, so the bound collection does not
+        /// share objects with the source list.
+        /// </summary>
+        private void CreateDocumentLinesCollection()
+        {
+            ItemsQuantityCollection.Clear();
+            foreach (var documentLine in itemsQuantitySource)
+            {
+                ItemsQuantityCollection.Add(new ItemRelocationModel()
+                {
+                    ItemId = documentLine.ItemId,
+                    QuantityOrSerialNum = documentLine.QuantityOrSerialNum 
+                });
+            }
+        }
+        /// <summary>
+        /// Input is entries split by ';', each with fields split by '^'. Empty entries and empty
+        /// fields are dropped, so later fields shift left. For example, "A1^5^SN;B2^^X9" gives
+        /// ["A1","5","SN"] for the first entry, but only ["B2","X9"] for the second. That second
+        /// entry then throws IndexOutOfRangeException at index 2. A null string throws before any
+        /// item is added.
+        /// </summary>
+        private void SplitItemQuantityString(string itemsQuantity)
+        {
+            var arIItemsQuantity = itemsQuantity.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToArray();
+            foreach (var item in arIItemsQuantity)
+            {
+                var itemQuantity = new ItemRelocationModel();
+                var arIitem = item.Split(new string[] { "^" }, StringSplitOptions.RemoveEmptyEntries).ToArray();
+
+                var itemId = arIitem[0];
+                var quantity = 0.0M;
+                var serialNum = "";
+
+                // Only the exact third field "SN" takes this branch. Any other value is shown as a
+                // serial number.
+                if (arIitem[2] == "SN")
+                {
+                    // decimal.Parse uses the current culture and throws FormatException on a
+                    // non-numeric second field, which stops the constructor.
+                    quantity = decimal.Parse(arIitem[1]);
+                    itemQuantity.QuantityOrSerialNum = StringHelper.ConvertDecimalToString(quantity)+" бр.";
+                }
+                else
+                {
+                    serialNum = arIitem[2];
+                    itemQuantity.QuantityOrSerialNum = "SN "+serialNum;
+                }
+
+                itemQuantity.ItemId = itemId;
+                itemsQuantitySource.Add(itemQuantity);
+            }
+        }
+    }
+}

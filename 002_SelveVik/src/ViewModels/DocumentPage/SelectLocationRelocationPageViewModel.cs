@@ -1,0 +1,84 @@
+using SelveVik.Resources.Resx;
+using SelveVik.ViewModels.Base;
+using SelveVik.Views.Documents.LocationAndRelocation.Location;
+using SelveVik.Views.Documents.LocationAndRelocation.Relocation;
+using SelveVik.Views.Documents.LocationAndRelocation.ShelfPage;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace SelveVik.ViewModels.DocumentPage
+{
+	public class SelectLocationRelocationPageViewModel : BaseViewModel
+	{
+		public SelectLocationRelocationPageViewModel(INavigation navigation)
+		{
+			Navigation = navigation;
+
+			// CanExecute always returns true, so the buttons are never disabled by the commands.
+			BtnОpenLocationPageCommand = new Command(async () =>
+			{
+				await ОpenLocationPage();
+			}, () => true);
+
+			BtnОpenRelocationPageCommand = new Command(async () =>
+			{
+				await OpenRelocationPage();
+			}, () => true);
+
+            BtnОpenShelfAvailabilityPageCommand = new Command(async () =>
+			{
+				await ОpenShelfAvailabilityPage();
+			}, () => true);
+		}
+
+		public Command BtnОpenLocationPageCommand { get; set; }
+		public Command BtnОpenRelocationPageCommand { get; set; }
+		public Command BtnОpenShelfAvailabilityPageCommand { get; set; }
+
+		/// <summary>
+		/// The relocation button is shown only when shelves are in use.
+		/// </summary>
+		public bool IsVisibleBtnОpenRelocation { get => useShelfs; }
+
+		/// <summary>
+		/// Navigation errors are shown as an alert instead of escaping the async command, where
+		/// they would go unobserved.
+		/// </summary>
+		private async Task ОpenLocationPage()
+		{
+			try
+			{
+				await Navigation.PushAsync(new LocationPage());
+			}
+			catch (Exception exception)
+			{
+				await ShowAlertAsync(exception.Message, SharedResources.Error, SharedResources.Close);
+			}
+		}
+
+		private async Task OpenRelocationPage()
+        {
+			try
+			{
+                await Navigation.PushAsync(new RelocationPage());
+			}
+			catch (Exception exception)
+			{
+				await ShowAlertAsync(exception.Message, SharedResources.Error, SharedResources.Close);
+			}
+		}
+
+		private async Task ОpenShelfAvailabilityPage()
+        {
+			try
+			{
+                await Navigation.PushAsync(new ShelfAvailabilityPage());
+			}
+			catch (Exception exception)
+			{
+				await ShowAlertAsync(exception.Message, SharedResources.Error, SharedResources.Close);
+			}
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace SelveVik.XamarinServices.Messages
+{
+    /// <summary>
+    /// Empty marker type; the message type itself carries the request to start the service.
+    /// </summary>
+    public class StartServiceMessage
+    {
+    }
+}
