@@ -15,7 +15,7 @@ namespace SelveVik.Services.Services
     public class DocumentService : BaseService
     {
         public DocumentService(string apiUrl) : base(apiUrl) { }
-        public async Task<GetDocumentsByTypeResultModel> GetDocumentsByType(Models.Document.RequestModels.GetDocumentsByTypeRequestModel req)
+        public async Task<GetDocumentsByTypeResultModel> GetDocumentsByType(Models.Documents.RequestModels.GetDocumentsByTypeRequestModel req)
         {
             var result = new GetDocumentsByTypeResultModel();
             // This await sits outside the try, so an exception thrown by HttpPost reaches the
@@ -110,7 +110,7 @@ namespace SelveVik.Services.Services
             }
             return result;
         }
-        public async Task<GetDocumentsForCheckCountResultModel> GetDocumentsForCheckCount(Models.Document.RequestModels.GetDocumentsForCheckCountRequestModel req)
+        public async Task<GetDocumentsForCheckCountResultModel> GetDocumentsForCheckCount(Models.Documents.RequestModels.GetDocumentsForCheckCountRequestModel req)
         {
             var result = new GetDocumentsForCheckCountResultModel();
 
@@ -368,9 +368,9 @@ namespace SelveVik.Services.Services
         /// <summary>
         /// The base request model is sent with no extra fields.
         /// </summary>
-        public async Task<Models.Documents.ResultModels.Boxes.GetBoxesResultModel> GetBoxes(Models.BaseRequestModel req)
+        public async Task<Models.Documents.Boxes.ResultModels.GetBoxesResultModel> GetBoxes(Models.BaseRequestModel req)
         {
-            var result = new Models.Documents.ResultModels.Boxes.GetBoxesResultModel();
+            var result = new Models.Documents.Boxes.ResultModels.GetBoxesResultModel();
             var serviceResult = await WebRequestHelper.HttpPost(
                 GetApiRequestUrl("Documents/GetBoxes"), req);
 
@@ -380,7 +380,7 @@ namespace SelveVik.Services.Services
                 {
                     throw new ArgumentException(serviceResult.Message);
                 }
-                result = JsonConvert.DeserializeObject<Models.Documents.ResultModels.Boxes.GetBoxesResultModel>(serviceResult.Message);
+                result = JsonConvert.DeserializeObject<Models.Documents.Boxes.ResultModels.GetBoxesResultModel>(serviceResult.Message);
             }
             catch (Exception exp)
             {
@@ -395,7 +395,7 @@ namespace SelveVik.Services.Services
             return result;
         }
 
-        public async Task<Models.BaseResultModel> SaveBoxesToDocumentForCheck(Models.Documents.RequestModels.Boxes.SaveBoxesToDocumentForCheckRequestModel req)
+        public async Task<Models.BaseResultModel> SaveBoxesToDocumentForCheck(Models.Documents.Boxes.RequestModels.SaveBoxesToDocumentForCheckRequestModel req)
         {
             var result = new Models.BaseResultModel();
             var serviceResult = await WebRequestHelper.HttpPost(
@@ -449,7 +449,7 @@ namespace SelveVik.Services.Services
             return result;
         }
 
-        public async Task<Models.Documents.Boxes.ResultModels.CRUDDetailedPackageResultModel> CRUDDetailedPackage(Models.Documents.RequestModels.Boxes.CRUDDetailedPackageRequestModel req)
+        public async Task<Models.Documents.Boxes.ResultModels.CRUDDetailedPackageResultModel> CRUDDetailedPackage(Models.Documents.Boxes.RequestModels.CRUDDetailedPackageRequestModel req)
         {
             var result = new Models.Documents.Boxes.ResultModels.CRUDDetailedPackageResultModel();
             var serviceResult = await WebRequestHelper.HttpPost(

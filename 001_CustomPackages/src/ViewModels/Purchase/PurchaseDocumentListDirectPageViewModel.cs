@@ -2,7 +2,7 @@ using System;
 using SelveVik.Models.Documents.Enums;
 using SelveVik.Services.Enums;
 using SelveVik.Services.Models;
-using SelveVik.Services.Models.Document.RequestModels;
+using SelveVik.Services.Models.Documents.RequestModels;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;

@@ -236,8 +236,8 @@ namespace SelveVik.ViewModels.LoginPage
                     MessagingCenter.Send(new StartServiceMessage(), "ServiceStarted");
                     #region UserService
                     //Send user login request to bribevia
-                    var bribeviaSignalRResult = await userService.LoginBribevia(
-                         new Services.Models.User.RequestModels.LoginBribeviaRequestModel()
+                    var bribeviaSignalRResult = await userService.LoginInnovasys(
+                         new Services.Models.User.RequestModels.LoginInnovasysRequestModel()
                          {
                              User_Id = user.Id,
                              Contragent_Id = AWMSData.LocalData.Constants.GetClient().ContragentId,

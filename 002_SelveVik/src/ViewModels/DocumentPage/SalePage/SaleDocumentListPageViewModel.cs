@@ -1,7 +1,7 @@
 using SelveVik.Managers.PageOperations;
 using SelveVik.Models.Documents.Sale;
 using SelveVik.Models.Documents.Enums;
-using SelveVik.Services.Models.Document.RequestModels;
+using SelveVik.Services.Models.Documents.RequestModels;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Documents.Enums;
 using SelveVik.Services.Models.Documents.ResultModels;

@@ -7,7 +7,7 @@ using SelveVik.Services.Models;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Documents.Boxes;
 using SelveVik.Services.Models.Documents.RequestModels;
-using SelveVik.Services.Models.Documents.RequestModels.Boxes;
+using SelveVik.Services.Models.Documents.Boxes.RequestModels;
 using SelveVik.Services.Models.Documents.ResultModels;
 using SelveVik.Services.Services;
 using SelveVik.ViewModels.Base;

@@ -1,0 +1,8 @@
+namespace SelveVik.Services.Models
+{
+    public enum CRUDTypes
+    {
+        Create,
+        End,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Custom.VelvaLix.RequestModels
+{
+    public class AddReceiverRequestModel : BaseRequestModel
+    {
+        public ReceiverModel Receiver { get; set; }
+    }
+}

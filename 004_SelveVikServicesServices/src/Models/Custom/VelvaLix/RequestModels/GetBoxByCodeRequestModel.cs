@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Custom.VelvaLix.RequestModels
+{
+    public class GetBoxByCodeRequestModel : BaseRequestModel
+    {
+        public string BoxNo { get; set; }
+    }
+}

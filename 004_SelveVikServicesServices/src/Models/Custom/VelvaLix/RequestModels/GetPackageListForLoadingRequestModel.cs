@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Custom.VelvaLix.RequestModels
+{
+    public class GetPackageListForLoadingRequestModel : BaseRequestModel
+    {
+        public string DocumentNo { get; set; }
+    }
+}

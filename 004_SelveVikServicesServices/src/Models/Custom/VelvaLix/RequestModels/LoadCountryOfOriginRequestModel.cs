@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Custom.VelvaLix.RequestModels
+{
+    public class LoadCountryOfOriginRequestModel : BaseRequestModel
+    {
+        public string ItemId { get; set; }
+    }
+}

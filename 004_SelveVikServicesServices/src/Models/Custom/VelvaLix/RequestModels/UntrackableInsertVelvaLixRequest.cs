@@ -1,0 +1,18 @@
+namespace SelveVik.Services.Models.Custom.VelvaLix.RequestModels
+{
+    public class UntrackableInsertVelvaLixRequest
+    {
+        public int ActionType { get; set; }
+        public string Box_Id { get; set; }
+        public string BusinessGroup_Id { get; set; }
+        public string CartCode { get; set; }
+        public string CountryOfOrigin { get; set; }
+        public string DocId { get; set; }
+        public DocumentLineVelvaLix Line { get; set; }
+        public int LocationDirection { get; set; }
+        public int PrinterNo { get; set; }
+        public string ShelfId { get; set; }
+        public int UseShelf { get; set; }
+        public string User_Id { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Custom.VelvaLix.ResultModels
+{
+    public class LoadCountryOfOriginResultModel : BaseResultModel
+    {
+        public string CountryOfOrigin { get; set; }
+    }
+}

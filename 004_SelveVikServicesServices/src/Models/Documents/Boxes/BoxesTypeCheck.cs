@@ -1,0 +1,12 @@
+namespace SelveVik.Services.Models.Documents.Boxes
+{
+    public enum BoxesTypeCheck
+    {
+        CheckBoxes,
+        Document,
+        DontCheckBoxes,
+        Package,
+        Packing,
+        PalletCheck,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Documents.Boxes.ResultModels
+{
+    public class CRUDDetailedPackageResultModel : BaseResultModel
+    {
+        public string BoxId { get; set; }
+    }
+}

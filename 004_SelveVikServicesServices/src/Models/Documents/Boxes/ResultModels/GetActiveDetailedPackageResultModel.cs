@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Documents.Boxes.ResultModels
+{
+    public class GetActiveDetailedPackageResultModel : BaseResultModel
+    {
+        public Box Package { get; set; }
+    }
+}

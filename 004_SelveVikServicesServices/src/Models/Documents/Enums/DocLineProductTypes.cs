@@ -1,0 +1,8 @@
+namespace SelveVik.Services.Models.Documents.Enums
+{
+    public enum DocLineProductTypes
+    {
+        DocLineProductPcs,
+        DocLineProductSerialNoPcs,
+    }
+}

@@ -1,0 +1,34 @@
+namespace SelveVik.Services.Models.Documents.Enums
+{
+    public enum DocumentForCheckTypes
+    {
+        AwmsCollection,
+        AwmsIssue,
+        AwmsRestorage,
+        ClientReturn,
+        Collected,
+        Collection,
+        CreditPurchase,
+        CreditSale,
+        Documents_for_delivery,
+        INVCHECK,
+        Incoming,
+        InputComplaint,
+        InputInvoice,
+        InputOrder,
+        InventorisationSale,
+        Inventory,
+        Order_for_out_movement,
+        PackageListing,
+        Purchase,
+        Receiving,
+        Sale,
+        SaleReturn,
+        Sales,
+        Shortage,
+        Transfer,
+        TransferRecive,
+        TransferSend,
+        WarehouseIssue,
+    }
+}

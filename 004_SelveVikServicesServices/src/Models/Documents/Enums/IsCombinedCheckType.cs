@@ -1,0 +1,8 @@
+namespace SelveVik.Services.Models.Documents.Enums
+{
+    public enum IsCombinedCheckType
+    {
+        No,
+        Yes,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Documents.Enums
+{
+    public enum IsScanned
+    {
+        NotScanned,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Documents
+{
+    public enum ResultCode
+    {
+        Success,
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace SelveVik.Services.Models.Documents.ResultModels
+{
+    public class GetAllocateOfReceivedGoodsResultModel : BaseResultModel
+    {
+        public List<AllocateOfReceivedGoods> AllocateOfReceivedGoods { get; set; }
+    }
+}

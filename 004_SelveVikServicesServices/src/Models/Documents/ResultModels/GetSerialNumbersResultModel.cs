@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace SelveVik.Services.Models.Documents.ResultModels
+{
+    public class GetSerialNumbersResultModel : BaseResultModel
+    {
+        public IEnumerable<SerialNumber> ItemSerialNumbers { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace SelveVik.Services.Models.Locations.Enums
+{
+    public enum ItemLocationSearchTypes
+    {
+        Barcode,
+        FreeText,
+        FromServise,
+        Item,
+        ItemId,
+        SearchByBarCode,
+        SearchByItemId,
+        SearchByString,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Locations.RequestModels
+{
+    public class GetShelfAvailabilityRequestModel : BaseRequestModel
+    {
+        public string ShelfCode { get; set; }
+    }
+}

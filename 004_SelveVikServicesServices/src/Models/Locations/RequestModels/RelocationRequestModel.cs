@@ -1,0 +1,11 @@
+namespace SelveVik.Services.Models.Locations.RequestModels
+{
+    public class RelocationRequestModel : BaseRequestModel
+    {
+        public string ItemIds { get; set; }
+        public string NewShelfId { get; set; }
+        public string OldShelfId { get; set; }
+        public int Quanty { get; set; }
+        public string Serial { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using SelveVik.Services.Models.Documents;
+
+namespace SelveVik.Services.Models.Locations.ResultModels
+{
+    public class GetRelocationItemSerialNoForShelfResultModel : BaseResultModel
+    {
+        public List<SerialNumber> ItemSerialsNo { get; set; }
+    }
+}

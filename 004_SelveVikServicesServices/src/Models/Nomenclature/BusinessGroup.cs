@@ -1,0 +1,8 @@
+namespace SelveVik.Services.Models.Nomenclature
+{
+    public class BusinessGroup
+    {
+        public string Id { get; set; }
+        public bool UseShelfs { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelveVik.Services.Models.Nomenclature
+{
+    public class PageFormList
+    {
+        public string Caption { get; set; }
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelveVik.Services.Models.Nomenclature
+{
+    public enum PagesFormTypes
+    {
+        Incoming,
+        Registration,
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using SelveVik.Models.Documents;
+
+namespace SelveVik.Services.Models.Pictures.ResultModels
+{
+    public class GetPictureInfoResultModel : BaseResultModel
+    {
+        public List<PictureInfoModel> Pictures { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SelveVik.Services.Models.Revisions.Enums
+{
+    public enum RevisionTypes
+    {
+        Article,
+        Cell,
+        RevisionByItem,
+        RevisionByShelf,
+    }
+}

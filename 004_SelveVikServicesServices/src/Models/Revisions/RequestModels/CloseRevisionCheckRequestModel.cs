@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.Revisions.RequestModels
+{
+    public class CloseRevisionCheckRequestModel : BaseRequestModel
+    {
+        public string RevisionId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace SelveVik.Services.Models.Revisions.ResultModels
+{
+    public class GetItemsForRevisionResultModel : BaseResultModel
+    {
+        public List<ItemForRevision> ItemsForRevision { get; set; }
+        public int TotalItems { get; set; }
+        public int TotalPages { get; set; }
+    }
+}

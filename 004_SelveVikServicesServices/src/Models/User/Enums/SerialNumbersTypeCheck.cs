@@ -1,0 +1,7 @@
+namespace SelveVik.Services.Models.User.Enums
+{
+    public enum SerialNumbersTypeCheck
+    {
+        SaleModule,
+    }
+}
