@@ -2,7 +2,6 @@ using FFImageLoading.Forms;
 using Microsoft.AspNetCore.SignalR.Client;
 using SelveVik.Models.Settings;
 using SelveVik.Services.Helpers;
-using SelveVik.Services.Interfaces;
 using SelveVik.Services.Models.Documents.Boxes;
 using SelveVik.Services.Models.Nomenclature;
 using SelveVik.Services.Models.User;

@@ -1,4 +1,3 @@
-using AWMSData = SelveVik.Listeners.AWMSData;
 using Microsoft.AspNetCore.SignalR.Client;
 using SelveVik.Fonts;
 using SelveVik.Managers;

@@ -2,7 +2,7 @@ namespace SelveVik.Services.Models
 {
     public enum CRUDTypes
     {
-        Create,
-        End,
+        Create = 1,
+        End = 2,
     }
 }

@@ -1,6 +1,6 @@
 using Acr.UserDialogs;
 using CustomPackages.Views.Purchase;
-using SelveVik.AWMSData;
+using static SelveVik.AWMSData;
 using SelveVik.Models.Documents;
 using SelveVik.Models.Documents.Enums;
 using SelveVik.Resources.Resx;

@@ -25,7 +25,7 @@ namespace CustomPackages.Views.Packages
             // LoadMainControls, fills them.
             slListView = new StackLayout() { Orientation = StackOrientation.Horizontal };
             lvBoxes = new LoadBoxesListView() { HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start };
-            Title = Resources.PackagesResource.AddPackages;
+            Title = CustomPackages.Resources.PackagesResource.AddPackages;
             this.header = header;
             this.foundReceivers = foundReceivers;
 
@@ -80,13 +80,13 @@ namespace CustomPackages.Views.Packages
         {
             sbSearchBar = new SearchBar()
             {
-                Placeholder = Resources.PackagesResource.ScanPackage,
+                Placeholder = CustomPackages.Resources.PackagesResource.ScanPackage,
                 BackgroundColor = (Color)Application.Current.Resources["BackgroundColorPrimary"]
             };
 
             LoadDocumentsListViewControls();
 
-            Button btnFwdSubmitBtn = new Button() { Text = Resources.PackagesResource.End, TextTransform = TextTransform.Uppercase, FontSize = 14, Margin = new Thickness { Bottom = 15 }, Padding = new Thickness { Top = 5, Left = 5, Right = 5, Bottom = 5 }, BackgroundColor = (Color)Application.Current.Resources["colorAccentLightBlue"], TextColor = Color.White, CornerRadius = 6, HeightRequest = 38, HorizontalOptions=LayoutOptions.Center, VerticalOptions = LayoutOptions.EndAndExpand };
+            Button btnFwdSubmitBtn = new Button() { Text = CustomPackages.Resources.PackagesResource.End, TextTransform = TextTransform.Uppercase, FontSize = 14, Margin = new Thickness { Bottom = 15 }, Padding = new Thickness { Top = 5, Left = 5, Right = 5, Bottom = 5 }, BackgroundColor = (Color)Application.Current.Resources["colorAccentLightBlue"], TextColor = Color.White, CornerRadius = 6, HeightRequest = 38, HorizontalOptions=LayoutOptions.Center, VerticalOptions = LayoutOptions.EndAndExpand };
             btnFwdSubmitBtn.SetBinding(Button.CommandProperty, "ForwardCommand");
             StackLayout slButton = new StackLayout() { VerticalOptions = LayoutOptions.EndAndExpand, Children = { btnFwdSubmitBtn } };
 

@@ -1,3 +1,5 @@
+using Xamarin.Forms;
+
 namespace SelveVik.UserInterface.ListViews
 {
     public class DocumentLinesListView : Xamarin.Forms.ListView

@@ -32,14 +32,14 @@ namespace SelveVik.UserInterface.ListViews
                         new RowDefinition{ Height = GridLength.Auto }
                     }
                 };
-                var image0 = new Image
+                var image0 = new Xamarin.Forms.Image
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
                 };
                 // Binding paths are plain strings, so a renamed item property leaves the view
                 // blank with no compile error.
-                image0.SetBinding(Image.SourceProperty, "ImageSource");
+                image0.SetBinding(Xamarin.Forms.Image.SourceProperty, "ImageSource");
                 var label0 = new Label
                 {
                     TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],

@@ -1,7 +1,7 @@
 using SelveVik.Helpers;
 using SelveVik.Helpers.Converters;
 using SelveVik.Services;
-using SelveVik.ViewModels;
+using SelveVik.Models.Documents;
 using Xamarin.Forms;
 
 namespace SelveVik.UserInterface.ListViews
@@ -65,15 +65,15 @@ namespace SelveVik.UserInterface.ListViews
                     Margin = new Thickness(0, 6, 0, 6)
                 };
 
-                labelItem.SetBinding(Label.TextProperty, nameof(ReferenceItemViewModel.ItemId));
-                labelMissingQuantity.SetBinding(Label.TextProperty, nameof(ReferenceItemViewModel.DocumentQuantityShortFormatted));
-                labelAddedQuantity.SetBinding(Label.TextProperty, nameof(ReferenceItemViewModel.CollectedQuantityShortFormatted));
+                labelItem.SetBinding(Label.TextProperty, nameof(DocumentLineModel.ItemId));
+                labelMissingQuantity.SetBinding(Label.TextProperty, nameof(DocumentLineModel.DocumentQuantityShortFormatted));
+                labelAddedQuantity.SetBinding(Label.TextProperty, nameof(DocumentLineModel.CollectedQuantityShortFormatted));
                 // The colour property is passed through LabelTextColorConverter before reaching
                 // TextColor, so the view model value is not used as a Color directly; both
                 // coloured labels share this conversion.
-                labelAddedQuantity.SetBinding(Label.TextColorProperty, new Binding(nameof(ReferenceItemViewModel.CollectedQuantityLabelTextColor), converter: new LabelTextColorConverter()));
-                labelQuantityNotReceived.SetBinding(Label.TextProperty, nameof(ReferenceItemViewModel.DifferenceQuantityShortFormatted));
-                labelQuantityNotReceived.SetBinding(Label.TextColorProperty, new Binding(nameof(ReferenceItemViewModel.DifferenceQuantityLabelTextColor), converter: new LabelTextColorConverter()));
+                labelAddedQuantity.SetBinding(Label.TextColorProperty, new Binding(nameof(DocumentLineModel.CollectedQuantityLabelTextColor), converter: new LabelTextColorConverter()));
+                labelQuantityNotReceived.SetBinding(Label.TextProperty, nameof(DocumentLineModel.DifferenceQuantityShortFormatted));
+                labelQuantityNotReceived.SetBinding(Label.TextColorProperty, new Binding(nameof(DocumentLineModel.DifferenceQuantityLabelTextColor), converter: new LabelTextColorConverter()));
 
                 // Grid.Children.Add takes column first, then row.
                 grid.Children.Add(labelItem, 0, 0);
@@ -97,9 +97,9 @@ namespace SelveVik.UserInterface.ListViews
                 };
 
                 //hides all
-                labelPartNo.SetBinding(Label.IsVisibleProperty, nameof(ReferenceItemViewModel.IsVisiblePartNo));
-                valuetLabelPartNo.SetBinding(Label.TextProperty, nameof(ReferenceItemViewModel.PartNo));
-                valuetLabelPartNo.SetBinding(Label.IsVisibleProperty, nameof(ReferenceItemViewModel.IsVisiblePartNo));
+                labelPartNo.SetBinding(Label.IsVisibleProperty, nameof(DocumentLineModel.IsVisiblePartNo));
+                valuetLabelPartNo.SetBinding(Label.TextProperty, nameof(DocumentLineModel.PartNo));
+                valuetLabelPartNo.SetBinding(Label.IsVisibleProperty, nameof(DocumentLineModel.IsVisiblePartNo));
 
                 grid.Children.Add(labelPartNo, 0, 1);
                 grid.Children.Add(valuetLabelPartNo, 1, 1);
@@ -124,9 +124,9 @@ namespace SelveVik.UserInterface.ListViews
                 };
 
                 //hides all
-                labelExpiryDate.SetBinding(Label.IsVisibleProperty, nameof(ReferenceItemViewModel.IsVisibleExpiryDate));
-                valueLabelExpiryDate.SetBinding(Label.TextProperty, nameof(ReferenceItemViewModel.ExpiryDateFormatted));
-                valueLabelExpiryDate.SetBinding(Label.IsVisibleProperty, nameof(ReferenceItemViewModel.IsVisibleExpiryDate));
+                labelExpiryDate.SetBinding(Label.IsVisibleProperty, nameof(DocumentLineModel.IsVisibleExpiryDate));
+                valueLabelExpiryDate.SetBinding(Label.TextProperty, nameof(DocumentLineModel.ExpiryDateFormatted));
+                valueLabelExpiryDate.SetBinding(Label.IsVisibleProperty, nameof(DocumentLineModel.IsVisibleExpiryDate));
 
                 grid.Children.Add(labelExpiryDate, 0, 2);
                 grid.Children.Add(valueLabelExpiryDate, 1, 2);
@@ -148,9 +148,9 @@ namespace SelveVik.UserInterface.ListViews
                 };
 
                 //hides all
-                labelSerialNo.SetBinding(Label.IsVisibleProperty, nameof(ReferenceItemViewModel.IsVisibleSerialNo));
-                valueSerialNo.SetBinding(Label.TextProperty, nameof(ReferenceItemViewModel.SerialNo));
-                valueSerialNo.SetBinding(Label.IsVisibleProperty, nameof(ReferenceItemViewModel.IsVisibleSerialNo));
+                labelSerialNo.SetBinding(Label.IsVisibleProperty, nameof(DocumentLineModel.IsVisibleSerialNo));
+                valueSerialNo.SetBinding(Label.TextProperty, nameof(DocumentLineModel.SerialNo));
+                valueSerialNo.SetBinding(Label.IsVisibleProperty, nameof(DocumentLineModel.IsVisibleSerialNo));
 
                 grid.Children.Add(labelSerialNo, 0, 3);
                 grid.Children.Add(valueSerialNo, 1, 3);

@@ -38,14 +38,14 @@ namespace SelveVik.UserInterface.ListViews
                 // picture stays square.
                 var HeightLines = 35.0;
 
-                Image imTaskStatus = new Image
+                Xamarin.Forms.Image imTaskStatus = new Xamarin.Forms.Image
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
                     WidthRequest = HeightLines,
                     HeightRequest = HeightLines
                 };
-                imTaskStatus.SetBinding(Image.SourceProperty, "ImageSource");
+                imTaskStatus.SetBinding(Xamarin.Forms.Image.SourceProperty, "ImageSource");
 
                 Label lblLineNo = new Label
                 {

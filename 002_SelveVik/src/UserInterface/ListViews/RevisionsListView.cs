@@ -31,7 +31,7 @@ namespace SelveVik.UserInterface.ListViews
                         }
                 };
 
-                Image imTaskStatus = new Image
+                Xamarin.Forms.Image imTaskStatus = new Xamarin.Forms.Image
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,

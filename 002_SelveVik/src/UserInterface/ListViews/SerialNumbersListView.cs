@@ -1,6 +1,4 @@
 using SelveVik.Helpers.Fonts;
-using SelveVik.Helpers.Theme;
-using SelveVik.UserInterface.Cells;
 using Xamarin.Forms;
 
 namespace SelveVik.UserInterface.ListViews

@@ -1,4 +1,3 @@
-using SelveVik.UserInterface.Cells;
 using Xamarin.Forms;
 
 namespace SelveVik.UserInterface.ListViews

@@ -157,7 +157,7 @@ namespace SelveVik.ViewModels.Base
         /// <param name="duration">Shows up for desired amount of time</param>
         /// <param name="messageType">Toast message type</param>
         /// <param name="toastPosition">Gets where to display toast message</param>
-        protected void ShowToast(string message, double duration, ToastMessageType messageType = ToastMessageType.Success, ToastPosition toastPosition = ToastPosition.Bottom)
+        protected void ShowToast(string message, double duration = 3, ToastMessageType messageType = ToastMessageType.Success, ToastPosition toastPosition = ToastPosition.Bottom)
         {
             // ToastConfig defaults are static and shared by every toast. Only Error and Success
             // set colours, so any other message type keeps whatever colours the previous toast

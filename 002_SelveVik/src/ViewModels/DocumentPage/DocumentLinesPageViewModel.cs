@@ -392,7 +392,7 @@ namespace SelveVik.ViewModels.DocumentPage
                 BusinessGroup_Id = documentHeader.BusinessGroup_Id,
                 User_Id = localUser.Id,
                 DocumentId = documentHeader.DocumentId,
-                DocumentType = (int)(documentForCheckType == DocumentForCheckTypes.Collected ? EndingWithDifferencesTypes.Collection : EndingWithDifferencesType)
+                DocumentType = (int)(documentForCheckType == DocumentForCheckTypes.Collection ? EndingWithDifferencesTypes.Collection : EndingWithDifferencesType)
             });
         }
 
@@ -439,7 +439,7 @@ namespace SelveVik.ViewModels.DocumentPage
                             ItemId = currentDocumentLine.Item.Id,
                             DocumentForCheckHeaderId = documentHeader.Id,
                             PartNo = currentDocumentLine.PartNo,
-                            ItemShelfLocationSearchType = documentForCheckType == DocumentForCheckTypes.Collected ? ItemShelfLocationSearchTypes.AllItemShelfLocations : ItemShelfLocationSearchTypes.ItemShelfLocations
+                            ItemShelfLocationSearchType = documentForCheckType == DocumentForCheckTypes.Collection ? ItemShelfLocationSearchTypes.AllItemShelfLocations : ItemShelfLocationSearchTypes.ItemShelfLocations
                         });
 
                         if (getItemShelfLocationResult.Code != 1)
@@ -561,7 +561,7 @@ namespace SelveVik.ViewModels.DocumentPage
             {
                 // The cart can be changed only for Collected checks with shelves in use. Otherwise
                 // the command does nothing.
-                if (useShelfs && (documentForCheckType == DocumentForCheckTypes.Collected))
+                if (useShelfs && (documentForCheckType == DocumentForCheckTypes.Collection))
                 {
                     BaseSetTempShelfCodePage newPage = new BaseSetTempShelfCodePage();
                     await Navigation.PushAsync(newPage);
@@ -725,7 +725,7 @@ namespace SelveVik.ViewModels.DocumentPage
                     SearchString = searchString,
                     IsSale = isSale,
                     IsCombinedCheck = documentHeader.CombinedNo == "0" ? 0 : 1,
-                    CheckType = documentForCheckType == DocumentForCheckTypes.Collected ? 1 : 0,
+                    CheckType = documentForCheckType == DocumentForCheckTypes.Collection ? 1 : 0,
                     ExpiryDate = DateTime.Now,
                     SerialNo = null,
                     PartNo = partNo,

@@ -14,7 +14,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using SelveVik.Managers.PageOperations;
-using SelveVik.Views.Documents.PagesFor_WithDetails;
 using SelveVik.Views.Documents.BasePage;
 using SelveVik.Views.Base;
 using Acr.UserDialogs;
@@ -246,11 +245,11 @@ namespace SelveVik.ViewModels.DocumentPage
             // In differences mode, lines whose counts match are dropped from each page after it
             // arrives. A page can therefore add fewer rows than pageSizeReference, or none, while
             // loadMorePages stays true.
-            if (this.differences == ReferencesType.Differences)
+            if (this.differences == ReferencesType.GetDifferences)
             {
                 // Inventorisation sale documents compare the document quantity with
                 // CollectedQuantity. Every other type compares it with Quantity.
-                if (documentForCheckType == DocumentForCheckTypes.InventorisationSale)
+                if (documentForCheckType == DocumentForCheckTypes.Collection)
                 {
                     documentLines.Lines = documentLines.Lines.Where(l => l.DocumentQuantity != l.CollectedQuantity).ToList();
                 }
@@ -392,7 +391,7 @@ namespace SelveVik.ViewModels.DocumentPage
                     User_Id = localUser.Id,
                     DocumentForCheckId = documentHeader.Id,
                     ItemId = document.ItemId,
-                    SerialNumbersSearchType = SerialNumbersSearchTypes.ItemById
+                    SerialNumbersSearchType = SerialNumbersSearchTypes.ByItemId
                 });
                 if (getSerialNumbers.Code != 1)
                 {
@@ -448,7 +447,7 @@ namespace SelveVik.ViewModels.DocumentPage
                 SearchString = searchString,
                 IsSale = isSale,
                 IsCombinedCheck = documentHeader.CombinedNo == "0" ? 0 : 1,
-                CheckType = documentForCheckType == DocumentForCheckTypes.InventorisationSale ? 1 : 0,
+                CheckType = documentForCheckType == DocumentForCheckTypes.Collection ? 1 : 0,
                 ExpiryDate = DateTime.Now,
                 SerialNo = null,
                 PartNo = partNo,
@@ -466,7 +465,7 @@ namespace SelveVik.ViewModels.DocumentPage
                 ItemId = document.ItemId,
                 DocumentForCheckHeaderId = documentHeader.Id,
                 PartNo = document.PartNo,
-                ItemShelfLocationSearchType = documentForCheckType == DocumentForCheckTypes.InventorisationSale ? ItemShelfLocationSearchTypes.InventorisationSale : ItemShelfLocationSearchTypes.ItemByIdAndPartNo
+                ItemShelfLocationSearchType = documentForCheckType == DocumentForCheckTypes.Collection ? ItemShelfLocationSearchTypes.AllItemShelfLocations : ItemShelfLocationSearchTypes.ItemShelfLocations
             });
         }
         #endregion Private methods

@@ -591,9 +591,9 @@ namespace SelveVik.ViewModels.DocumentPage
                 var rqAddRevisionLineItems = new AddShelfRevisionLineItemsRequestModel();
 
                 rqCheckShelf.BusinessGroup_Id = localBusinessGroup.Id;
-                var newPage = new BaseScanBarcodePage(titleHeader: "Сканиране на рафт",
-                             topText: "Моля, сканирайте рафт.",
-                             bottomText: "Моля, сканирайте рафт номер.", canChangeLocation: false);
+                var newPage = new BaseScanBarcodePage(title: "Сканиране на рафт",
+                             message: "Моля, сканирайте рафт.",
+                             errorIfEmpty: "Моля, сканирайте рафт номер.", hasToBeANumber: false);
                 await Navigation.PushAsync(newPage);
                 var shelfCodeResult = await newPage.ReturnPageResult();
                 // The scan page is popped here after returning its result, so the scan page itself

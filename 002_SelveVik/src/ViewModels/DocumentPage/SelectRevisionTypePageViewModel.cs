@@ -74,7 +74,7 @@ namespace SelveVik.ViewModels.DocumentPage
         {
             try
             {
-                await Navigation.PushAsync(new RevisionDocumentListPage(RevisionTypes.RevisionByItem));
+                await Navigation.PushAsync(new RevisionDocumentListPage(RevisionTypes.Article));
             }
             catch (Exception exp)
             {
@@ -86,7 +86,7 @@ namespace SelveVik.ViewModels.DocumentPage
         {
             try
             {
-                await Navigation.PushAsync(new RevisionDocumentListPage(RevisionTypes.RevisionByShelf));
+                await Navigation.PushAsync(new RevisionDocumentListPage(RevisionTypes.Cell));
             }
             catch (Exception exp)
             {

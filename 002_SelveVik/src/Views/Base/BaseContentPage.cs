@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using SelveVik.Views.MainPage;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 

@@ -1,23 +1,17 @@
 using FFImageLoading.Forms;
-using SelveVik.Constants;
 using SelveVik.CustomControls.Effects;
-using SelveVik.Helpers.Effects;
 using SelveVik.Helpers.Fonts;
 using SelveVik.ViewModels.DocumentPage;
-using Plugin.DownloadManager;
 using SelveVik.Models.Documents;
 using Microsoft.AspNetCore.SignalR.Client;
-using SelveVik.Services.Enums;
 using SelveVik.Services.Models;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Models.Documents.Enums;
 using SelveVik.UserInterface.ListViews;
 using SelveVik.ViewModels.Base;
 using SelveVik.Services.Models.Documents.Enums;
-using SelveVik.ViewModels.Helpers;
 using SelveVik.Views.Login;
 using SelveVik.Managers;
-using SelveVik.Managers.IO;
 using System;
 using System.IO;
 using System.Linq;
@@ -27,7 +21,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 using System.Collections.Generic;
-using Plugin.SimpleAudioPlayer;
 
 namespace SelveVik.Views.Base
 {

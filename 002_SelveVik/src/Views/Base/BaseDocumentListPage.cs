@@ -1,12 +1,9 @@
 using SelveVik.CustomControls.Effects;
 using SelveVik.Models;
 using SelveVik.Resources.Resx;
-using SelveVik.Services.Enums;
 using SelveVik.Services.Models;
-using SelveVik.Services.Models.AWMS;
 using SelveVik.UserInterface.ListViews;
 using SelveVik.ViewModels.Base;
-using SelveVik.ViewModels.DocumentsPage;
 using SelveVik.Views.Base;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -1,4 +1,4 @@
-using SelveVik.AWMSData;
+using static SelveVik.AWMSData;
 using SelveVik.CustomControls.Effects;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Documents.Enums;

@@ -4,16 +4,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SelveVik.ViewModels.DocumentPage.PurchasePage;
 using SelveVik.CustomControls.Effects;
-using SelveVik.CustomLayouts.FormsPlugin.Abstractions;
 using System.Threading.Tasks;
-using SelveVik.LocalResources;
 using SelveVik.UserInterface.ListViews;
 using SelveVik.UserInterface.Image;
 using SelveVik.Models.Documents;
 using SelveVik.Models.Base;
-using SelveVik.Helpers.Base;
 using Acr.UserDialogs;
-using SelveVik.Helpers.Exceptions;
 using SelveVik.Services;
 using SelveVik.Services.Models.Locations;
 

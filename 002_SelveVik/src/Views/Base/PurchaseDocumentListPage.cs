@@ -4,7 +4,6 @@ using SelveVik.Services.Models.Documents.Enums;
 using SelveVik.UserInterface;
 using SelveVik.UserInterface.ListViews;
 using SelveVik.ViewModels.DocumentPage;
-using SelveVik.ViewModels.DocumentPage.SaleOrder;
 using System;
 using System.Collections;
 using System.Threading.Tasks;
@@ -53,11 +52,11 @@ namespace SelveVik.Views.Base
             {
                 switch (param)
                 {
-                    case DocumentForCheckTypes.Documents_for_delivery:
+                    case DocumentForCheckTypes.Incoming:
                         await LoadPurchase();
                         break;
 
-                    case DocumentForCheckTypes.Order_for_out_movement:
+                    case DocumentForCheckTypes.TransferRecive:
                         await LoadTransferRecive();
                         break;
                 }
@@ -89,7 +88,7 @@ namespace SelveVik.Views.Base
         {
             // The page opens on purchase deliveries, matching the button styled as active when it
             // is created.
-            BindingContext = vm = new ViewModels.DocumentPage.SalePage.PurchaseDocumentListPageViewModel(Navigation, DocumentForCheckTypes.Documents_for_delivery, Models.Documents.Enums.DocumentForCheckSendReceiveTypes.Receive);
+            BindingContext = vm = new ViewModels.DocumentPage.SalePage.PurchaseDocumentListPageViewModel(Navigation, DocumentForCheckTypes.Incoming, Models.Documents.Enums.DocumentForCheckSendReceiveTypes.Receive);
         }
 
         protected override void LoadButtonsControls()
@@ -168,7 +167,7 @@ namespace SelveVik.Views.Base
 
             // The type is changed before the reload so the reload fetches the newly selected kind
             // of document.
-            vm.ChangeDocumentForCheckType(DocumentForCheckTypes.Documents_for_delivery);
+            vm.ChangeDocumentForCheckType(DocumentForCheckTypes.Incoming);
 
             // The search is reset when switching tabs, and the reload uses null so no filter
             // carries over from the other tab.
@@ -181,7 +180,7 @@ namespace SelveVik.Views.Base
             _btnPurchase.Style = (Style)Application.Current.Resources["btnMenuPrimary"];
             _btnTransferReceive.Style = (Style)Application.Current.Resources["btnMenuPrimaryActive"];
 
-            vm.ChangeDocumentForCheckType(DocumentForCheckTypes.Order_for_out_movement);
+            vm.ChangeDocumentForCheckType(DocumentForCheckTypes.TransferRecive);
 
             _sbSearchBar.Text = string.Empty;
             await vm.UpdateDocumentsCollection(null);

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 
 using SelveVik.ViewModels.Base;
-using SelveVik.ViewModels.DocumentPage.SaleOrderPage;
 
 using SelveVik;
 using SelveVik.Helpers;

@@ -3,10 +3,7 @@ using System.ComponentModel;
 using Acr.UserDialogs;
 using SelveVik.CustomControls;
 using SelveVik.CustomControls.Effects;
-using SelveVik.Resources.Localization;
-using SelveVik.Services.GlobalSettings;
 using SelveVik.UserInterface.Image;
-using SelveVik.ViewModels.Base.MainPage;
 using SelveVik.ViewModels.DocumentPage.PurchasePage;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -15,14 +12,9 @@ using FFImageLoading.Forms;
 using System.Threading.Tasks;
 using SelveVik.Services.Models.Revisions;
 using SelveVik.Services.Models.Revisions.Enums;
-using SelveVik.Services.Models.Shelfs;
 using SelveVik.Helpers.Fonts;
-using Plugin.DownloadManager;
-using Plugin.DownloadManager.Abstractions;
 using System.Collections.Generic;
 using System.Linq;
-using SelveVik.Services.Models.MainDocs;
-using SelveVik.Helpers.Colors;
 
 namespace SelveVik.Views.Base
 {

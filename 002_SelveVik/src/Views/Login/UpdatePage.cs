@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using SelveVik.Services.Models.Settings.ResultModels;
 using SelveVik.Views.Base;
-using SelveVik.Services.XamarinServices.Messages;
 using SelveVik.CustomControls.Effects;
 using SelveVik.ViewModels.LoginPage;
 

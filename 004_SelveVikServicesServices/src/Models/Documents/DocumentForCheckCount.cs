@@ -1,3 +1,5 @@
+using SelveVik.Services.Models.Documents.Enums;
+
 namespace SelveVik.Services.Models.Documents
 {
     /// <summary>
@@ -5,7 +7,7 @@ namespace SelveVik.Services.Models.Documents
     /// </summary>
     public class DocumentForCheckCount
     {
-        public int DocumentType { get; set; }
+        public DocumentForCheckTypes DocumentType { get; set; }
         public int Count { get; set; }
     }
 }

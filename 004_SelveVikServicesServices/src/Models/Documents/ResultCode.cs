@@ -2,6 +2,6 @@ namespace SelveVik.Services.Models.Documents
 {
     public enum ResultCode
     {
-        Success,
+        Success = 1,
     }
 }

@@ -2,7 +2,7 @@ namespace SelveVik.Services.Models.Nomenclature
 {
     public enum PagesFormTypes
     {
-        Incoming,
-        Registration,
+        Registration = 1,
+        Incoming = 2,
     }
 }

@@ -1,10 +1,8 @@
 using SelveVik.Managers.PageOperations;
-using SelveVik.Services.Models.BaseBarcode;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Documents.Enums;
 using SelveVik.Services.Models.Documents.RequestModels;
 using SelveVik.Services.Models.Documents.ResultModels;
-using SelveVik.Services.Models.Enums;
 using SelveVik.Services.Models.Items.RequestModels;
 using SelveVik.Services.Models.Nomenclature;
 using SelveVik.Services.Models.Revisions;

@@ -2,7 +2,6 @@ using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Documents.Enums;
 using SelveVik.Services.Models.Documents.RequestModels;
 using SelveVik.Services.Models.Documents.ResultModels;
-using SelveVik.Services.Models.Enums;
 using SelveVik.Services.Models.Items.RequestModels;
 using SelveVik.Services.Models.User.Enums;
 using SelveVik.Services.Services;
@@ -76,7 +75,7 @@ namespace SelveVik.ViewModels.DocumentPage.Base
             string quantityFormatted = StringHelper.ConvertDecimalToString(currentDocumentLine.DocumentQuantity) ?? "";
             // Inventory checks count against CollectedQuantity and other checks against Quantity;
             // for example 3 of 10 gives "3 от 10 бр".
-            decimal markedQuantity = documentForCheckType == DocumentForCheckTypes.INVCHECK ?
+            decimal markedQuantity = documentForCheckType == DocumentForCheckTypes.Collection ?
                 currentDocumentLine.CollectedQuantity : currentDocumentLine.Quantity;
             this.MarkedQuantityFormatted = $"{StringHelper.ConvertDecimalToString(markedQuantity)} от {quantityFormatted} бр";
         }
@@ -141,7 +140,7 @@ namespace SelveVik.ViewModels.DocumentPage.Base
                         SearchString = currentDocumentLine.Item.Id,
                         IsSale = (int)IsSale.Purchase,
                         IsCombinedCheck = documentHeader.CombinedNo == "0" ? (int)IsCombinedCheckType.No : (int)IsCombinedCheckType.Yes,
-                        CheckType = documentForCheckType == DocumentForCheckTypes.INVCHECK ? (int)DocLineProductTypes.DocLineProductPcs : (int)DocLineProductTypes.DocLineProductSerialNoPcs,
+                        CheckType = documentForCheckType == DocumentForCheckTypes.Collection ? (int)DocLineProductTypes.DocLineProductPcs : (int)DocLineProductTypes.DocLineProductSerialNoPcs,
                         ExpiryDate = DateTime.Now,
                         SerialNo = null,
                         PartNo = null,
@@ -222,8 +221,8 @@ namespace SelveVik.ViewModels.DocumentPage.Base
                         ShelfCode = useShelfs ? currentItemShelf?.ShelfCode : null,
                         ItemId = currentDocumentLine.Item.Id,
                         Quantity = decimal.One,
-                        CheckType = (byte)(documentForCheckType == DocumentForCheckTypes.INVCHECK ? (int)DocLineProductTypes.DocLineProductPcs : (int)DocLineProductTypes.DocLineProductSerialNoPcs),
-                        TmpShelf_Code = documentForCheckType == DocumentForCheckTypes.INVCHECK ? currentShelfCodeCollection : null,
+                        CheckType = (byte)(documentForCheckType == DocumentForCheckTypes.Collection ? (int)DocLineProductTypes.DocLineProductPcs : (int)DocLineProductTypes.DocLineProductSerialNoPcs),
+                        TmpShelf_Code = documentForCheckType == DocumentForCheckTypes.Collection ? currentShelfCodeCollection : null,
                         LineDetail_Id = null,
                         PrinterNo = printerNumber,
                         SerialNo = serialNo,

@@ -1,13 +1,10 @@
 using Acr.UserDialogs;
-using AWMSData;
 using FFImageLoading;
-using FFImageLoading.Transformations;
 using SelveVik.Helpers;
 using SelveVik.Models.Documents;
 using SelveVik.Models.Documents.Locations;
 using SelveVik.Resources.Resx;
 using SelveVik.Services.Models;
-using SelveVik.Services.Models.BusinessGroup;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Documents.Enums;
 using SelveVik.Services.Models.Documents.RequestModels;
@@ -371,11 +368,11 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
             {
                 // Reset on every scan, so a free-text mode from an earlier scan does not carry
                 // over.
-                itemLocationSearchType = ItemLocationSearchTypes.FromServise;
+                itemLocationSearchType = ItemLocationSearchTypes.SearchByString;
                 if (searchText.StartsWith("^") && searchText.Length > 1)
                 {
                     searchText = searchText.TrimStart('^').Trim();
-                    itemLocationSearchType = ItemLocationSearchTypes.FreeText;
+                    itemLocationSearchType = ItemLocationSearchTypes.SearchByBarCode;
                 }
 
                 await ItemOperations(searchText);
@@ -460,9 +457,9 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 ShowLoading(SharedResources.PleaseWait);
                 // Free-text results are used as they are. In every other mode the article is
                 // loaded again by its ItemId, and the mode is reset for later calls.
-                if (itemLocationSearchType != ItemLocationSearchTypes.FreeText)//данните се извличат за първи път
+                if (itemLocationSearchType != ItemLocationSearchTypes.SearchByBarCode)//данните се извличат за първи път
                 {
-                    itemLocationSearchType = ItemLocationSearchTypes.FromServise;
+                    itemLocationSearchType = ItemLocationSearchTypes.SearchByString;
                     var itemLocationsResult = await GetItemLocations(itemLocation.ItemId);
                     if (itemLocationsResult.Code != 1)
                         throw new Exception($"Грешка с взимане  на артикул {itemLocation.ItemId}! " + itemLocationsResult.Message);
@@ -505,7 +502,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                     User_Id = localUser.Id,
                     ItemId = currentItemLocation.ItemId,
                     ShelfId = shelf.Id,
-                    SerialNumbersSearchType = SerialNumbersSearchTypes.LocationAndRelocation
+                    SerialNumbersSearchType = SerialNumbersSearchTypes.ShelfId
                 });
                 if (serialNumbersResult.Code != 1)
                     throw new Exception(serialNumbersResult.Message);
@@ -646,7 +643,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
                 // Forced to service search so the reload always goes by ItemId.
-                itemLocationSearchType = ItemLocationSearchTypes.FromServise;
+                itemLocationSearchType = ItemLocationSearchTypes.SearchByString;
                 var itemLocationsResult = await GetItemLocations(currentItemLocation.ItemId);
                 if (itemLocationsResult.ItemLocations.Count > 0)
                 {

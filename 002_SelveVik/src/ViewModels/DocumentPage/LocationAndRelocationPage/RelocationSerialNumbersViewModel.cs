@@ -1,4 +1,4 @@
-using AWMSData;
+using static SelveVik.AWMSData;
 using SelveVik.Resources.Resx;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Locations.RequestModels;

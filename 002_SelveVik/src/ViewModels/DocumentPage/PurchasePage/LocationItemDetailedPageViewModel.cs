@@ -337,12 +337,12 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
             {
                 // The search type is reset on each scan, because UpdateDetailsPage changes it to
                 // ItemId.
-                itemLocationSearchType = ItemLocationSearchTypes.Barcode;
+                itemLocationSearchType = ItemLocationSearchTypes.SearchByString;
 
                 if (searchText.StartsWith("^") && searchText.Length > 1)
                 {
                     searchText = searchText.TrimStart('^').Trim();
-                    itemLocationSearchType = ItemLocationSearchTypes.Item;
+                    itemLocationSearchType = ItemLocationSearchTypes.SearchByBarCode;
                 }
 
                 await ItemOperations(searchText);
@@ -426,9 +426,9 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
                 // Unless the search was by item code, the chosen location is fetched again by its
                 // ItemId, so the full record for that one item is shown. This leaves the search
                 // type set to ItemId until the next scan.
-                if (itemLocationSearchType != ItemLocationSearchTypes.Item)
+                if (itemLocationSearchType != ItemLocationSearchTypes.SearchByBarCode)
                 {
-                    itemLocationSearchType = ItemLocationSearchTypes.ItemId;
+                    itemLocationSearchType = ItemLocationSearchTypes.SearchByItemId;
 
                     var itemResult = await GetItemLocations(itemLocation.ItemId);
 

@@ -17,7 +17,6 @@ using SelveVik.Services.Models.Revisions.Enums;
 using SelveVik.Resources.Resx;
 using SelveVik.ViewModels.Base;
 using SelveVik.ViewModels.DocumentPage.Base;
-using SelveVik.Views.Documents.PurchasePages.PurchaseDetailedPagesTabs;
 using SelveVik.Views.Documents.BasePage;
 
 namespace SelveVik.ViewModels.DocumentPage.PurchasePage

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using SelveVik.Managers.PageOperations;
 using SelveVik.Models.Documents.Enums;
 using SelveVik.Models.Documents.Sale;
-using SelveVik.Services.Models.Document;
 using SelveVik.Services.Models.Documents.RequestModels;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Documents.Enums;
@@ -87,22 +86,22 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                 // The current tab stays as it is when its own types appear in the server info at
                 // all; otherwise the first type group with a nonzero count is chosen, with
                 // incoming checked before transfer.
-                if (documentForCheckType == DocumentForCheckTypes.Incoming && documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == 3 || d.DocumentType == 4))
+                if (documentForCheckType == DocumentForCheckTypes.Incoming && documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 3 || (int)d.DocumentType == 4))
                 {
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_PurchaseDocumentListPage", documentForCheckType);
                 }
-                else if (documentForCheckType == DocumentForCheckTypes.Transfer && documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == 5))
+                else if (documentForCheckType == DocumentForCheckTypes.TransferRecive && documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 5))
                 {
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_PurchaseDocumentListPage", documentForCheckType);
                 }
-                else if (documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == 3 && d.Count > 0 || d.DocumentType == 4 && d.Count > 0 ))
+                else if (documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 3 && d.Count > 0 || (int)d.DocumentType == 4 && d.Count > 0 ))
                 {
                     ChangeDocumentForCheckType(DocumentForCheckTypes.Incoming);
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_PurchaseDocumentListPage", documentForCheckType);
                 }
-                else if (documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == 5 && d.Count > 0))
+                else if (documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 5 && d.Count > 0))
                 {
-                    ChangeDocumentForCheckType(DocumentForCheckTypes.Transfer);
+                    ChangeDocumentForCheckType(DocumentForCheckTypes.TransferRecive);
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_PurchaseDocumentListPage", documentForCheckType);
                 }
                 else
@@ -141,20 +140,20 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
             }
             // Types 3 and 4 are summed into one incoming count; for example counts 2 and 5 show
             // "7".
-            if (documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == 3) || documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == 4))
+            if (documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 3) || documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 4))
             {
-                var purchaseCount = documentsForCheck.DocumentsInfo.Where(x => x.DocumentType == 3 || x.DocumentType == 4).Sum(x => x.Count);
+                var purchaseCount = documentsForCheck.DocumentsInfo.Where(x => (int)x.DocumentType == 3 || (int)x.DocumentType == 4).Sum(x => x.Count);
                 PurchaseCountText = purchaseCount.ToString();
             }
             else
             {
                 PurchaseCountText = "0";
             }
-            if (documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == 5))
+            if (documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 5))
             {
                 // Only the first entry of type 5 is shown; any further type 5 entries are not
                 // added together.
-                TransferCountText = documentsForCheck.DocumentsInfo.First(d => d.DocumentType == 5).Count.ToString();
+                TransferCountText = documentsForCheck.DocumentsInfo.First(d => (int)d.DocumentType == 5).Count.ToString();
             }
             else
             {

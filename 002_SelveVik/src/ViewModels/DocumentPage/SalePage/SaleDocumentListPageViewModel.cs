@@ -122,7 +122,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
 
                 #region This Activity Open with TransferDocument
 
-                else if (documentForCheckType == DocumentForCheckTypes.Transfer && documentsForCheckResult.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.Transfer))
+                else if (documentForCheckType == DocumentForCheckTypes.TransferSend && documentsForCheckResult.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.TransferSend))
                 {
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_SaleDocumentListPage", documentForCheckType);
                 }
@@ -143,9 +143,9 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                     SetDocumentForCheckType(DocumentForCheckTypes.Sale);
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_SaleDocumentListPage", documentForCheckType);
                 }
-                else if (documentsForCheckResult.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.Transfer && d.Count > 0))
+                else if (documentsForCheckResult.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.TransferSend && d.Count > 0))
                 {
-                    SetDocumentForCheckType(DocumentForCheckTypes.Transfer);
+                    SetDocumentForCheckType(DocumentForCheckTypes.TransferSend);
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_SaleDocumentListPage", documentForCheckType);
                 }
                 else if (documentsForCheckResult.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.Collection && d.Count > 0))
@@ -226,9 +226,9 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
             }
             OnPropertyChanged(nameof(IsVisibleCollection));
 
-            if (documentsForCheckCountResult.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.Transfer))
+            if (documentsForCheckCountResult.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.TransferSend))
             {
-                TransferCountText = documentsForCheckCountResult.DocumentsInfo.First(d => d.DocumentType == DocumentForCheckTypes.Transfer).Count.ToString();
+                TransferCountText = documentsForCheckCountResult.DocumentsInfo.First(d => d.DocumentType == DocumentForCheckTypes.TransferSend).Count.ToString();
             }
             else
             {
@@ -266,7 +266,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
             }
         }
 
-        public async Task UpdateDocumentsCollection(string searchText)
+        public async Task UpdateDocumentsCollection(string searchText = null)
         {
             try
             {

@@ -439,8 +439,8 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                         ShelfCode = useShelfs ? currentItemShelf?.ShelfCode : null,
                         ItemId = currentDocumentLine.Item.Id,
                         Quantity = quantity,
-                        CheckType = (byte)((documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.AwmsCollection) ? 1 : 0),
-                        TmpShelf_Code = (documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.AwmsCollection) ? currentShelfCodeCollection : null,
+                        CheckType = (byte)((documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.Collection) ? 1 : 0),
+                        TmpShelf_Code = (documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.Collection) ? currentShelfCodeCollection : null,
                         LineDetail_Id = null,
                         PrinterNo = printerNumber,
                         SerialNo = null,
@@ -765,9 +765,9 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                         ItemId = currentDocumentLine.Item.Id,
                         DocumentForCheckHeaderId = documentHeader.Id,
                         PartNo = currentDocumentLine.PartNo,
-                        ItemShelfLocationSearchType = (documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.AwmsCollection) 
-                                                          ? Services.Models.Documents.Enums.ItemShelfLocationSearchTypes.RestorageShelfs
-                                                          : Services.Models.Documents.Enums.ItemShelfLocationSearchTypes.Default
+                        ItemShelfLocationSearchType = (documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.Collection) 
+                                                          ? Services.Models.Documents.Enums.ItemShelfLocationSearchTypes.AllItemShelfLocations
+                                                          : Services.Models.Documents.Enums.ItemShelfLocationSearchTypes.ItemShelfLocations
                     });
 
                     this.itemShelfLocations = itemShelfLocations;
@@ -885,7 +885,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                 CatalogNo = !string.IsNullOrWhiteSpace(currentDocumentLine.Item.CatalogNo) ? $"каталог №: {currentDocumentLine.Item.CatalogNo}" : null;
                 DocumentQuantityFormatted = $"{currentDocumentLine.DocumentQuantity.ConvertDecimalToString()} бр";
                 // Collection documents show CollectedQuantity. All other types show Quantity.
-                var collectedQuantity = documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.AwmsCollection ? currentDocumentLine.CollectedQuantity : currentDocumentLine.Quantity;
+                var collectedQuantity = documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.Collection ? currentDocumentLine.CollectedQuantity : currentDocumentLine.Quantity;
                 CollectedQuantityFormatted = $"{collectedQuantity.ConvertDecimalToString()} бр";
                 // Every line starts with a default mark quantity of 1.
                 MarkedQuantity = "1";
@@ -994,7 +994,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                         SearchString = searchString,
                         IsSale = 1,
                         IsCombinedCheck = (documentHeader.CombinedNo != "0") ? 1 : 0,
-                        CheckType = (documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.AwmsCollection) ? 1 : 0,
+                        CheckType = (documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.Collection) ? 1 : 0,
                         ExpiryDate = DateTime.Now,
                         SerialNo = null,
                         PartNo = null,
@@ -1026,11 +1026,11 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
         {
             // Packages apply only to non-combined documents (CombinedNo "0") of the sale, issue or
             // restorage types, and only when package checking is enabled.
-            return (AWMSData.LocalData.BoxesTypeCheck == Services.Models.Documents.Boxes.BoxesTypeCheck.Package) &&
+            return (AWMSData.LocalData.BoxesTypeCheck == Services.Models.Documents.Boxes.BoxesTypeCheck.CheckBoxes) &&
                   (documentHeader.CombinedNo == "0") &&
                   ((documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.Sale) ||
-                  (documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.AwmsIssue) ||
-                  (documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.AwmsRestorage));
+                  (documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.CreditPurchase) ||
+                  (documentForCheckType == Services.Models.Documents.Enums.DocumentForCheckTypes.TransferSend));
         }
 
         #endregion

@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using SelveVik.CustomControls;
 using SelveVik.CustomControls.Effects;
 using SelveVik.Resources.Resx;
-using SelveVik.Resources.Resx.DocumentsResources.Inbound.Receipt;
 using SelveVik.Services.Models.Documents.ResultModels;
 using SelveVik.Services.Services;
 using SelveVik.Views.Base;

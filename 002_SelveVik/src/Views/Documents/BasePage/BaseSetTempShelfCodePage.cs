@@ -158,7 +158,7 @@ namespace SelveVik.Views.Documents.BasePage
 
                     IsBusy = true;
 
-                    UserDialogs.Instance.ShowLoading(Resources.Resx.SharedResources.PleaseWait);
+                    UserDialogs.Instance.ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
 
                     string shelfCode = ((Entry)sender).Text;
 

@@ -68,7 +68,7 @@ namespace SelveVik.Views.Documents.Sale
                 {
                     switch (param)
                     {
-                        case DocumentForCheckTypes.Sales:
+                        case DocumentForCheckTypes.Sale:
                             {
                                 await LoadSale();
                                 break;
@@ -78,7 +78,7 @@ namespace SelveVik.Views.Documents.Sale
                                 await LoadTransferSend();
                                 break;
                             }
-                        case DocumentForCheckTypes.WarehouseIssue:
+                        case DocumentForCheckTypes.Collection:
                             {
                                 await LoadCollection();
                                 break;
@@ -106,7 +106,7 @@ namespace SelveVik.Views.Documents.Sale
         {
             // The page opens on Sales documents in the Send direction, matching _btnSales starting
             // with the active style.
-            this.BindingContext = vm = new SaleDocumentListPageViewModel(this.Navigation, DocumentForCheckTypes.Sales, DocumentForCheckSendReceiveTypes.Send);
+            this.BindingContext = vm = new SaleDocumentListPageViewModel(this.Navigation, DocumentForCheckTypes.Sale, DocumentForCheckSendReceiveTypes.Send);
         }
 
         protected override void LoadButtonsControls()
@@ -213,7 +213,7 @@ namespace SelveVik.Views.Documents.Sale
             this._btnCollection.Style = (Style)Application.Current.Resources["btnMenuPrimaryActive"];
             this._btnTransferSend.Style = (Style)Application.Current.Resources["btnMenuPrimary"];
 
-            vm.SetDocumentForCheckType(DocumentForCheckTypes.WarehouseIssue);
+            vm.SetDocumentForCheckType(DocumentForCheckTypes.Collection);
             this._sbSearchBar.Text = string.Empty;
             await vm.UpdateDocumentsCollection();
         }
@@ -223,7 +223,7 @@ namespace SelveVik.Views.Documents.Sale
             this._btnCollection.Style = (Style)Application.Current.Resources["btnMenuPrimary"];
             this._btnTransferSend.Style = (Style)Application.Current.Resources["btnMenuPrimary"];
 
-            vm.SetDocumentForCheckType(DocumentForCheckTypes.Sales);
+            vm.SetDocumentForCheckType(DocumentForCheckTypes.Sale);
             this._sbSearchBar.Text = string.Empty;
             await vm.UpdateDocumentsCollection();
         }

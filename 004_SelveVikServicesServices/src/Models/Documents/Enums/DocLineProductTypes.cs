@@ -2,7 +2,7 @@ namespace SelveVik.Services.Models.Documents.Enums
 {
     public enum DocLineProductTypes
     {
-        DocLineProductPcs,
-        DocLineProductSerialNoPcs,
+        DocLineProductSerialNoPcs = 0,
+        DocLineProductPcs = 1,
     }
 }

@@ -2,6 +2,6 @@ namespace SelveVik.Services.Models.Documents.Enums
 {
     public enum DocumentTypeForGetRow
     {
-        Purchase,
+        Purchase = 3,
     }
 }

@@ -2,7 +2,7 @@ namespace SelveVik.Services.Models.Documents.Enums
 {
     public enum IsCombinedCheckType
     {
-        No,
-        Yes,
+        No = 0,
+        Yes = 1,
     }
 }

@@ -2,6 +2,6 @@ namespace SelveVik.Services.Models.Documents.Enums
 {
     public enum IsSale
     {
-        Purchase,
+        Purchase = 0,
     }
 }

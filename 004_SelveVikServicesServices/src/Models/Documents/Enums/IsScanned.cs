@@ -2,6 +2,6 @@ namespace SelveVik.Services.Models.Documents.Enums
 {
     public enum IsScanned
     {
-        NotScanned,
+        NotScanned = 0,
     }
 }

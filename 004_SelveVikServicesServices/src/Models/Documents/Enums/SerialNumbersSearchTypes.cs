@@ -2,11 +2,9 @@ namespace SelveVik.Services.Models.Documents.Enums
 {
     public enum SerialNumbersSearchTypes
     {
-        AllViewRegistered,
-        ByItemId,
-        ItemById,
-        LocationAndRelocation,
-        Normal,
-        ShelfId,
+        Normal = 0,
+        ByItemId = 1,
+        ShelfId = 2,
+        AllViewRegistered = 3,
     }
 }

@@ -2,6 +2,6 @@ namespace SelveVik.Services.Models.User.Enums
 {
     public enum ClientEnum
     {
-        AlvaRen,
+        AlvaRen = 1,
     }
 }

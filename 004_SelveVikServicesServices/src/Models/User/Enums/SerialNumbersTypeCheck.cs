@@ -2,6 +2,6 @@ namespace SelveVik.Services.Models.User.Enums
 {
     public enum SerialNumbersTypeCheck
     {
-        SaleModule,
+        SaleModule = 1,
     }
 }

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using SelveVik.Models.DocumentPage.BaseDocumentPage;
-using SelveVik.Models.LocationAndRelocationPage;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Locations;
 using SelveVik.Services.Models.Locations.RequestModels;

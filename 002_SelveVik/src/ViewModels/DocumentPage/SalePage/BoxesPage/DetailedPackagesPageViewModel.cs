@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using AWMSData;
+using static SelveVik.AWMSData;
 using SelveVik.Helpers;
 using SelveVik.Models.Documents.Enums;
 using SelveVik.Resources.Resx;
@@ -12,7 +12,6 @@ using SelveVik.Services.Models.Documents.Boxes.RequestModels;
 using SelveVik.Services.Models.Documents.Boxes.ResultModels;
 using SelveVik.Services.Models.Documents.ResultModels;
 using SelveVik.Services.Services;
-using SelveVik.Services.Services.EndPoints.Documents;
 using SelveVik.ViewModels.Base;
 using Xamarin.Forms;
 
@@ -80,7 +79,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
         {
             get
             {
-                return LocalData.BoxesTypeCheck == BoxesTypeCheck.Packing ? true : false;
+                return LocalData.BoxesTypeCheck == BoxesTypeCheck.PalletCheck ? true : false;
             }
         }
 

@@ -1,6 +1,5 @@
 using SelveVik.Models.Base;
 using SelveVik.Models.Documents;
-using SelveVik.Models.Documents.Boxes;
 using SelveVik.Models.Documents.Enums;
 using SelveVik.Models.DocumentsPages.Internal;
 using SelveVik.Services.Models;

@@ -2,7 +2,6 @@ using SelveVik.Helpers;
 using SelveVik.Managers.PageOperations;
 using SelveVik.Models.Base;
 using SelveVik.Models.Documents;
-using SelveVik.Models.Documents.Boxes;
 using SelveVik.Models.Documents.Enums;
 using SelveVik.Models.DocumentsPages.Internal;
 using SelveVik.Services.Models;
@@ -24,7 +23,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
     /// Steps through entering box data: first the number of boxes, then the dimensions and weight
     /// of each box, one at a time, before the summary page opens.
     /// </summary>
-    public class SetBoxesDataPageViewModel : Base.BaseViewModel
+    public class SetBoxesDataPageViewModel : SelveVik.ViewModels.Base.BaseViewModel
     {
         #region Variables
         readonly DocumentService documentService;

@@ -7,20 +7,11 @@ using SelveVik.Models.Documents;
 
 using SelveVik.Resources.Resx;
 using SelveVik.Services.Models.Locations;
-using SelveVik.Services.Utils.Messages;
-using SelveVik.Configuration;
 using SelveVik.CustomControls.Effects;
-using SelveVik.Services.AndroidDevice.BarcodeScanner;
-using SelveVik.Services.Server.Authorization.Token;
-using SelveVik.Services.Server.Repositories.Documents.LocationAndRelocation;
-using SelveVik.Services.Server.Repositories.Documents.PricingOperation;
-using SelveVik.Services.Server.Repositories.Items;
 using SelveVik.UserInterface;
 using SelveVik.UserInterface.Image;
 using SelveVik.UserInterface.ListViews;
-using SelveVik.ViewModels.Documents;
 using SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage;
-using SelveVik.ViewModels.Documents.PhysicalDocument;
 using SelveVik.Views.Base;
 
 namespace SelveVik.Views.Documents.LocationAndRelocation.Relocation

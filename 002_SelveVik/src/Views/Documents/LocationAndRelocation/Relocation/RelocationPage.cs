@@ -1,6 +1,5 @@
 using SelveVik.CustomControls.Effects;
 using SelveVik.Helpers.Converters;
-using SelveVik.Helpers.Interfaces.Logic.Audio;
 using SelveVik.Resources.Resx;
 using SelveVik.UserInterface.ListViews;
 using SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage;

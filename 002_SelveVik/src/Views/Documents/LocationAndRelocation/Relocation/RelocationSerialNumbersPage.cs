@@ -1,6 +1,5 @@
 using SelveVik.CustomControls.Effects;
 using SelveVik.Helpers.Converters;
-using SelveVik.Helpers.Interfaces.Logic.Audio;
 using SelveVik.UserInterface.ListViews;
 using SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage;
 using System;
@@ -35,7 +34,7 @@ namespace SelveVik.Views.Documents.LocationAndRelocation.Relocation
 		{
 			_sbSearchBar = new SearchBar
 			{
-				Placeholder = Resources.Resx.SharedResources.SearchBySerialNumber,
+				Placeholder = SelveVik.Resources.Resx.SharedResources.SearchBySerialNumber,
 				BackgroundColor = (Color)Application.Current.Resources["BackgroundColorPrimary"]
 			};
 

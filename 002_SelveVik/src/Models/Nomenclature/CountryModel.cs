@@ -1,0 +1,13 @@
+namespace SelveVik.Models.Nomenclature
+{
+    /// <summary>
+    /// Row model for a country of origin.
+    /// </summary>
+    public class CountryModel
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string EUCode { get; set; }
+        public string IntrastatCode { get; set; }
+    }
+}
