@@ -1,6 +1,6 @@
 using AWMSData = SelveVik.Listeners.AWMSData;
 using Microsoft.AspNetCore.SignalR.Client;
-using SelveVik.Fonts;
+using FAIconOperations = SelveVik.Helpers.Fonts.FAOperations;
 using SelveVik.Managers;
 using SelveVik.Managers.PageOperations;
 using SelveVik.Models.Base;

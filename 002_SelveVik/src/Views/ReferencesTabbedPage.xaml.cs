@@ -1,4 +1,4 @@
-using SelveVik.Fonts;
+using FAIconOperations = SelveVik.Helpers.Fonts.FAOperations;
 using SelveVik.Models.Documents.Enums;
 using SelveVik.Models.References.Enums;
 using SelveVik.Services.Models.Documents;

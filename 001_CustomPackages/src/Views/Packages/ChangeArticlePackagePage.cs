@@ -1,6 +1,6 @@
 using SelveVik.CustomControls;
 using SelveVik.CustomControls.Effects;
-using SelveVik.Fonts;
+using FAIconOperations = SelveVik.Helpers.Fonts.FAOperations;
 using SelveVik.Views.Base;
 using System;
 using CustomPackages.ViewModels.Packages;

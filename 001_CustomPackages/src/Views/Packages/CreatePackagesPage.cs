@@ -3,7 +3,7 @@ using CustomPackages.UserInterface.ListViews.Models;
 using CustomPackages.ViewModels.Packages;
 using SelveVik.CustomControls;
 using SelveVik.CustomControls.Effects;
-using SelveVik.Fonts;
+using FAIconOperations = SelveVik.Helpers.Fonts.FAOperations;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Views.Base;
 using System;

@@ -3,7 +3,7 @@ using CustomPackages.ViewModels.Packages;
 using CustomPackages.Resources;
 using SelveVik.CustomControls;
 using SelveVik.CustomControls.Effects;
-using SelveVik.Fonts;
+using FAIconOperations = SelveVik.Helpers.Fonts.FAOperations;
 using SelveVik.Views.Base;
 using Xamarin.Forms;
 using UserDialogs = Acr.UserDialogs.UserDialogs;

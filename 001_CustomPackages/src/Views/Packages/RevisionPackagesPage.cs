@@ -1,7 +1,7 @@
 using CustomPackages.Resources;
 using CustomPackages.ViewModels.Packages;
 using SelveVik.CustomControls.Effects;
-using SelveVik.Fonts;
+using FAIconOperations = SelveVik.Helpers.Fonts.FAOperations;
 using SelveVik.Views.Base;
 using System;
 using Xamarin.Forms;

@@ -7,7 +7,7 @@ using CustomPackages.UserInterface.ListViews.Models;
 using CustomPackages.ViewModels.Packages;
 using CustomPackages.ViewModels.Purchase;
 using SelveVik.CustomControls.Effects;
-using SelveVik.Fonts;
+using FAIconOperations = SelveVik.Helpers.Fonts.FAOperations;
 using SelveVik.Resources.Resx;
 using SelveVik.Services.Models.Custom.VelvaLix;
 using SelveVik.Services.Models.Documents;

@@ -1,5 +1,5 @@
 using SelveVik.CustomControls.Effects;
-using SelveVik.Fonts;
+using FAIconOperations = SelveVik.Helpers.Fonts.FAOperations;
 using SelveVik.Models;
 using SelveVik.UserInterface.ListViews;
 using SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage.ShelfPage;

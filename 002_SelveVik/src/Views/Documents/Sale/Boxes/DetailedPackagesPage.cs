@@ -1,6 +1,6 @@
 using SelveVik.CustomControls;
 using SelveVik.CustomControls.Effects;
-using SelveVik.Fonts;
+using FAIconOperations = SelveVik.Helpers.Fonts.FAOperations;
 using SelveVik.Models.Documents.Enums;
 using SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage;
 using SelveVik.Views.Base;
