@@ -1,5 +1,5 @@
 using Microsoft.AspNetCore.SignalR.Client;
-using SelveVik.Fonts;
+using FAIconOperations = SelveVik.Helpers.Fonts.FAOperations;
 using SelveVik.Managers;
 using SelveVik.Managers.PageOperations;
 using SelveVik.Models.Base;
