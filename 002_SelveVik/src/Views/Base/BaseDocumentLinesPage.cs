@@ -181,7 +181,7 @@ namespace SelveVik.Views.Base
                         // Picks the singular or plural verb form from the count of other users.
                         // Exactly 1 takes the singular.
                         string isOrAre = countOfOtherUsers > 1 ? "събират" : "събира";
-                        string message = string.Join(',', connectedUsers.Select(u => u.UserId).Where(u => u != idOfUserOpenedTheDocument)) + $" {isOrAre} този документ.";
+                        string message = string.Join(",", connectedUsers.Select(u => u.UserId).Where(u => u != idOfUserOpenedTheDocument)) + $" {isOrAre} този документ.";
                         UserDialogs.Instance.Alert(message, "Внимание", "Ok");
                         AudioPlayerManager.Play();
                     }

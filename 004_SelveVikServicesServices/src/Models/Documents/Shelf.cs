@@ -8,6 +8,7 @@ namespace SelveVik.Services.Models.Documents
         public bool IsCart { get; set; }
         public bool IsConfirmed { get; set; }
         public int Priority { get; set; }
+        public int MainPriority { get; set; }
         public decimal Quantity { get; set; }
         public string ShelfCode { get; set; }
     }

@@ -11,5 +11,9 @@ namespace SelveVik.Models.Documents.Locations
         public ItemLocation ItemLocation { get; set; }
         public ItemShelfModel Shelf { get; set; }
         public GetSerialNumbersResultModel SerialNumbers { get; set; }
+
+        public string ItemId => ItemLocation?.ItemId;
+        public string Description => ItemLocation?.Description;
+        public string ShelfCode => Shelf?.ShelfCode;
     }
 }

@@ -1,4 +1,5 @@
 using SelveVik.Managers.PageOperations;
+using SelveVik.Services.Models;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Documents.Enums;
 using SelveVik.Services.Models.Documents.RequestModels;

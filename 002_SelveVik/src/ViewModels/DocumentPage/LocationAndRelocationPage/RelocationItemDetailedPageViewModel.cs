@@ -1,4 +1,5 @@
 using Acr.UserDialogs;
+using static SelveVik.AWMSData;
 using FFImageLoading;
 using SelveVik.Helpers;
 using SelveVik.Models.Documents;

@@ -5,7 +5,7 @@ namespace SelveVik.Services.Models.Locations.RequestModels
         public string ItemIds { get; set; }
         public string NewShelfId { get; set; }
         public string OldShelfId { get; set; }
-        public int Quanty { get; set; }
+        public decimal Quanty { get; set; }
         public string Serial { get; set; }
     }
 }

@@ -5,6 +5,6 @@ namespace SelveVik.Services.Models.Locations.ResultModels
 {
     public class GetRelocationItemSerialNoForShelfResultModel : BaseResultModel
     {
-        public List<SerialNumber> ItemSerialsNo { get; set; }
+        public List<ItemSerialNoForShelf> ItemSerialsNo { get; set; }
     }
 }
