@@ -54,7 +54,7 @@ namespace CustomPackages.UserInterface.ListViews
                     FontAttributes = FontAttributes.Bold,
                     HorizontalTextAlignment = TextAlignment.Start
                 };
-                itemIdLbl.SetBinding(Label.TextProperty, nameof(RevisionPackageLineLVModel.ItemId));
+                itemIdLbl.SetBinding(Label.TextProperty, nameof(ItemInBoxLVModel.ItemId));
 
                 Label itemDescLbl = new Label
                 {
@@ -64,7 +64,7 @@ namespace CustomPackages.UserInterface.ListViews
                     MaxLines = 2,
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                itemDescLbl.SetBinding(Label.TextProperty, nameof(RevisionPackageLineLVModel.ItemDesc));
+                itemDescLbl.SetBinding(Label.TextProperty, nameof(ItemInBoxLVModel.ItemDesc));
 
        
 

@@ -3,7 +3,6 @@ using CustomPackages.UserInterface.ListViews.Models;
 using CustomPackages.Views.LoadPackages;
 using CustomPackages.Views.Packages;
 using SelveVik.Services.Models.Custom.VelvaLix;
-using SelveVik.Services.Services.Base;
 using SelveVik.Services.Services.Custom.VelvaLix;
 using SelveVik.ViewModels.Base;
 using System;

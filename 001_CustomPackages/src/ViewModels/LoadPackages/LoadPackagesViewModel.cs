@@ -5,7 +5,6 @@ using SelveVik.Resources.Resx;
 using SelveVik.Services.Models.Custom.VelvaLix;
 using SelveVik.Services.Models.Custom.VelvaLix.RequestModels;
 using SelveVik.Services.Models.Custom.VelvaLix.ResultModels;
-using SelveVik.Services.Services.Base;
 using SelveVik.Services.Services.Custom.VelvaLix;
 using SelveVik.ViewModels.Base;
 using System;

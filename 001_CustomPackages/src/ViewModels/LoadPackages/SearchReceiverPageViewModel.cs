@@ -1,5 +1,4 @@
 using SelveVik.Services.Models.Custom.VelvaLix;
-using SelveVik.Services.Services.Base;
 using SelveVik.Services.Services.Custom.VelvaLix;
 using SelveVik.ViewModels.Base;
 using System;

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using CustomPackages.Resources;
 using CustomPackages.UserInterface.ListViews.Models;
-using CustomPackages.UserInterface.ListViews.Templates;
 using CustomPackages.Views.Packages;
 using SelveVik.Resources.Resx;
 using SelveVik.Services.Models.Custom.VelvaLix;

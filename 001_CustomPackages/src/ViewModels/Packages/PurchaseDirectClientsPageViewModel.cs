@@ -4,7 +4,6 @@ using CustomPackages.Views.Packages;
 using SelveVik.Resources.Resx;
 using SelveVik.Services.Models.Custom.VelvaLix;
 using SelveVik.Services.Models.Documents;
-using SelveVik.Services.Services.Base;
 using SelveVik.Services.Services.Custom.VelvaLix;
 using SelveVik.ViewModels.Base;
 using System;

@@ -1,6 +1,4 @@
-using CustomPackages.Pages.Shared;
 using SelveVik.Helpers;
-using SelveVik.Procedures;
 using SelveVik.Resources.Resx;
 using SelveVik.Services.Models.Custom.VelvaLix;
 using SelveVik.ViewModels.Base;

@@ -19,7 +19,6 @@ using SelveVik.Services.Models.Pictures.RequestModels;
 using SelveVik.Services.Models.Pictures.ResultModels;
 using SelveVik.Services.Services;
 using SelveVik.Services.Services.Custom.VelvaLix;
-using SelveVik.Services.Services.SaleClient;
 using SelveVik.ViewModels.Base;
 using SelveVik.Views;
 using SelveVik.Views.Base;
@@ -183,7 +182,7 @@ namespace CustomPackages.ViewModels.Purchase
                              User_Id = localUser.Id,
                          });
 
-                if (fcList.Code != (int)ResultCodes.Success)
+                if (fcList.Code != (int)ResultCode.Success)
                 {
                     throw new Exception(fcList.Message);
                 }
@@ -199,7 +198,7 @@ namespace CustomPackages.ViewModels.Purchase
                 // Type 1 with isSale 1 and no search text asks for the unfiltered first page, the
                 // same request UpdatePageCollection sends for later pages.
                 GetDocumentLinesResultModel documentLinesResult = await GetDocumentLines(1, 1, null, pageSize);
-                if (documentLinesResult.Code != (int)ResultCodes.Success)
+                if (documentLinesResult.Code != (int)ResultCode.Success)
                 {
                     throw new Exception(documentLinesResult.Message);
                 }
@@ -235,7 +234,7 @@ namespace CustomPackages.ViewModels.Purchase
                 User_Id = localUser.Id,
                 DocumentForCheckId = documentHeader.Id
             });
-            if (getPackageResult.Code != (int)ResultCodes.Success)
+            if (getPackageResult.Code != (int)ResultCode.Success)
             {
                 throw new Exception(getPackageResult.Message);
             }
@@ -264,7 +263,7 @@ namespace CustomPackages.ViewModels.Purchase
                 // appends just those lines to the visible collection.
                 documentLinesSource.Clear();
                 GetDocumentLinesResultModel newDocumentLines = await GetDocumentLines(1, 1, null, pageSize, null, currentPage);
-                if (newDocumentLines.Code != (int)ResultCodes.Success)
+                if (newDocumentLines.Code != (int)ResultCode.Success)
                 {
                     throw new Exception(newDocumentLines.Message);
                 }
@@ -337,7 +336,7 @@ namespace CustomPackages.ViewModels.Purchase
                 {
                     ShowLoading(SharedResources.PleaseWait);
                     BaseResultModel endingDocumentWithDiff = await EndDocument();
-                    if (endingDocumentWithDiff.Code != (int)ResultCodes.Success)
+                    if (endingDocumentWithDiff.Code != (int)ResultCode.Success)
                     {
                         throw new Exception(endingDocumentWithDiff.Message);
                     }
@@ -367,7 +366,7 @@ namespace CustomPackages.ViewModels.Purchase
                 BusinessGroup_Id = localBusinessGroup.Id,
                 User_Id = localUser.Id
             });
-            if (resultPendingLInes.Code != (int)ResultCodes.Success)
+            if (resultPendingLInes.Code != (int)ResultCode.Success)
             {
                 throw new Exception(resultPendingLInes.Message);
             }
@@ -407,7 +406,7 @@ namespace CustomPackages.ViewModels.Purchase
                     // lines in documentLines, so the details page gets the full set rather than
                     // only the pages loaded so far.
                     GetDocumentLinesResultModel getDocumentLinesResult = await GetDocumentLines(1, 1, null, pageSizeForList);
-                    if (getDocumentLinesResult.Code != (int)ResultCodes.Success)
+                    if (getDocumentLinesResult.Code != (int)ResultCode.Success)
                         throw new Exception(getDocumentLinesResult.Message);
                     documentLines.Lines = getDocumentLinesResult.Lines;
                     // For a sale the line is matched by item id alone, and the first matching line
@@ -425,7 +424,7 @@ namespace CustomPackages.ViewModels.Purchase
                             PartNo = currentDocumentLine.PartNo,
                             ItemShelfLocationSearchType = documentForCheckType == DocumentForCheckTypes.ClientReturn ? ItemShelfLocationSearchTypes.ReturnSale : ItemShelfLocationSearchTypes.All
                         });
-                        if (shelfLocationsResult.Code != (int)ResultCodes.Success)
+                        if (shelfLocationsResult.Code != (int)ResultCode.Success)
                             throw new Exception($"Грешка с взимане на рафтовете на артикул {docLine.ItemId}! " + shelfLocationsResult.Message);
                         await OpenItemDetailedPage(currentDocumentLine, shelfLocationsResult);
                     }
@@ -438,7 +437,7 @@ namespace CustomPackages.ViewModels.Purchase
                     // For other checks the item is looked up by id and part number, and shelf
                     // locations are not fetched; an empty result is passed on.
                     var getDocumentLinesResult = await GetDocumentLines(2, 0, docLine.ItemId, pageSize, docLine.PartNo);
-                    if (getDocumentLinesResult.Code != (int)ResultCodes.Success)
+                    if (getDocumentLinesResult.Code != (int)ResultCode.Success)
                         throw new Exception(getDocumentLinesResult.Message);
                     if (getDocumentLinesResult.Lines.Count == 0)
                         throw new Exception($"Не е намерен артикул с код/баркод № {docLine.ItemId}");
@@ -479,7 +478,7 @@ namespace CustomPackages.ViewModels.Purchase
         {
             var distribution = await GetItemDistribution(currentDocumentLine.Item.Id, 1);
 
-            if (distribution.Code == (int)ResultCodes.Success)
+            if (distribution.Code == (int)ResultCode.Success)
             {
                 // The distribution page opens only when some client still needs a positive
                 // quantity. Otherwise, or when the distribution call fails, the plain details page
@@ -514,7 +513,7 @@ namespace CustomPackages.ViewModels.Purchase
                     User_Id = localUser.Id
                 });
 
-                if (result.Code != (int)ResultCodes.Success)
+                if (result.Code != (int)ResultCode.Success)
                 {
                     throw new Exception("Възникна грешка с вземането на артикули");
                 }
@@ -584,7 +583,7 @@ namespace CustomPackages.ViewModels.Purchase
                     // filter
                     int isSale = documentForCheckSendReceiveType == DocumentForCheckSendReceiveTypes.Sale ? 1 : 0;
                     GetDocumentLinesResultModel getDocumentLinesResult = await GetDocumentLines(type, isSale, searchText, pageSize);
-                    if (getDocumentLinesResult.Code != (int)ResultCodes.Success)
+                    if (getDocumentLinesResult.Code != (int)ResultCode.Success)
                         throw new Exception(getDocumentLinesResult.Message);
 
                     // An empty result is an error for a sale, and for an input search that is not

@@ -1,6 +1,5 @@
 using System;
 using SelveVik.Models.Documents.Enums;
-using SelveVik.Services.Enums;
 using SelveVik.Services.Models;
 using SelveVik.Services.Models.Documents.RequestModels;
 using System.Collections.ObjectModel;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using CustomPackages.Extensions;
 using CustomPackages.UserInterface.ListViews.Models;
 using CustomPackages.Views.Packages;
 using CustomPackages.Views.Purchase;

@@ -122,7 +122,7 @@ namespace CustomPackages.Views.Packages
 
             StackLayout rb = new StackLayout() { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.End };
             var xontragent = new RadioButton { Content = PackagesResource.Contragent, Value = "Contragent" };
-            var bgroup = new RadioButton() { Content = PackagesResource.Bg, Value = "BusinessGroup" };
+            var bgroup = new RadioButton() { Content = PackagesResource.BusinessGroup, Value = "BusinessGroup" };
             rb.Children.Add(xontragent);
             rb.Children.Add(bgroup);
             // The group name and selected value are bound on the layout so both radio buttons form

@@ -1,6 +1,5 @@
 using SelveVik.Models.Nomenclature;
 using SelveVik.Views.Base;
-using SelveVik.Views.Popup;
 using Xamarin.Forms;
 using CustomPackages.ViewModels.Purchase;
 using System;

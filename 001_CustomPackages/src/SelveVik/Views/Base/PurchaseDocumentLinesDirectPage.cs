@@ -11,7 +11,6 @@ using SelveVik.Models;
 using SelveVik.Models.Documents.Enums;
 using SelveVik.Services.Models.Documents.Enums;
 using SelveVik.UserInterface.ListViews;
-using SelveVik.Views.Popup.DocumentLines;
 using SelveVik.Services.Models.Documents;
 
 namespace SelveVik.Views.Base
@@ -207,7 +206,7 @@ namespace SelveVik.Views.Base
                 HorizontalOptions = LayoutOptions.Start
             };
 
-            contentFrameFrom.Children.Add(lbl2, column: 0, row: 0);
+            contentFrameFrom.Children.Add(lbl2, left: 0, top: 0);
 
             // Visibility comes from the view model, so the empty-state message shows only when it
             // reports all lines done.
