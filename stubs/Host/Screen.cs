@@ -72,12 +72,14 @@ namespace Host
 
         public const string Help =
             "commands: tap N | tap tN (toolbar) | type N TEXT (+Enter) | set N TEXT (no Enter) | pick N K | tab K | scroll N [up] | " +
-            "ok | cancel | choose K | answer TEXT | scan CODE | key NAME [DEVICE] | enter | back | intent KEY=VALUE | show | wait MS | quit";
+            "ok | cancel | choose K | answer TEXT | scan CODE | key NAME [DEVICE] | enter | back | intent KEY=VALUE | notification N | show | wait MS | quit";
 
         private readonly object _lock = new object();
         private readonly List<ScreenDialog> _dialogs = new List<ScreenDialog>();
         private readonly List<string> _toasts = new List<string>();
         private readonly List<string> _newToasts = new List<string>();
+        private readonly List<(int Id, Android.App.Notification Notification)> _notifications = new List<(int, Android.App.Notification)>();
+        private readonly List<string> _newSystem = new List<string>();
         private readonly ConditionalWeakTable<View, ListState> _lists = new ConditionalWeakTable<View, ListState>();
         private List<ScreenItem> _items = new List<ScreenItem>();
         private string _loading;
@@ -128,6 +130,8 @@ namespace Host
             FormsAppCompatActivity.Presenter = this;
             MessagingCenter.Subscribe<object, string>(this, ToastMessage, (s, text) => OnToast(text));
             MessagingCenter.Subscribe<object, string>(this, LoadingMessage, (s, text) => OnLoading(text));
+            Android.App.NotificationManager.Instance.Posted += OnNotification;
+            Android.Content.Context.ActivityStarted += OnActivityStarted;
             return Run(() => Activity.PerformCreate(savedInstanceState), null);
         }
 
@@ -181,6 +185,18 @@ namespace Host
                             var intent = new Android.Content.Intent().PutExtra(rest.Substring(0, eq), rest.Substring(eq + 1));
                             return Run(() => Activity.PerformNewIntent(intent), null);
                         }
+                    case "notification":
+                        {
+                            int k = ParseNumber(rest);
+                            Android.App.Notification notification;
+                            lock (_lock)
+                            {
+                                if (k < 1 || k > _notifications.Count) throw new CommandException("no notification " + k);
+                                notification = _notifications[k - 1].Notification;
+                                if (notification.AutoCancel) _notifications.RemoveAt(k - 1);
+                            }
+                            return Run(() => notification.ContentIntent?.Send(), null);
+                        }
                     default: throw new CommandException("unknown command " + verb + " (help lists them)");
                 }
             }
@@ -199,6 +215,8 @@ namespace Host
                 FormsAppCompatActivity.Presenter = null;
             MessagingCenter.Unsubscribe<object, string>(this, ToastMessage);
             MessagingCenter.Unsubscribe<object, string>(this, LoadingMessage);
+            Android.App.NotificationManager.Instance.Posted -= OnNotification;
+            Android.Content.Context.ActivityStarted -= OnActivityStarted;
         }
 
         // ---- running ---------------------------------------------------------------------------
@@ -274,6 +292,22 @@ namespace Host
                 _toasts.Add(text);
                 _newToasts.Add(text);
             }
+            Notify();
+        }
+
+        private void OnNotification(int id, Android.App.Notification notification)
+        {
+            lock (_lock)
+            {
+                _notifications.RemoveAll(n => n.Id == id);
+                _notifications.Add((id, notification));
+            }
+            Notify();
+        }
+
+        private void OnActivityStarted(Android.Content.Intent intent)
+        {
+            lock (_lock) _newSystem.Add("android: started " + intent.Action + " " + intent.Data + " (" + intent.Type + ")");
             Notify();
         }
 
@@ -568,6 +602,11 @@ namespace Host
                 foreach (var toast in _newToasts)
                     w.Line("toast: " + Clean(toast));
                 _newToasts.Clear();
+                foreach (var line in _newSystem)
+                    w.Line(line);
+                _newSystem.Clear();
+                for (int n = 0; n < _notifications.Count; n++)
+                    w.Line("notification " + (n + 1) + ": " + Clean(_notifications[n].Notification.ContentTitle) + " - " + Clean(_notifications[n].Notification.ContentText));
                 if (_loading != null)
                     w.Line("loading: " + (_loading.Length > 0 ? Clean(_loading) : "..."));
                 for (int i = 0; i < _dialogs.Count; i++)

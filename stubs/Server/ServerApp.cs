@@ -27,6 +27,7 @@ namespace SelveVik.Stubs.Server
             app.MapHub<UserHub>("/hubs/userHub");
             StartEndpoints.Map(app);
             StubEndpoints.Map(app);
+            BoxEndpoints.Map(app);
             return app;
         }
 

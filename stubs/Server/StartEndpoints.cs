@@ -112,7 +112,13 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    return new GetFormListResultModel { Code = 1, PageForms = s.PageForms, АdditionalМainPagesForms = s.AdditionalPages };
+                    return new GetFormListResultModel
+                    {
+                        Code = 1,
+                        PageForms = s.PageForms,
+                        АdditionalМainPagesForms = s.AdditionalPages.Where(p => p.BusinessGroup_Id == req.BusinessGroup_Id)
+                            .Select(p => new PageFormList { Id = p.Id, Caption = p.Caption, PageTypeName = p.PageTypeName }).ToList(),
+                    };
                 }
             });
 

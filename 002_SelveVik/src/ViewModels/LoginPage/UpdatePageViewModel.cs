@@ -7,6 +7,7 @@ using System;
 using SelveVik.Managers.Download;
 using SelveVik.Managers.Download.Contracts;
 using SelveVik.Managers.Download.Install;
+using SelveVik.Services.Models;
 using SelveVik.Services.Models.Settings.ResultModels;
 
 namespace SelveVik.ViewModels.LoginPage
@@ -72,7 +73,8 @@ namespace SelveVik.ViewModels.LoginPage
             //Install update
             HideLoading();
             await AppManager.Instance.GetPermissions();
-            await AppManager.Instance.InstallDownloadedFile(downloadPath);
+            bool installed = await AppManager.Instance.InstallDownloadedFile(downloadPath);
+            MessagingCenter.Send(this, "MessagingCallback_UpdateResult_UpdatePage", new BaseResultModel { Code = installed ? 1 : -1, Message = installed ? null : LoginResources.ErrorUpdateMsg.Trim() });
         }
         #endregion
     }

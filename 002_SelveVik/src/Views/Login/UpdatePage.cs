@@ -32,10 +32,12 @@ namespace SelveVik.Views.Login
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            MessagingCenter.Subscribe<UpdatePageViewModel, BaseResultModel>(this, "MessagingCallback_UpdateResult_UpdatePage", (sender, result) => SetUpdatePageResult(result));
         }
 
         protected override void OnDisappearing()
         {
+            MessagingCenter.Unsubscribe<UpdatePageViewModel, BaseResultModel>(this, "MessagingCallback_UpdateResult_UpdatePage");
             base.OnDisappearing();
         }
 
