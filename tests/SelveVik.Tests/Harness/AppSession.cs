@@ -23,6 +23,9 @@ namespace SelveVik.Tests.Harness
         public AppSession(bool pointAtServer = true)
         {
             Server = new TestServer();
+            // A new app lifetime starts with no session, as a new process would.
+            AWMSData.LocalData.User = null;
+            AWMSData.LocalData.BusinessGroup = null;
             AWMSData.ReadNodeValue("ApiHost", "");
             if (pointAtServer)
             {
@@ -35,6 +38,10 @@ namespace SelveVik.Tests.Harness
             Activity = new MainActivity();
             Screen = new Screen(Activity);
             Screen.Start();
+            if (pointAtServer)
+            {
+                WaitFor(screen => screen.Contains("\"Изберете потребител\" *1"));
+            }
         }
 
         public TestServer Server { get; }
@@ -42,6 +49,21 @@ namespace SelveVik.Tests.Harness
         public Screen Screen { get; }
 
         public string Run(string command) => Screen.Run(command);
+
+        /// <summary>
+        /// Shows the screen until it fulfils the condition (work the app does on its own, such as
+        /// loading a page's lists), at most a few seconds.
+        /// </summary>
+        public string WaitFor(Func<string, bool> condition)
+        {
+            var screen = Run("show");
+            for (int i = 0; i < 50 && !condition(screen); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                screen = Run("show");
+            }
+            return screen;
+        }
 
         /// <summary>
         /// Logs in as a user would, up to the vendor's licence check, which refuses; then does what
@@ -55,6 +77,7 @@ namespace SelveVik.Tests.Harness
             var user = new NomenclatureService(AWMSData.GetApiURL()).GetUsersByBusinessGroup(new BaseRequestModel { BusinessGroup_Id = businessGroupId }).Result
                 .Users.First(u => u.Id == userId);
             Pick("Изберете обект", businessGroup.Name);
+            WaitFor(screen => screen.Contains("\"Изберете потребител\"") && screen.Split('\n').Any(line => line.Contains("\"Изберете потребител\"") && line.Contains(" " + user.Id)));
             Pick("Изберете потребител", userId);
             Run("type " + Item("entry \"Парола\"").Number + " " + password);
             var refused = Run("tap " + Item("button [ВХОД]").Number);
