@@ -29,9 +29,9 @@ namespace SelveVik.Tests
 
             app.Run("ok");
             app.Run("type " + app.Item("entry \"Api порт\"").Number + " " + app.Server.Port);
-            var login = app.Run("tap " + app.Item("button [ЗАПАЗИ]").Number);
+            app.Run("tap " + app.Item("button [ЗАПАЗИ]").Number);
 
-            Assert.Contains("Склад София | 2 Магазин Пловдив", login);
+            Assert.Contains("Магазин Пловдив", app.WaitFor(screen => screen.Contains("Склад София")));
             Assert.Equal(app.Server.Port, AWMSData.ReadNodeValue("ApiPort", ""));
         }
 
@@ -105,10 +105,9 @@ namespace SelveVik.Tests
 
             using var http = new HttpClient();
             http.PostAsync(app.Server.Address + "stub/AddDocument", new StringContent(
-                "{\"DocumentNo\":\"ПР-900\",\"DocumentType\":1,\"Direction\":1,\"BusinessGroup_Id\":\"0011\"}", Encoding.UTF8, "application/json")).Wait();
-            app.Run("wait 500");
+                "{\"DocumentNo\":\"ПР-900\",\"DocumentType\":1,\"Direction\":1,\"BusinessGroup_Id\":\"0011\"}", Encoding.UTF8, "application/json")).GetAwaiter().GetResult();
 
-            Assert.Contains("notification 1: Нов документ", app.Run("show"));
+            Assert.Contains("notification 1: Нов документ", app.WaitFor(screen => screen.Contains("notification 1")));
             Assert.Contains("tabs: *1 Изписване", app.Run("notification 1"));
         }
     }
