@@ -247,6 +247,8 @@ namespace Host
                 }
                 if (!settled)
                     text += "\n! still busy after " + MaxWait.TotalSeconds + " s";
+                // Cleared after the last round, so a toast shown before a page appeared stays in it.
+                lock (_lock) { _newToasts.Clear(); _newSystem.Clear(); }
                 Text = text;
                 return text;
             }
@@ -601,10 +603,8 @@ namespace Host
             {
                 foreach (var toast in _newToasts)
                     w.Line("toast: " + Clean(toast));
-                _newToasts.Clear();
                 foreach (var line in _newSystem)
                     w.Line(line);
-                _newSystem.Clear();
                 for (int n = 0; n < _notifications.Count; n++)
                     w.Line("notification " + (n + 1) + ": " + Clean(_notifications[n].Notification.ContentTitle) + " - " + Clean(_notifications[n].Notification.ContentText));
                 if (_loading != null)
