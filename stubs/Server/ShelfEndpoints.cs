@@ -1,0 +1,66 @@
+using SelveVik.Services.Models.Documents;
+using SelveVik.Services.Models.Documents.RequestModels;
+using SelveVik.Services.Models.Documents.ResultModels;
+using SelveVik.Services.Models.Locations.RequestModels;
+using SelveVik.Services.Models.Locations.ResultModels;
+
+namespace SelveVik.Stubs.Server
+{
+    /// <summary>
+    /// Shelf lookups by a scanned code, shared by the revision, location and relocation pages.
+    /// </summary>
+    public static class ShelfEndpoints
+    {
+        public static void Map(WebApplication app)
+        {
+            // The app sends the scanned code (e.g. "#R-01") in Shelf_Id.
+            app.MapPost("/api/Location/CheckIfShelfExists", (CheckIfShelfExistsRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    var shelf = s.FindShelf(req.BusinessGroup_Id, req.Shelf_Id);
+                    return shelf == null
+                        ? new GetShelfIdResultModel { Code = -1, Message = $"Няма рафт {req.Shelf_Id} в обект {req.BusinessGroup_Id}." }
+                        : new GetShelfIdResultModel { Code = 1, Id = shelf.Id, ShelfCode = shelf.ShelfCode };
+                }
+            });
+
+            // An unknown shelf is Code 1 with no Shelf: the pages tell "not found" from an error.
+            app.MapPost("/api/Documents/GetShelf", (GetShelfRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    var shelf = s.FindShelf(req.BusinessGroup_Id, req.ShelfCode);
+                    if (shelf == null)
+                    {
+                        return new GetShelfResultModel { Code = 1, Message = $"Няма рафт {req.ShelfCode} в обект {req.BusinessGroup_Id}." };
+                    }
+                    var stock = s.Stock.Where(x => x.ShelfId == shelf.Id && x.ItemId == req.ItemId).ToList();
+                    return new GetShelfResultModel
+                    {
+                        Code = 1,
+                        Shelf = new Shelf
+                        {
+                            Id = shelf.Id,
+                            ShelfCode = shelf.ShelfCode,
+                            Description = shelf.Description,
+                            IsCart = shelf.IsCart,
+                            Quantity = stock.Sum(x => x.Quantity),
+                            Priority = stock.Select(x => x.Priority).FirstOrDefault(),
+                            MainPriority = stock.Select(x => x.MainPriority).FirstOrDefault(),
+                        },
+                    };
+                }
+            });
+        }
+
+        /// <summary>
+        /// The shelf or cart of the business group with this code (or id), whatever the letter case.
+        /// </summary>
+        public static ShelfData FindShelf(this Store s, string businessGroupId, string code)
+        {
+            return s.Shelves.FirstOrDefault(x => x.BusinessGroup_Id == businessGroupId
+                && (string.Equals(x.ShelfCode, code?.Trim(), StringComparison.OrdinalIgnoreCase) || x.Id == code));
+        }
+    }
+}
