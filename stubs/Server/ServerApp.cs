@@ -28,6 +28,8 @@ namespace SelveVik.Stubs.Server
             StartEndpoints.Map(app);
             StubEndpoints.Map(app);
             BoxEndpoints.Map(app);
+            ShelfEndpoints.Map(app);
+            LocationEndpoints.Map(app);
             return app;
         }
 

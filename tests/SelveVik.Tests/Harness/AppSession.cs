@@ -104,6 +104,9 @@ namespace SelveVik.Tests.Harness
 
         public void Dispose()
         {
+            // The shown pages disappear, so none of them still answers the scanner in the next session.
+            Screen.Ui.Invoke(() => Application.Current.MainPage = new ContentPage());
+            Screen.Settle();
             Screen.Ui.Invoke(() =>
             {
                 Activity.StopService(new Intent(Activity, typeof(SignalRInitializationService)));

@@ -23,11 +23,13 @@ namespace SelveVik.Views.Base
 	public class LocationItemDetailedPage : BaseItemDetailedPage
     {
         #region fields
-        private StackLayout slItemShelfListView;
-        private LocationItemShelfListView lvItemShelf;
+        // Both list containers are fixed at 140 high inside the outer scroll view, so each list
+        // scrolls on its own. Field initializers run before the base constructor builds the content.
+        private StackLayout slItemShelfListView = new StackLayout { Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.StartAndExpand, HeightRequest = 140 };
+        private LocationItemShelfListView lvItemShelf = new LocationItemShelfListView();
 
-        private StackLayout slSerialNumbersListView;
-        private LocationSerialNumbersListView lvSerialNumbers;
+        private StackLayout slSerialNumbersListView = new StackLayout { Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.StartAndExpand, HeightRequest = 140 };
+        private LocationSerialNumbersListView lvSerialNumbers = new LocationSerialNumbersListView();
 
         private LocationItemDetailedPageViewModel vm;
 
@@ -36,15 +38,6 @@ namespace SelveVik.Views.Base
 
         public LocationItemDetailedPage (ItemLocation currentItemLocation)
 		{
-            // Both list containers are fixed at 140 high inside the outer scroll view, so each
-            // list scrolls on its own instead of growing the page.
-            slItemShelfListView = new StackLayout { Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.StartAndExpand, HeightRequest = 140 };
-            lvItemShelf = new LocationItemShelfListView();
-
-            slSerialNumbersListView = new StackLayout { Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.StartAndExpand, HeightRequest = 140 };
-            lvSerialNumbers = new LocationSerialNumbersListView();
-
-
             // The item must be stored before LoadViewModel runs, because the view model is built
             // from it.
             this.currentItemLocation = currentItemLocation;

@@ -18,10 +18,17 @@ namespace SelveVik.Views.Documents.LocationAndRelocation.Relocation
 {
     public class RelocationItemDetailedPage : BaseItemDetailedPage
     {
-        StackLayout slItemShelfListView;
-        LocationItemShelfListView lvItemShelf;
-        StackLayout slSerialNumbersListView;
-        Button btnPutOnShelf;
+        // Field initializers run before the base constructor builds the content from them.
+        StackLayout slItemShelfListView = new StackLayout() { Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.StartAndExpand, HeightRequest = 140 };
+        LocationItemShelfListView lvItemShelf = new LocationItemShelfListView();
+        StackLayout slSerialNumbersListView = new StackLayout() { Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.StartAndExpand, HeightRequest = 140 };
+        Button btnPutOnShelf = new Button
+        {
+            Text = LocationRelocationResources.PutOnShelf,
+            Style = (Style)Application.Current.Resources["btnCenter"],
+            Margin = new Thickness() { Top = 20, Left = 10, Right = 10, Bottom = 20 },
+            BorderColor = Color.Green
+        };
 
         protected bool useShelfs;
 
@@ -33,30 +40,6 @@ namespace SelveVik.Views.Documents.LocationAndRelocation.Relocation
         /// </summary>
         public RelocationItemDetailedPage(ItemLocation currentItemLocation)
         {
-            slItemShelfListView = new StackLayout()
-            {
-                Orientation = StackOrientation.Horizontal,
-                VerticalOptions = LayoutOptions.StartAndExpand,
-                HeightRequest = 140
-            };
-
-            lvItemShelf = new LocationItemShelfListView();
-
-            slSerialNumbersListView = new StackLayout()
-            {
-                Orientation = StackOrientation.Horizontal,
-                VerticalOptions = LayoutOptions.StartAndExpand,
-                HeightRequest = 140
-            };
-
-            btnPutOnShelf = new Button
-            {
-                Text = LocationRelocationResources.PutOnShelf,
-                Style = (Style)Application.Current.Resources["btnCenter"],
-                Margin = new Thickness() { Top = 20, Left = 10, Right = 10, Bottom = 20 },
-                BorderColor = Color.Green
-            };
-
             this.currentItemLocation = currentItemLocation;
 
             // With no business group loaded, shelf use is treated as off rather than failing on a

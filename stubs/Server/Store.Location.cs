@@ -1,0 +1,32 @@
+namespace SelveVik.Stubs.Server
+{
+    /// <summary>
+    /// Item locations: shelves by code, and stock moved between shelves.
+    /// </summary>
+    public partial class Store
+    {
+        /// <summary>
+        /// A shelf of the business group by its code, scanned with or without the leading '#'.
+        /// </summary>
+        public ShelfData FindShelf(string businessGroupId, string code)
+        {
+            code = (code ?? "").Trim().TrimStart('#');
+            return Shelves.FirstOrDefault(sh => sh.BusinessGroup_Id == businessGroupId
+                && string.Equals(sh.ShelfCode.TrimStart('#'), code, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// The stock row of an item on a shelf (shelfId null: not on a shelf), made if missing.
+        /// </summary>
+        public StockData StockRow(string businessGroupId, string itemId, string shelfId)
+        {
+            var row = Stock.FirstOrDefault(st => st.BusinessGroup_Id == businessGroupId && st.ItemId == itemId && st.ShelfId == shelfId);
+            if (row == null)
+            {
+                row = new StockData { BusinessGroup_Id = businessGroupId, ItemId = itemId, ShelfId = shelfId };
+                Stock.Add(row);
+            }
+            return row;
+        }
+    }
+}
