@@ -30,6 +30,7 @@ namespace SelveVik.Stubs.Server
             BoxEndpoints.Map(app);
             ShelfEndpoints.Map(app);
             RevisionEndpoints.Map(app);
+            LocationEndpoints.Map(app);
             return app;
         }
 
