@@ -28,6 +28,7 @@ namespace SelveVik.Stubs.Server
             StartEndpoints.Map(app);
             StubEndpoints.Map(app);
             BoxEndpoints.Map(app);
+            PackageEndpoints.Map(app);
             return app;
         }
 

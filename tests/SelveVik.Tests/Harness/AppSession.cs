@@ -106,6 +106,10 @@ namespace SelveVik.Tests.Harness
         {
             Screen.Ui.Invoke(() =>
             {
+                // The shown pages leave the screen, so their scanner subscriptions end with this
+                // lifetime instead of answering the next one's scans.
+                Application.Current.MainPage = new ContentPage();
+                Activity.RefreshVisibleChain();
                 Activity.StopService(new Intent(Activity, typeof(SignalRInitializationService)));
                 MessagingCenter.Unsubscribe<StartServiceMessage>(Activity, "ServiceStarted");
                 MessagingCenter.Unsubscribe<StopServiceMessage>(Activity, "ServiceStopped");

@@ -156,7 +156,7 @@ namespace CustomPackages.ViewModels.Packages
             try
             {
                 ItemId = currentItem.Item_Id;
-                Description = currentItem.Item_Id;
+                Description = currentItem.Item_Desc;
                 BoxNo = $"Пакет: {currentBox.BoxNo}";
                 DocumentQuantityFormatted = $"{currentItem.Quantity.ConvertDecimalToString()} бр";
                 CollectedQuantityFormatted = $"{currentItem.ScannedQty.ConvertDecimalToString()} бр";

@@ -154,9 +154,7 @@ namespace CustomPackages.Views.Packages
 				Placeholder = PackagesResource.SearchByBoxNo,
 				ReturnType = ReturnType.Next
 			};
-			// One-way binding, so text typed or scanned into the entry never reaches FromBoxValue
-			// through the binding. Only the view model can set the text, for example to clear it.
-			enFromBox.SetBinding(Entry.TextProperty, new Binding(nameof(vm.FromBoxValue), BindingMode.OneWay));
+			enFromBox.SetBinding(Entry.TextProperty, new Binding(nameof(vm.FromBoxValue), BindingMode.TwoWay));
 			// Pressing Return (or a scanner suffix acting as Return) runs FromBoxCommand, which is
 			// the point where the source box is looked up.
 			enFromBox.SetBinding(Entry.ReturnCommandProperty, nameof(vm.FromBoxCommand));
@@ -190,9 +188,7 @@ namespace CustomPackages.Views.Packages
 				Placeholder = PackagesResource.SearchByBoxNo,
 				ReturnType = ReturnType.Done
 			};
-			// One-way for the same reason as the source entry: the view model controls the shown
-			// text.
-			enToBox.SetBinding(Entry.TextProperty, new Binding(nameof(vm.ToBoxValue), BindingMode.OneWay));
+			enToBox.SetBinding(Entry.TextProperty, new Binding(nameof(vm.ToBoxValue), BindingMode.TwoWay));
 			enToBox.SetBinding(Entry.ReturnCommandProperty, nameof(vm.ToBoxCommand));
 
 			grdMain.Children.Add(lblFromBox, 0, 0);
