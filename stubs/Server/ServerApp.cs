@@ -29,6 +29,7 @@ namespace SelveVik.Stubs.Server
             StubEndpoints.Map(app);
             BoxEndpoints.Map(app);
             PackageEndpoints.Map(app);
+            LoadingEndpoints.Map(app);
             return app;
         }
 

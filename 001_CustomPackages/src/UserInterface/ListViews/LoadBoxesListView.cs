@@ -69,8 +69,6 @@ namespace CustomPackages.UserInterface.ListViews
                     HorizontalOptions = LayoutOptions.Start,
                     Margin = new Thickness(5, 0, 0, 0)
                 };
-                // Shows BoxId but the button below carries Id; the two properties are read from
-                // the same item.
                 lblValue.SetBinding(Label.TextProperty, "BoxId");
 
                 ImageButton btnBoxDelete = new ImageButton
@@ -79,12 +77,12 @@ namespace CustomPackages.UserInterface.ListViews
                     HorizontalOptions = LayoutOptions.Center,
                     Source = FAOperations.GetFontImageSource("\uF1F8", (Color)Application.Current.Resources["colorAccentLightBlue"], 18.0)
                 };
-                // The item's Id reaches the click handler through CommandParameter, so the handler
+                // The item's BoxId reaches the click handler through CommandParameter, so the handler
                 // needs no reference to the item.
-                btnBoxDelete.SetBinding(ImageButton.CommandParameterProperty, "Id");
+                btnBoxDelete.SetBinding(ImageButton.CommandParameterProperty, "BoxId");
                 btnBoxDelete.Clicked += (sender, e) =>
                 {
-                    // ToString throws if Id is null or the binding has not yet been applied, since
+                    // ToString throws if BoxId is null or the binding has not yet been applied, since
                     // CommandParameter is then null.
                     BtnItemSerialNoDelete(btnBoxDelete.CommandParameter.ToString());
                 };
