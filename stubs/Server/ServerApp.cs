@@ -31,6 +31,8 @@ namespace SelveVik.Stubs.Server
             ShelfEndpoints.Map(app);
             RevisionEndpoints.Map(app);
             LocationEndpoints.Map(app);
+            PackageEndpoints.Map(app);
+            LoadingEndpoints.Map(app);
             return app;
         }
 

@@ -127,8 +127,13 @@ namespace SelveVik.Tests.Harness
 
         public void Dispose()
         {
-            // The shown pages disappear, so none of them still answers the scanner in the next session.
-            Screen.Ui.Invoke(() => Application.Current.MainPage = new ContentPage());
+            Screen.Ui.Invoke(() =>
+            {
+                // The shown pages leave the screen, so their scanner subscriptions end with this
+                // lifetime instead of answering the next one's scans.
+                Application.Current.MainPage = new ContentPage();
+                Activity.RefreshVisibleChain();
+            });
             Screen.Settle();
             Screen.Ui.Invoke(() =>
             {
