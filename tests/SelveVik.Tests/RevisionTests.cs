@@ -113,7 +113,7 @@ namespace SelveVik.Tests
             Start(app, "0011", "ivan", "1234", "рафт");
             var withShelf = app.Run("tap " + Row(app, "РВ-0011-2"));
             Assert.Contains("label Рафт: #R-03", withShelf);
-            Assert.Contains("row: REV-003 | Бормашина 750W | 0", withShelf);
+            Assert.Contains("row: REV-003 | Винтоверт 750W | 0", withShelf);
             app.Run("back");
 
             UntilScanPage(app, "tap " + Row(app, "РВ-0011-3"));
@@ -133,7 +133,7 @@ namespace SelveVik.Tests
             Start(app, "0011", "ivan", "1234", "артикул");
             app.Run("tap " + Row(app, "РВ-0011-1"));
 
-            Assert.Contains("sheet \"Избери артикул\": 1 REV-001 | 2 REV-002 | 3 REV-003  [", app.Run("type " + app.Item("search").Number + " 3800"));
+            Assert.Contains("sheet \"Избери артикул\": 1 REV-001 | 2 REV-002 | 3 REV-003  [", app.Run("type " + app.Item("search").Number + " 38000001"));
             app.Run("cancel");
             Assert.Contains("sheet \"Избери артикул\": 1 REV-001 | 2 REV-002  [", app.Run("scan ^#R-01"));
             app.Run("cancel");
@@ -177,7 +177,7 @@ namespace SelveVik.Tests
             app.Run("ok");
             app.Run("scan ^#R-03");
             Assert.Contains("== Сканиране на сериен номер ==", UntilScanPage(app, "tap " + app.Item("button [Маркирай]").Number));
-            Assert.Contains("row: REV-003 | Бормашина 750W | 1", app.Run("type " + app.Item("entry").Number + " SN-1"));
+            Assert.Contains("row: REV-003 | Винтоверт 750W | 1", app.Run("type " + app.Item("entry").Number + " SN-1"));
 
             app.Run("scan ^3800000100042");
             app.Run("scan ^#R-03");
