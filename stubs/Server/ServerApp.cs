@@ -28,6 +28,7 @@ namespace SelveVik.Stubs.Server
             StartEndpoints.Map(app);
             StubEndpoints.Map(app);
             BoxEndpoints.Map(app);
+            DocumentEndpoints.Map(app);
             return app;
         }
 

@@ -24,9 +24,39 @@ namespace SelveVik.Views.Base
     /// </summary>
     public class SaleItemDetailedPage : BaseItemDetailedPage
     {
-        public CustomEntry enMarkQty;
-        public Label qtyText;
-        public Button btnMarkQty;
+        // Created with the page, before the base constructor lays out and binds them.
+        public CustomEntry enMarkQty = new CustomEntry()
+        {
+            FontSize = 17,
+            TextColor = Color.FromHex("#898e91"),
+            CornerRadius = 6,
+            Keyboard = Keyboard.Numeric,
+            IsCurvedCornersEnabled = true,
+            BorderColor = (Color)Application.Current.Resources["colorAccentLightBlue"],
+            HorizontalTextAlignment = TextAlignment.Center,
+            HeightRequest = 38,
+            PlaceholderColor = Color.Gray,
+            FontAttributes = FontAttributes.Bold
+        };
+
+        public Label qtyText = new Label()
+        {
+            Text = "Брой :",
+            FontSize = 17,
+            TextColor = (Color)Application.Current.Resources["textColorPrimary"],
+            VerticalOptions = LayoutOptions.Center
+        };
+        public Button btnMarkQty = new Button()
+        {
+            Text = "Маркирай",
+            TextTransform = TextTransform.Uppercase,
+            FontSize = 14,
+            Padding = new Thickness() { Top = 5, Left = 5, Right = 5, Bottom = 5 },
+            BackgroundColor = (Color)Application.Current.Resources["colorAccentLightBlue"],
+            TextColor = (Color)Color.White,
+            CornerRadius = 6,
+            HeightRequest = 38
+        };
         public SaleItemDetailedPageViewModel vm;
         public Document documentHeader;
         public GetDocumentLinesResultModel documentLines;
@@ -43,39 +73,6 @@ namespace SelveVik.Views.Base
             GetItemShelfLocationResultModel itemShelfLocations, string currentShelfCodeCollection) : base(documentForCheckType, documentHeader, documentLines, currentDocumentLine,
                 itemShelfLocations, currentShelfCodeCollection)
         {
-            enMarkQty = new CustomEntry()
-            {
-                FontSize = 17,
-                TextColor = Color.FromHex("#898e91"),
-                CornerRadius = 6,
-                Keyboard = Keyboard.Numeric,
-                IsCurvedCornersEnabled = true,
-                BorderColor = (Color)Application.Current.Resources["colorAccentLightBlue"],
-                HorizontalTextAlignment = TextAlignment.Center,
-                HeightRequest = 38,
-                PlaceholderColor = Color.Gray,
-                FontAttributes = FontAttributes.Bold
-            };
-
-            qtyText = new Label()
-            {
-                Text = "Брой :",
-                FontSize = 17,
-                TextColor = (Color)Application.Current.Resources["textColorPrimary"],
-                VerticalOptions = LayoutOptions.Center
-            };
-            btnMarkQty = new Button()
-            {
-                Text = "Маркирай",
-                TextTransform = TextTransform.Uppercase,
-                FontSize = 14,
-                Padding = new Thickness() { Top = 5, Left = 5, Right = 5, Bottom = 5 },
-                BackgroundColor = (Color)Application.Current.Resources["colorAccentLightBlue"],
-                TextColor = (Color)Color.White,
-                CornerRadius = 6,
-                HeightRequest = 38
-            };
-
             // These fields must be set before LoadViewModel, which passes them all to the view
             // model.
             this.documentHeader = documentHeader;

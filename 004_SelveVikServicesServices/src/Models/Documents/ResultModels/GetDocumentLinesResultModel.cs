@@ -4,7 +4,7 @@ namespace SelveVik.Services.Models.Documents.ResultModels
 {
     public class GetDocumentLinesResultModel : BaseResultModel
     {
-        public List<DocumentLine> Lines { get; set; }
+        public List<DocumentLine> Lines { get; set; } = new List<DocumentLine>();
         public int TotalItems { get; set; }
         public int TotalPages { get; set; }
     }

@@ -1,0 +1,393 @@
+using SelveVik.Services.Models;
+using SelveVik.Services.Models.Documents;
+using SelveVik.Services.Models.Documents.Enums;
+using SelveVik.Services.Models.Documents.RequestModels;
+using SelveVik.Services.Models.Documents.ResultModels;
+using SelveVik.Services.Models.Items.RequestModels;
+
+namespace SelveVik.Stubs.Server
+{
+    /// <summary>
+    /// Outgoing and incoming documents: the lists, their lines, marking quantities and serial
+    /// numbers, shelves of an item, finishing, printing and barcodes.
+    /// </summary>
+    public static class DocumentEndpoints
+    {
+        public static void Map(WebApplication app)
+        {
+            app.MapGet("/api/Documents/GetDocumentsForCheckCount", (string BusinessGroup_Id, int DocumentType, int IsPreCollectionChecked, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    return new GetDocumentsForCheckCountResultModel
+                    {
+                        Code = 1,
+                        DocumentsInfo = OpenDocuments(s, BusinessGroup_Id, IsPreCollectionChecked).Where(d => d.Direction == DocumentType)
+                            .GroupBy(d => d.DocumentType).Select(g => new DocumentForCheckCount { DocumentType = (DocumentForCheckTypes)g.Key, Count = g.Count() }).ToList(),
+                    };
+                }
+            });
+
+            app.MapPost("/api/Documents/GetDocumentsByType", (GetDocumentsByTypeRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    // Sales list inventories too, and the incoming tab purchases and sale credits.
+                    var types = req.DocumentType switch
+                    {
+                        (int)DocumentForCheckTypes.Sale => new[] { 1, 7 },
+                        (int)DocumentForCheckTypes.Incoming => new[] { 3, 4 },
+                        _ => new[] { req.DocumentType },
+                    };
+                    var all = OpenDocuments(s, req.BusinessGroup_Id, req.IsPreCollectionChecked)
+                        .Where(d => types.Contains(d.DocumentType) && (string.IsNullOrEmpty(req.DocumentNo) || d.DocumentNo.Contains(req.DocumentNo, StringComparison.OrdinalIgnoreCase)))
+                        .OrderBy(d => d.DocumentDate).ThenBy(d => d.DocumentNo).ToList();
+                    var (page, total, pages) = Paging.Take(all, req.Page, req.PageSize);
+                    return new GetDocumentsByTypeResultModel
+                    {
+                        Code = 1,
+                        TotalItems = total,
+                        TotalPages = pages,
+                        Documents = page.Select(d => new Document
+                        {
+                            Id = d.Id, DocumentId = d.DocumentId, DocumentNo = d.DocumentNo, DocumentType = d.DocumentType, BusinessGroup_Id = d.BusinessGroup_Id,
+                            DocumentDate = d.DocumentDate, ContragentCode = d.ContragentCode, ContragentName = d.ContragentName, Comment = d.Comment,
+                            CombinedNo = d.CombinedNo, BoxId = d.BoxId, VendorDocumentNo = d.VendorDocumentNo, IsForCollection = d.IsForCollection,
+                        }).ToList(),
+                    };
+                }
+            });
+
+            app.MapPost("/api/Documents/GetDocumentLines", (GetDocumentLinesRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    var doc = FindDocument(s, req.BusinessGroup_Id, req.Document_Id);
+                    if (doc == null)
+                    {
+                        return new GetDocumentLinesResultModel { Code = -1, Message = "Документът не е намерен или е приключен." };
+                    }
+                    var code = req.SearchString?.Trim();
+                    bool ToDo(DocumentLineData l) => (req.CheckType == 1 ? l.CollectedQuantity : l.Quantity) < l.DocumentQuantity;
+                    IEnumerable<DocumentLineData> lines = doc.Lines;
+                    switch (req.Type)
+                    {
+                        case 2 when code != null && code.StartsWith("#"):
+                            // The lines still to do whose item lies on the scanned shelf.
+                            var shelf = s.FindShelf(doc.BusinessGroup_Id, code);
+                            if (shelf == null)
+                            {
+                                return new GetDocumentLinesResultModel { Code = -1, Message = $"Няма рафт с код {code}." };
+                            }
+                            lines = lines.Where(l => ToDo(l) && s.Stock.Any(x => x.ShelfId == shelf.Id && x.ItemId == l.ItemId && x.Quantity > 0));
+                            break;
+                        case 2:
+                            // One item (and part number) of the document, done or not.
+                            lines = lines.Where(l => l.ItemId == code && (req.PartNo == null || l.PartNo == req.PartNo));
+                            break;
+                        case 4:
+                            // Every line of one item.
+                            lines = lines.Where(l => l.ItemId == code);
+                            break;
+                        default:
+                            // 0: a scanned barcode or (part of) an item code; 1: the lines still to
+                            // do, a typed code also found in descriptions; 3: every line.
+                            lines = lines.Where(l => (req.Type == 3 || ToDo(l)) && (string.IsNullOrEmpty(code) || Matches(s.Items.First(i => i.Id == l.ItemId), code, req.Type != 0)));
+                            break;
+                    }
+                    var (page, total, pages) = Paging.Take(lines.OrderBy(l => l.Priority).ThenBy(l => l.Id).ToList(), req.Page, req.PageSize);
+                    return new GetDocumentLinesResultModel { Code = 1, TotalItems = total, TotalPages = pages, Lines = page.Select(l => ToLine(s, l)).ToList() };
+                }
+            });
+
+            app.MapPost("/api/Documents/GetItemNotInDocument", (GetItemNotInDocumentRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    var code = req.SearchString?.Trim();
+                    var items = string.IsNullOrEmpty(code) ? new List<ItemData>() : s.Items.Where(i => Matches(i, code, false)).ToList();
+                    return new GetDocumentLinesResultModel
+                    {
+                        Code = 1, TotalItems = items.Count, TotalPages = 1,
+                        Lines = items.Select(i => ToLine(s, new DocumentLineData { ItemId = i.Id })).ToList(),
+                    };
+                }
+            });
+
+            app.MapPost("/api/Documents/GetItemShelfLocation", (GetItemShelfLocationRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    // Collection looks at every shelf place of the item, empty ones too; other
+                    // checks at the shelves that hold it.
+                    var all = req.ItemShelfLocationSearchType == ItemShelfLocationSearchTypes.AllItemShelfLocations;
+                    return new GetItemShelfLocationResultModel
+                    {
+                        Code = 1,
+                        ItemShelfsLocations = s.Stock.Where(x => x.BusinessGroup_Id == req.BusinessGroup_Id && x.ItemId == req.ItemId && x.ShelfId != null && (all || x.Quantity > 0))
+                            .Select(x => (Stock: x, Shelf: s.Shelves.First(h => h.Id == x.ShelfId))).Where(x => !x.Shelf.IsCart)
+                            .OrderByDescending(x => x.Stock.MainPriority).ThenBy(x => x.Stock.Priority)
+                            .Select(x => new Shelf
+                            {
+                                Id = x.Shelf.Id, ShelfCode = x.Shelf.ShelfCode, Description = x.Shelf.Description, Quantity = x.Stock.Quantity,
+                                Priority = x.Stock.Priority, MainPriority = x.Stock.MainPriority, InRevision = x.Shelf.InRevision ? 1 : 0,
+                            }).ToList(),
+                    };
+                }
+            });
+
+            app.MapPost("/api/Documents/CheckShelfCode", (CheckShelfCodeRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    var cart = s.FindShelf(req.BusinessGroup_Id, req.ShelfCode);
+                    return cart == null ? new BaseResultModel { Code = -1, Message = $"Няма количка с код {req.ShelfCode}." }
+                        : !cart.IsCart ? new BaseResultModel { Code = -1, Message = $"{req.ShelfCode} е рафт, а не количка." }
+                        : new BaseResultModel { Code = 1, Message = cart.Description };
+                }
+            });
+
+            app.MapPost("/api/Documents/PublishCheckedQty", (PublishCheckedQtyRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    return Publish(s, req);
+                }
+            });
+
+            app.MapPost("/api/Documents/GetSerialNumbers", (GetSerialNumbersRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    // By shelf: the units in stock there; otherwise the serial numbers marked on the
+                    // document for the item.
+                    var serials = req.SerialNumbersSearchType == SerialNumbersSearchTypes.ShelfId
+                        ? s.Serials.Where(x => x.ShelfId == req.ShelfId && x.ItemId == req.ItemId && x.Direction == 1).Select(x => new SerialNumber { Id = x.Id, SerialNo = x.SerialNo })
+                        : s.DocumentSerials.Where(x => x.DocumentId == req.DocumentForCheckId && x.ItemId == req.ItemId).Select(x => new SerialNumber { Id = x.Id, SerialNo = x.SerialNo });
+                    return new GetSerialNumbersResultModel { Code = 1, ItemSerialNumbers = serials.ToList() };
+                }
+            });
+
+            app.MapPost("/api/Items/DeleteItemSerialNoAndUpdateDocQtyLine", (DeleteItemSerialNoAndUpdateDocQtyLineRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    var marked = s.DocumentSerials.FirstOrDefault(x => x.Id == req.ItemSerialNoId && x.DocumentId == req.DocumentForCheckHeaderId);
+                    var doc = FindDocument(s, req.BusinessGroup_Id, req.DocumentForCheckHeaderId);
+                    var line = doc?.Lines.FirstOrDefault(l => l.Id == marked?.LineId);
+                    if (line == null)
+                    {
+                        return new BaseResultModel { Code = -1, Message = "Серийният номер не е маркиран в документа." };
+                    }
+                    s.DocumentSerials.Remove(marked);
+                    // The unit goes back to stock (outgoing) or leaves it (incoming).
+                    var unit = s.Serials.First(x => x.BusinessGroup_Id == doc.BusinessGroup_Id && x.ItemId == marked.ItemId && x.SerialNo == marked.SerialNo);
+                    unit.Direction = doc.Direction == 1 ? 1 : 0;
+                    s.MoveStock(doc.BusinessGroup_Id, unit.ItemId, s.Shelves.FirstOrDefault(x => x.Id == unit.ShelfId), doc.Direction == 1 ? 1 : -1, doc.Id);
+                    Count(line, marked.Collected, -1);
+                    return new BaseResultModel { Code = 1 };
+                }
+            });
+
+            app.MapPost("/api/Documents/EndingWithDifferences", (EndingWithDifferencesRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    var doc = s.Documents.FirstOrDefault(d => d.BusinessGroup_Id == req.BusinessGroup_Id && d.DocumentId == req.DocumentId && !d.Closed);
+                    if (doc == null)
+                    {
+                        return new BaseResultModel { Code = -1, Message = "Документът не е намерен или вече е приключен." };
+                    }
+                    doc.Closed = true;
+                    return new BaseResultModel { Code = 1 };
+                }
+            });
+
+            app.MapPost("/api/Documents/RemovePreCollection", (RemovePreCollectedRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    // The collection list is given up: what was collected goes back to its shelves
+                    // and the list leaves the collection tab.
+                    var doc = s.Documents.FirstOrDefault(d => d.BusinessGroup_Id == req.BusinessGroup_Id && d.DocumentNo == req.DocumentNo && d.DocumentType == 10 && !d.Closed);
+                    if (doc == null)
+                    {
+                        return new BaseResultModel { Code = -1, Message = $"Няма предварително събиране по документ {req.DocumentNo}." };
+                    }
+                    foreach (var m in s.ShelfMovements.Where(m => m.DocumentId == doc.Id).ToList())
+                    {
+                        s.MoveStock(doc.BusinessGroup_Id, m.ItemId, s.FindShelf(doc.BusinessGroup_Id, m.ShelfCode), -m.Quantity, doc.Id);
+                    }
+                    doc.Lines.ForEach(l => l.CollectedQuantity = 0);
+                    doc.Closed = true;
+                    return new BaseResultModel { Code = 1 };
+                }
+            });
+
+            app.MapPost("/api/Documents/AddDocumentForPrint", (AddForPrintRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    if (FindDocument(s, req.BusinessGroup_Id, req.DocumentForCheckId) == null || req.PrinterNo == 0)
+                    {
+                        return new BaseResultModel { Code = -1, Message = "Няма такъв документ или принтер." };
+                    }
+                    s.PrintJobs.Add(new PrintJobData { BusinessGroup_Id = req.BusinessGroup_Id, DocumentId = req.DocumentForCheckId, PrinterNo = req.PrinterNo, Quantity = 1 });
+                    return new BaseResultModel { Code = 1 };
+                }
+            });
+
+            app.MapPost("/api/Items/AddCheckForPrint", (AddForPrintRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    if (!s.Items.Any(i => i.Id == req.ItemId) || req.Quantity <= 0 || req.PrinterNo == 0)
+                    {
+                        return new BaseResultModel { Code = -1, Message = "Няма такъв артикул или принтер, или броят не е положителен." };
+                    }
+                    s.PrintJobs.Add(new PrintJobData { BusinessGroup_Id = req.BusinessGroup_Id, ItemId = req.ItemId, PrinterNo = req.PrinterNo, Quantity = req.Quantity });
+                    return new BaseResultModel { Code = 1 };
+                }
+            });
+
+            app.MapPost("/api/Items/InsertBarcode", (InsertBarcodeRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    var item = s.Items.FirstOrDefault(i => i.Id == req.ItemId);
+                    var owner = s.Items.FirstOrDefault(i => i.Barcodes.Contains(req.Barcode));
+                    if (item == null || string.IsNullOrWhiteSpace(req.Barcode) || owner != null)
+                    {
+                        return new BaseResultModel { Code = -1, Message = owner != null ? $"Баркод {req.Barcode} вече е на артикул {owner.Id}." : "Няма такъв артикул или баркодът е празен." };
+                    }
+                    item.Barcodes.Add(req.Barcode);
+                    return new BaseResultModel { Code = 1 };
+                }
+            });
+
+            app.MapPost("/api/Documents/GetShelfMovements", (GetShelfMovementsRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    return new GetShelfMovementsResultModel
+                    {
+                        Code = 1,
+                        ShelfMovements = s.ShelfMovements.Where(m => m.BusinessGroup_Id == req.BusinessGroup_Id && m.ItemId == req.ItemId)
+                            .OrderByDescending(m => m.Date).Select(m => new ShelfMovement { ShelfCode = m.ShelfCode, Quantity = m.Quantity, Date = m.Date }).ToList(),
+                    };
+                }
+            });
+        }
+
+        /// <summary>
+        /// Marks a quantity (or one serial number) of an item on its document line and moves the
+        /// stock: off the shelf (into the cart when collecting) or onto the target shelf.
+        /// </summary>
+        private static BaseResultModel Publish(Store s, PublishCheckedQtyRequestModel req)
+        {
+            var doc = FindDocument(s, req.BusinessGroup_Id, req.DocumentForCheckId);
+            var item = s.Items.FirstOrDefault(i => i.Id == req.ItemId);
+            if (doc == null || item == null)
+            {
+                return new BaseResultModel { Code = -1, Message = "Документът или артикулът не е намерен." };
+            }
+            bool collect = req.CheckType == 1, send = doc.Direction == 1;
+            var lines = doc.Lines.Where(l => l.ItemId == item.Id && (req.PartNo == null || l.PartNo == req.PartNo)).ToList();
+            var line = lines.FirstOrDefault(l => (collect ? l.CollectedQuantity : l.Quantity) < l.DocumentQuantity) ?? lines.FirstOrDefault();
+            if (line == null && send)
+            {
+                return new BaseResultModel { Code = -1, Message = $"Артикул {item.Id} не е в документа." };
+            }
+            ShelfData shelf = null, cart = null;
+            if (s.Group(doc.BusinessGroup_Id)?.UseShelfs == true)
+            {
+                shelf = s.FindShelf(doc.BusinessGroup_Id, req.ShelfCode);
+                cart = collect ? s.FindShelf(doc.BusinessGroup_Id, req.TmpShelf_Code) : null;
+                if (shelf == null || (!send && shelf.IsCart) || (collect && cart?.IsCart != true))
+                {
+                    return new BaseResultModel { Code = -1, Message = $"Невалиден рафт {req.ShelfCode}{(collect ? " или количка " + req.TmpShelf_Code : "")}." };
+                }
+                if (shelf.InRevision)
+                {
+                    return new BaseResultModel { Code = -1, Message = $"Рафт {shelf.ShelfCode} е в ревизия." };
+                }
+            }
+            var quantity = string.IsNullOrEmpty(req.SerialNo) ? req.Quantity : 1;
+            if (send && (s.Stock.FirstOrDefault(x => x.BusinessGroup_Id == doc.BusinessGroup_Id && x.ItemId == item.Id && x.ShelfId == shelf?.Id)?.Quantity ?? 0) < quantity)
+            {
+                return new BaseResultModel { Code = -1, Message = $"Няма достатъчна наличност от {item.Id}{(shelf != null ? " на рафт " + shelf.ShelfCode : "")}." };
+            }
+            if (!string.IsNullOrEmpty(req.SerialNo))
+            {
+                var unit = s.Serials.FirstOrDefault(x => x.BusinessGroup_Id == doc.BusinessGroup_Id && x.ItemId == item.Id && x.SerialNo == req.SerialNo);
+                if (!item.ItemTracking || s.DocumentSerials.Any(x => x.DocumentId == doc.Id && x.ItemId == item.Id && x.SerialNo == req.SerialNo)
+                    || (send ? unit?.Direction != 1 || (shelf != null && unit.ShelfId != shelf.Id) : unit?.Direction == 1))
+                {
+                    return new BaseResultModel { Code = -1, Message = $"Сериен номер {req.SerialNo} не може да бъде маркиран за артикул {item.Id}." };
+                }
+                if (unit == null)
+                {
+                    s.Serials.Add(unit = new SerialData { Id = Guid.NewGuid().ToString("N"), BusinessGroup_Id = doc.BusinessGroup_Id, ItemId = item.Id, SerialNo = req.SerialNo });
+                }
+                unit.Direction = send ? 0 : 1;
+                unit.ShelfId = send ? unit.ShelfId : shelf?.Id;
+            }
+            if (line == null)
+            {
+                // An item received beyond the document gets a line of its own.
+                doc.Lines.Add(line = new DocumentLineData { Id = Guid.NewGuid().ToString("N"), ItemId = item.Id, PartNo = req.PartNo, Priority = doc.Lines.Count + 1 });
+            }
+            if (!string.IsNullOrEmpty(req.SerialNo))
+            {
+                s.DocumentSerials.Add(new DocumentSerialData { Id = Guid.NewGuid().ToString("N"), DocumentId = doc.Id, LineId = line.Id, ItemId = item.Id, SerialNo = req.SerialNo, Collected = collect });
+            }
+            Count(line, collect, quantity);
+            s.MoveStock(doc.BusinessGroup_Id, item.Id, shelf, send ? -quantity : quantity, doc.Id);
+            if (cart != null)
+            {
+                s.MoveStock(doc.BusinessGroup_Id, item.Id, cart, quantity, doc.Id);
+            }
+            return new BaseResultModel { Code = 1 };
+        }
+
+        private static void Count(DocumentLineData line, bool collected, decimal quantity)
+        {
+            if (collected)
+            {
+                line.CollectedQuantity += quantity;
+            }
+            else
+            {
+                line.Quantity += (int)quantity;
+            }
+        }
+
+        private static IEnumerable<DocumentData> OpenDocuments(Store s, string businessGroupId, int hidePreCollected) =>
+            s.Documents.Where(d => d.BusinessGroup_Id == businessGroupId && !d.Closed && !(hidePreCollected == 1 && d.IsForCollection));
+
+        private static DocumentData FindDocument(Store s, string businessGroupId, string id) =>
+            s.Documents.FirstOrDefault(d => d.BusinessGroup_Id == businessGroupId && d.Id == id && !d.Closed);
+
+        /// <summary>
+        /// A barcode, or (part of) an item code; with descriptions, a word of the description too.
+        /// </summary>
+        private static bool Matches(ItemData item, string code, bool descriptions) =>
+            item.Barcodes.Contains(code) || item.Id.Contains(code, StringComparison.OrdinalIgnoreCase)
+            || (descriptions && (item.Description ?? "").Contains(code, StringComparison.OrdinalIgnoreCase));
+
+        private static DocumentLine ToLine(Store s, DocumentLineData l)
+        {
+            var i = s.Items.First(x => x.Id == l.ItemId);
+            return new DocumentLine(null)
+            {
+                Id = l.Id, ItemId = i.Id, Description = i.Description, DocumentQuantity = l.DocumentQuantity, Quantity = l.Quantity,
+                CollectedQuantity = l.CollectedQuantity, PartNo = l.PartNo, ExpiryDate = l.ExpiryDate, Priority = l.Priority,
+                Item = new Item
+                {
+                    Id = i.Id, Description = i.Description, Description2 = i.Description2, ProducerName = i.ProducerName, CatalogNo = i.CatalogNo,
+                    VendorItemNo = i.VendorItemNo, ItemTracking = i.ItemTracking, OrderMultiple = i.OrderMultiple,
+                },
+            };
+        }
+    }
+}

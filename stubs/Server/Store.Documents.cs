@@ -1,0 +1,85 @@
+namespace SelveVik.Stubs.Server
+{
+    /// <summary>
+    /// What checking documents leaves behind: serial numbers marked on documents, print jobs and
+    /// shelf movements.
+    /// </summary>
+    public partial class Store
+    {
+        public List<DocumentSerialData> DocumentSerials { get; set; } = new();
+        public List<PrintJobData> PrintJobs { get; set; } = new();
+        public List<ShelfMovementData> ShelfMovements { get; set; } = new();
+        public List<PackageData> Packages { get; set; } = new();
+
+        public BusinessGroupData Group(string id) => BusinessGroups.FirstOrDefault(b => b.Id == id);
+
+        public ShelfData FindShelf(string businessGroupId, string code) =>
+            Shelves.FirstOrDefault(x => x.BusinessGroup_Id == businessGroupId && x.ShelfCode == code);
+
+        /// <summary>
+        /// Moves a quantity of an item onto (positive) or off (negative) a shelf, and records it.
+        /// </summary>
+        public void MoveStock(string businessGroupId, string itemId, ShelfData shelf, decimal quantity, string documentId)
+        {
+            var stock = Stock.FirstOrDefault(x => x.BusinessGroup_Id == businessGroupId && x.ItemId == itemId && x.ShelfId == shelf?.Id);
+            if (stock == null)
+            {
+                Stock.Add(stock = new StockData { BusinessGroup_Id = businessGroupId, ItemId = itemId, ShelfId = shelf?.Id });
+            }
+            stock.Quantity += quantity;
+            if (shelf != null)
+            {
+                ShelfMovements.Add(new ShelfMovementData { BusinessGroup_Id = businessGroupId, ItemId = itemId, ShelfCode = shelf.ShelfCode, Quantity = quantity, DocumentId = documentId, Date = DateTime.Now });
+            }
+        }
+    }
+
+    /// <summary>
+    /// A serial number marked on a document line.
+    /// </summary>
+    public class DocumentSerialData
+    {
+        public string Id { get; set; }
+        public string DocumentId { get; set; }
+        public string LineId { get; set; }
+        public string ItemId { get; set; }
+        public string SerialNo { get; set; }
+        public bool Collected { get; set; }
+    }
+
+    /// <summary>
+    /// A document or item labels sent to a printer.
+    /// </summary>
+    public class PrintJobData
+    {
+        public string BusinessGroup_Id { get; set; }
+        public string DocumentId { get; set; }
+        public string ItemId { get; set; }
+        public decimal Quantity { get; set; }
+        public int PrinterNo { get; set; }
+    }
+
+    /// <summary>
+    /// A package (box) filled while picking a document; one at a time is open.
+    /// </summary>
+    public class PackageData
+    {
+        public string Id { get; set; }
+        public string DocumentId { get; set; }
+        public string Description { get; set; }
+        public decimal? Height { get; set; }
+        public decimal? Width { get; set; }
+        public decimal? Length { get; set; }
+        public bool Closed { get; set; }
+    }
+
+    public class ShelfMovementData
+    {
+        public string BusinessGroup_Id { get; set; }
+        public string ItemId { get; set; }
+        public string ShelfCode { get; set; }
+        public decimal Quantity { get; set; }
+        public string DocumentId { get; set; }
+        public DateTime Date { get; set; }
+    }
+}
