@@ -82,8 +82,13 @@ namespace SelveVik.Stubs.Server
                             lines = lines.Where(l => ToDo(l) && s.Stock.Any(x => x.ShelfId == shelf.Id && x.ItemId == l.ItemId && x.Quantity > 0));
                             break;
                         case 2:
-                            // One item (and part number) of the document, done or not.
-                            lines = lines.Where(l => l.ItemId == code && (req.PartNo == null || l.PartNo == req.PartNo));
+                            // One item (and part number) of the document, done or not; an item the
+                            // document lacks comes as a line without id and quantity.
+                            lines = lines.Where(l => l.ItemId == code && (req.PartNo == null || l.PartNo == req.PartNo)).ToList();
+                            if (!lines.Any() && s.Items.Any(i => i.Id == code))
+                            {
+                                lines = new[] { new DocumentLineData { ItemId = code, PartNo = req.PartNo } };
+                            }
                             break;
                         case 4:
                             // Every line of one item.
@@ -97,6 +102,17 @@ namespace SelveVik.Stubs.Server
                     }
                     var (page, total, pages) = Paging.Take(lines.OrderBy(l => l.Priority).ThenBy(l => l.Id).ToList(), req.Page, req.PageSize);
                     return new GetDocumentLinesResultModel { Code = 1, TotalItems = total, TotalPages = pages, Lines = page.Select(l => ToLine(s, l)).ToList() };
+                }
+            });
+
+            app.MapPost("/api/Documents/GetAllocateOfReceivedGoods", (GetAllocateOfReceivedGoodsRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    // A line the document lacks (an item received beyond it) has no receivers.
+                    return FindDocument(s, req.BusinessGroup_Id, req.DocumentForCheckId) == null
+                        ? new GetAllocateOfReceivedGoodsResultModel { Code = -1, Message = "Документът не е намерен или е приключен." }
+                        : new GetAllocateOfReceivedGoodsResultModel { Code = 1, AllocateOfReceivedGoods = Allocations(s, req.DocumentForCheckLineId) };
                 }
             });
 
@@ -342,6 +358,12 @@ namespace SelveVik.Stubs.Server
                 s.DocumentSerials.Add(new DocumentSerialData { Id = Guid.NewGuid().ToString("N"), DocumentId = doc.Id, LineId = line.Id, ItemId = item.Id, SerialNo = req.SerialNo, Collected = collect });
             }
             Count(line, collect, quantity);
+            var allocation = s.Allocations.FirstOrDefault(a => a.Id == req.LineDetail_Id && a.LineId == line.Id);
+            if (allocation != null)
+            {
+                allocation.NeededQuantity -= quantity;
+                allocation.CollectedQuantity += quantity;
+            }
             s.MoveStock(doc.BusinessGroup_Id, item.Id, shelf, send ? -quantity : quantity, doc.Id);
             if (cart != null)
             {
@@ -375,13 +397,19 @@ namespace SelveVik.Stubs.Server
             item.Barcodes.Contains(code) || item.Id.Contains(code, StringComparison.OrdinalIgnoreCase)
             || (descriptions && (item.Description ?? "").Contains(code, StringComparison.OrdinalIgnoreCase));
 
+        private static List<AllocateOfReceivedGoods> Allocations(Store s, string lineId) =>
+            s.Allocations.Where(a => lineId != null && a.LineId == lineId).Select(a => new AllocateOfReceivedGoods
+            {
+                DocumentForCheckSubDetailId = a.Id, ReceiverName = a.ReceiverName, NeededQuantity = a.NeededQuantity, CollectedQuantity = a.CollectedQuantity,
+            }).ToList();
+
         private static DocumentLine ToLine(Store s, DocumentLineData l)
         {
             var i = s.Items.First(x => x.Id == l.ItemId);
             return new DocumentLine(null)
             {
                 Id = l.Id, ItemId = i.Id, Description = i.Description, DocumentQuantity = l.DocumentQuantity, Quantity = l.Quantity,
-                CollectedQuantity = l.CollectedQuantity, PartNo = l.PartNo, ExpiryDate = l.ExpiryDate, Priority = l.Priority,
+                CollectedQuantity = l.CollectedQuantity, PartNo = l.PartNo, ExpiryDate = l.ExpiryDate, Priority = l.Priority, AllocateOfReceivedGoodsToCustomers = Allocations(s, l.Id),
                 Item = new Item
                 {
                     Id = i.Id, Description = i.Description, Description2 = i.Description2, ProducerName = i.ProducerName, CatalogNo = i.CatalogNo,

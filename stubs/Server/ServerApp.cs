@@ -29,6 +29,7 @@ namespace SelveVik.Stubs.Server
             StubEndpoints.Map(app);
             BoxEndpoints.Map(app);
             DocumentEndpoints.Map(app);
+            ShelfEndpoints.Map(app);
             return app;
         }
 

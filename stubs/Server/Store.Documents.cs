@@ -1,8 +1,8 @@
 namespace SelveVik.Stubs.Server
 {
     /// <summary>
-    /// What checking documents leaves behind: serial numbers marked on documents, print jobs and
-    /// shelf movements.
+    /// What checking documents leaves behind: serial numbers marked on documents, print jobs,
+    /// shelf movements, packages, and the receivers that incoming lines are allocated to.
     /// </summary>
     public partial class Store
     {
@@ -10,6 +10,7 @@ namespace SelveVik.Stubs.Server
         public List<PrintJobData> PrintJobs { get; set; } = new();
         public List<ShelfMovementData> ShelfMovements { get; set; } = new();
         public List<PackageData> Packages { get; set; } = new();
+        public List<AllocationData> Allocations { get; set; } = new();
 
         public BusinessGroupData Group(string id) => BusinessGroups.FirstOrDefault(b => b.Id == id);
 
@@ -57,6 +58,18 @@ namespace SelveVik.Stubs.Server
         public string ItemId { get; set; }
         public decimal Quantity { get; set; }
         public int PrinterNo { get; set; }
+    }
+
+    /// <summary>
+    /// The part of an incoming line that goes to one receiver: still needed and already received.
+    /// </summary>
+    public class AllocationData
+    {
+        public string Id { get; set; }
+        public string LineId { get; set; }
+        public string ReceiverName { get; set; }
+        public decimal NeededQuantity { get; set; }
+        public decimal CollectedQuantity { get; set; }
     }
 
     /// <summary>
