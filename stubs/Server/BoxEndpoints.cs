@@ -20,6 +20,57 @@ namespace SelveVik.Stubs.Server
                 }
             });
 
+            app.MapPost("/api/Documents/CRUDDetailedPackage", (CRUDDetailedPackageRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    var doc = s.Documents.FirstOrDefault(d => d.Id == req.DocumentForCheckId && d.BusinessGroup_Id == req.BusinessGroup_Id && !d.Closed);
+                    var open = s.Packages.FirstOrDefault(p => p.DocumentId == req.DocumentForCheckId && !p.Closed);
+                    if (doc == null)
+                    {
+                        return new CRUDDetailedPackageResultModel { Code = -1, Message = "Документът не е намерен или е приключен." };
+                    }
+                    if (req.CRUDTypes == CRUDTypes.Create)
+                    {
+                        if (open != null)
+                        {
+                            return new CRUDDetailedPackageResultModel { Code = -1, Message = $"Пакет {open.Id} още е отворен." };
+                        }
+                        // Packages are numbered per document: ПР-1001/1, ПР-1001/2, ...
+                        var id = doc.DocumentNo + "/" + (s.Packages.Count(p => p.DocumentId == doc.Id) + 1);
+                        s.Packages.Add(new PackageData { Id = id, DocumentId = doc.Id });
+                        doc.BoxId = id;
+                        return new CRUDDetailedPackageResultModel { Code = 1, BoxId = id };
+                    }
+                    if (open == null || open.Id != req.BoxId)
+                    {
+                        return new CRUDDetailedPackageResultModel { Code = -1, Message = $"Пакет {req.BoxId} не е отворен." };
+                    }
+                    open.Closed = true;
+                    (open.Description, open.Height, open.Width, open.Length) = (req.Box?.Description, req.Box?.Height, req.Box?.Width, req.Box?.Length);
+                    doc.BoxId = null;
+                    return new CRUDDetailedPackageResultModel { Code = 1, BoxId = open.Id };
+                }
+            });
+
+            app.MapPost("/api/Documents/SaveBoxesToDocumentForCheck", (SaveBoxesToDocumentForCheckRequestModel req, Store s) =>
+            {
+                lock (s.Lock)
+                {
+                    if (!s.Documents.Any(d => d.Id == req.DocumentForCheckId && d.BusinessGroup_Id == req.BusinessGroup_Id && !d.Closed) || !(req.Boxes?.Count > 0))
+                    {
+                        return new BaseResultModel { Code = -1, Message = "Няма такъв отворен документ или кашони за записване." };
+                    }
+                    // Saved again, the boxes replace the ones saved before.
+                    s.DocumentBoxes.RemoveAll(b => b.DocumentId == req.DocumentForCheckId);
+                    s.DocumentBoxes.AddRange(req.Boxes.Select(b => new DocumentBoxData
+                    {
+                        DocumentId = req.DocumentForCheckId, Id = b.Id, Description = b.Description, Height = b.Height, Width = b.Width, Length = b.Length, Weight = b.Weight,
+                    }));
+                    return new BaseResultModel { Code = 1 };
+                }
+            });
+
             app.MapPost("/api/Documents/GetActiveDetailedPackage", (GetActiveDetailedPackageRequestModel req, Store s) =>
             {
                 lock (s.Lock)

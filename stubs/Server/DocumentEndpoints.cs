@@ -358,6 +358,11 @@ namespace SelveVik.Stubs.Server
                 s.DocumentSerials.Add(new DocumentSerialData { Id = Guid.NewGuid().ToString("N"), DocumentId = doc.Id, LineId = line.Id, ItemId = item.Id, SerialNo = req.SerialNo, Collected = collect });
             }
             Count(line, collect, quantity);
+            var package = s.Packages.FirstOrDefault(p => p.DocumentId == doc.Id && p.Id == req.BoxId && !p.Closed);
+            if (package != null)
+            {
+                package.Quantity += quantity;
+            }
             var allocation = s.Allocations.FirstOrDefault(a => a.Id == req.LineDetail_Id && a.LineId == line.Id);
             if (allocation != null)
             {

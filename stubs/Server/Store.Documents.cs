@@ -2,7 +2,7 @@ namespace SelveVik.Stubs.Server
 {
     /// <summary>
     /// What checking documents leaves behind: serial numbers marked on documents, print jobs,
-    /// shelf movements, packages, and the receivers that incoming lines are allocated to.
+    /// shelf movements, packages and boxes, and the receivers that incoming lines are allocated to.
     /// </summary>
     public partial class Store
     {
@@ -11,6 +11,7 @@ namespace SelveVik.Stubs.Server
         public List<ShelfMovementData> ShelfMovements { get; set; } = new();
         public List<PackageData> Packages { get; set; } = new();
         public List<AllocationData> Allocations { get; set; } = new();
+        public List<DocumentBoxData> DocumentBoxes { get; set; } = new();
 
         public BusinessGroupData Group(string id) => BusinessGroups.FirstOrDefault(b => b.Id == id);
 
@@ -83,7 +84,17 @@ namespace SelveVik.Stubs.Server
         public decimal? Height { get; set; }
         public decimal? Width { get; set; }
         public decimal? Length { get; set; }
+        /// <summary>Pieces marked into it.</summary>
+        public decimal Quantity { get; set; }
         public bool Closed { get; set; }
+    }
+
+    /// <summary>
+    /// A box (of a box type, with its measures) that a finished document was packed in.
+    /// </summary>
+    public class DocumentBoxData : SelveVik.Services.Models.Documents.Boxes.Box
+    {
+        public string DocumentId { get; set; }
     }
 
     public class ShelfMovementData

@@ -165,7 +165,7 @@ namespace SelveVik.Tests
             Tap(app, "[Принтиране на етикет]");
             Assert.Contains("Моля, въведете брой етикети:", app.Run("ok"));
             Assert.Contains("toast: Успешно принтирахте етикет!", app.Run("type 2 3"));
-            Assert.Equal(new[] { "DOC-S1:1", "D-HDMI:3" }, app.Server.Store.PrintJobs.Select(j => (j.DocumentId ?? j.ItemId) + ":" + j.Quantity.ToString("0")));
+            Assert.Equal(new[] { ("DOC-S1", 1m), ("D-HDMI", 3m) }, app.Server.Store.PrintJobs.Select(j => (j.DocumentId ?? j.ItemId, j.Quantity)));
 
             Tap(app, "[Добавяне на баркод]");
             Assert.Contains("toast: Успешно добавихте баркод с № 4006381333931 към артикул D-HDMI", app.Run("type 2 4006381333931"));
