@@ -34,18 +34,6 @@ namespace SelveVik.Stubs.Server
                 }
             });
 
-            app.MapPost("/api/Documents/GetSerialNumbers", (GetSerialNumbersRequestModel req, Store s) =>
-            {
-                lock (s.Lock)
-                {
-                    if (req.SerialNumbersSearchType != SerialNumbersSearchTypes.ShelfId)
-                    {
-                        return new GetSerialNumbersResultModel { Code = -1, Message = $"Неподдържан вид търсене {req.SerialNumbersSearchType}." };
-                    }
-                    return new GetSerialNumbersResultModel { Code = 1, ItemSerialNumbers = SerialsOnShelf(s, req) };
-                }
-            });
-
             app.MapPost("/api/Location/GetRelocationItemSerialNoForShelfs", (GetRelocationItemSerialNoForShelfsRequestModel req, Store s) =>
             {
                 lock (s.Lock)
@@ -90,7 +78,7 @@ namespace SelveVik.Stubs.Server
         }
 
         /// <summary>
-        /// Documents/GetSerialNumbers in its shelf mode: the item's serial numbers in stock on the shelf.
+        /// The item's serial numbers in stock on the shelf (Documents/GetSerialNumbers by shelf).
         /// </summary>
         public static List<SerialNumber> SerialsOnShelf(Store s, GetSerialNumbersRequestModel req)
         {

@@ -33,6 +33,7 @@ namespace SelveVik.Stubs.Server
             LocationEndpoints.Map(app);
             PackageEndpoints.Map(app);
             LoadingEndpoints.Map(app);
+            DocumentEndpoints.Map(app);
             return app;
         }
 
