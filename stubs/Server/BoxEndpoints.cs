@@ -25,7 +25,7 @@ namespace SelveVik.Stubs.Server
                 lock (s.Lock)
                 {
                     var doc = s.Documents.FirstOrDefault(d => d.Id == req.DocumentForCheckId && d.BusinessGroup_Id == req.BusinessGroup_Id && !d.Closed);
-                    var open = s.Packages.FirstOrDefault(p => p.DocumentId == req.DocumentForCheckId && !p.Closed);
+                    var open = s.DocumentPackages.FirstOrDefault(p => p.DocumentId == req.DocumentForCheckId && !p.Closed);
                     if (doc == null)
                     {
                         return new CRUDDetailedPackageResultModel { Code = -1, Message = "Документът не е намерен или е приключен." };
@@ -37,8 +37,8 @@ namespace SelveVik.Stubs.Server
                             return new CRUDDetailedPackageResultModel { Code = -1, Message = $"Пакет {open.Id} още е отворен." };
                         }
                         // Packages are numbered per document: ПР-1001/1, ПР-1001/2, ...
-                        var id = doc.DocumentNo + "/" + (s.Packages.Count(p => p.DocumentId == doc.Id) + 1);
-                        s.Packages.Add(new PackageData { Id = id, DocumentId = doc.Id });
+                        var id = doc.DocumentNo + "/" + (s.DocumentPackages.Count(p => p.DocumentId == doc.Id) + 1);
+                        s.DocumentPackages.Add(new DocumentPackageData { Id = id, DocumentId = doc.Id });
                         doc.BoxId = id;
                         return new CRUDDetailedPackageResultModel { Code = 1, BoxId = id };
                     }
@@ -76,7 +76,7 @@ namespace SelveVik.Stubs.Server
                 lock (s.Lock)
                 {
                     // No open package: a package without an id.
-                    var open = s.Packages.FirstOrDefault(p => p.DocumentId == req.DocumentForCheckId && !p.Closed);
+                    var open = s.DocumentPackages.FirstOrDefault(p => p.DocumentId == req.DocumentForCheckId && !p.Closed);
                     return new GetActiveDetailedPackageResultModel
                     {
                         Code = 1,

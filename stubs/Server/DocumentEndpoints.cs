@@ -358,7 +358,7 @@ namespace SelveVik.Stubs.Server
                 s.DocumentSerials.Add(new DocumentSerialData { Id = Guid.NewGuid().ToString("N"), DocumentId = doc.Id, LineId = line.Id, ItemId = item.Id, SerialNo = req.SerialNo, Collected = collect });
             }
             Count(line, collect, quantity);
-            var package = s.Packages.FirstOrDefault(p => p.DocumentId == doc.Id && p.Id == req.BoxId && !p.Closed);
+            var package = s.DocumentPackages.FirstOrDefault(p => p.DocumentId == doc.Id && p.Id == req.BoxId && !p.Closed);
             if (package != null)
             {
                 package.Quantity += quantity;

@@ -53,14 +53,5 @@ namespace SelveVik.Stubs.Server
                 }
             });
         }
-
-        /// <summary>
-        /// The shelf or cart of the business group with this code (or id), whatever the letter case.
-        /// </summary>
-        public static ShelfData FindShelf(this Store s, string businessGroupId, string code)
-        {
-            return s.Shelves.FirstOrDefault(x => x.BusinessGroup_Id == businessGroupId
-                && (string.Equals(x.ShelfCode, code?.Trim(), StringComparison.OrdinalIgnoreCase) || x.Id == code));
-        }
     }
 }

@@ -9,14 +9,11 @@ namespace SelveVik.Stubs.Server
         public List<DocumentSerialData> DocumentSerials { get; set; } = new();
         public List<PrintJobData> PrintJobs { get; set; } = new();
         public List<ShelfMovementData> ShelfMovements { get; set; } = new();
-        public List<PackageData> Packages { get; set; } = new();
+        public List<DocumentPackageData> DocumentPackages { get; set; } = new();
         public List<AllocationData> Allocations { get; set; } = new();
         public List<DocumentBoxData> DocumentBoxes { get; set; } = new();
 
         public BusinessGroupData Group(string id) => BusinessGroups.FirstOrDefault(b => b.Id == id);
-
-        public ShelfData FindShelf(string businessGroupId, string code) =>
-            Shelves.FirstOrDefault(x => x.BusinessGroup_Id == businessGroupId && x.ShelfCode == code);
 
         /// <summary>
         /// Moves a quantity of an item onto (positive) or off (negative) a shelf, and records it.
@@ -76,7 +73,7 @@ namespace SelveVik.Stubs.Server
     /// <summary>
     /// A package (box) filled while picking a document; one at a time is open.
     /// </summary>
-    public class PackageData
+    public class DocumentPackageData
     {
         public string Id { get; set; }
         public string DocumentId { get; set; }

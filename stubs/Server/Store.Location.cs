@@ -6,13 +6,15 @@ namespace SelveVik.Stubs.Server
     public partial class Store
     {
         /// <summary>
-        /// A shelf of the business group by its code, scanned with or without the leading '#'.
+        /// A shelf or cart of the business group by its id or its code, scanned with or without the
+        /// leading '#'.
         /// </summary>
         public ShelfData FindShelf(string businessGroupId, string code)
         {
+            var id = code;
             code = (code ?? "").Trim().TrimStart('#');
             return Shelves.FirstOrDefault(sh => sh.BusinessGroup_Id == businessGroupId
-                && string.Equals(sh.ShelfCode.TrimStart('#'), code, StringComparison.OrdinalIgnoreCase));
+                && (sh.Id == id || string.Equals(sh.ShelfCode.TrimStart('#'), code, StringComparison.OrdinalIgnoreCase)));
         }
 
         /// <summary>

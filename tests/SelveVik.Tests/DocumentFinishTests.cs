@@ -54,7 +54,7 @@ namespace SelveVik.Tests
             Assert.Contains("label Пакет: ПР-1001/1", Tap(app, "D-HDMI"));
             app.Run("scan ^#A-01-01");
             app.Run("tap " + app.Item("button [Маркирай]").Number);
-            Assert.Equal(1, app.Server.Store.Packages.Single().Quantity);
+            Assert.Equal(1, app.Server.Store.DocumentPackages.Single().Quantity);
             app.Run("back");
 
             Assert.Contains("== Пакет: ПР-1001/1 ==", app.Run("tap t3"));
@@ -65,7 +65,7 @@ namespace SelveVik.Tests
             Tap(app, "[Приключи]");
             var lines = app.Run("ok");
             Assert.DoesNotContain("Пакет:", lines);
-            Assert.Equal(new[] { "ПР-1001/1", "ПР-1001/2" }, app.Server.Store.Packages.Where(p => p.Closed).Select(p => p.Id));
+            Assert.Equal(new[] { "ПР-1001/1", "ПР-1001/2" }, app.Server.Store.DocumentPackages.Where(p => p.Closed).Select(p => p.Id));
             Assert.Contains("Няма активен пакет.", app.Run("tap t3"));
         }
 
@@ -91,7 +91,7 @@ namespace SelveVik.Tests
             Assert.Contains("Документ ПР-1002 има непроверени редове.", app.Run("enter"));
             var menu = app.Run("ok");
             Assert.Contains("== Изписване ==", menu);
-            Assert.DoesNotContain("ПР-1002", menu);
+            Assert.DoesNotContain("ПР-1002", AppSession.Page(menu));
             Assert.True(app.Server.Store.Documents.First(d => d.Id == "DOC-S2").Closed);
             Assert.Equal(new (string, decimal?)[] { ("B2", 4.5m), ("P1", 21m) }, app.Server.Store.DocumentBoxes.Select(b => (b.Id, b.Weight)));
         }

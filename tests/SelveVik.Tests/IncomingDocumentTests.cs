@@ -35,8 +35,8 @@ namespace SelveVik.Tests
             Assert.Contains("== ДОС-4001-Доставчик Комп ООД ==", app.Run("scan ^ДОС-4001"));
             Assert.Contains("sheet \"Избери артикул\": 1 D-HDMI | 2 Още артикули", app.Run("type 1 hdmi"));
             Assert.Contains("label Не сте маркирали рафт", app.Run("choose 1"));
-            var item = app.Run("scan ^#R-01");
-            Assert.Contains("label #R-01\nlabel Зона приемане", Plain(item));
+            var item = app.Run("scan ^#P-01");
+            Assert.Contains("label #P-01\nlabel Зона приемане", Plain(item));
 
             app.Run("type " + app.Item("entry").Number + " 4");
             Assert.Contains("label Маркирани\nlabel 4 бр", Plain(app.Run("show")));
@@ -47,7 +47,7 @@ namespace SelveVik.Tests
             Assert.Equal(5, app.Server.Store.Stock.First(x => x.ItemId == "D-HDMI" && x.ShelfId == "DS-R1").Quantity);
 
             Assert.Contains("Документ ДОС-4001 има непроверени редове. Сигурни ли сте, че искате да го приключите с разлики?", Tap(app, "[Приключи с разлики]"));
-            Assert.DoesNotContain("ДОС-4001", app.Run("ok"));
+            Assert.DoesNotContain("ДОС-4001", AppSession.Page(app.Run("ok")));
             Assert.True(Document(app, "DOC-R1").Closed);
         }
 
@@ -74,7 +74,7 @@ namespace SelveVik.Tests
             Tap(app, "ДОС-4001");
             Assert.Contains("Артикул с №D-TONER не присъства в документа.", app.Run("scan ^3800500000015"));
             app.Run("ok");
-            app.Run("scan ^#R-01");
+            app.Run("scan ^#P-01");
             app.Run("wait 600");
             Assert.Contains("Количеството трябва да е различно от 0!", app.Run("enter"));
             app.Run("ok");
@@ -93,7 +93,7 @@ namespace SelveVik.Tests
             Tap(app, "[Трансфери]");
             Tap(app, "ПРХ-4201");
             Tap(app, "D-HDMI");
-            app.Run("scan ^#R-01");
+            app.Run("scan ^#P-01");
             app.Run("wait 600");
             Assert.Contains("Всички редове в документа са маркирани.", app.Run("enter"));
             Assert.Equal(2, Document(app, "DOC-R3").Lines[0].Quantity);
@@ -108,12 +108,12 @@ namespace SelveVik.Tests
             app.Run("tab 2");
             Tap(app, "ДОС-4001");
             Tap(app, "D-LAPTOP");
-            app.Run("scan ^#R-01");
+            app.Run("scan ^#P-01");
             Assert.Contains("0 от 1 бр", app.Run("tap " + app.Item("button [Серийни номера]").Number));
             Assert.Contains("Сериен номер LT-0001 не може да бъде маркиран за артикул D-LAPTOP.", app.Run("scan ^LT-0001"));
             app.Run("ok");
 
-            Assert.DoesNotContain("D-LAPTOP", app.Run("scan ^LT-1001"));
+            Assert.DoesNotContain("D-LAPTOP", AppSession.Page(app.Run("scan ^LT-1001")));
             Assert.Equal("DS-R1", app.Server.Store.Serials.First(x => x.SerialNo == "LT-1001").ShelfId);
             Assert.Equal(1, Document(app, "DOC-R1").Lines.First(l => l.ItemId == "D-LAPTOP").Quantity);
         }
@@ -127,7 +127,7 @@ namespace SelveVik.Tests
                 app.Run("tab 2");
                 Tap(app, "ДОС-4001");
                 Tap(app, "D-PAPER");
-                app.Run("scan ^#R-01");
+                app.Run("scan ^#P-01");
                 app.Run("wait 600");
                 Assert.Contains("Функциалността за предварително събиране не може да бъде използвана с рафтове!", app.Run("enter"));
             }

@@ -92,7 +92,7 @@ namespace SelveVik.Tests
             Assert.Contains("Сигурни ли сте, че искате да приключите документ ПР-1002?", app.Run("tap t4"));
             var list = app.Run("ok");
             Assert.Contains("== Изписване ==", list);
-            Assert.DoesNotContain("ПР-1002", list);
+            Assert.DoesNotContain("ПР-1002", AppSession.Page(list));
             Assert.True(app.Server.Store.Documents.First(d => d.Id == "DOC-S2").Closed);
         }
 

@@ -105,6 +105,14 @@ namespace SelveVik.Tests.Harness
         }
 
         /// <summary>
+        /// The screen without its toast lines, for what the page itself shows.
+        /// </summary>
+        public static string Page(string screen)
+        {
+            return string.Join("\n", screen.Split('\n').Where(line => !line.StartsWith("toast:")));
+        }
+
+        /// <summary>
         /// The first item on the screen whose kind and text start with the given text.
         /// </summary>
         public ScreenItem Item(string kindAndText)
