@@ -178,11 +178,26 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var page in _watched.Where(p => !chain.Contains(p)).ToList())
             {
                 page.PropertyChanged -= OnPagePropertyChanged;
+                if (page is INavigationPageController navigation)
+                    navigation.PopRequested -= OnPopRequested;
                 _watched.Remove(page);
             }
             foreach (var page in chain)
                 if (_watched.Add(page))
+                {
                     page.PropertyChanged += OnPagePropertyChanged;
+                    if (page is INavigationPageController navigation)
+                        navigation.PopRequested += OnPopRequested;
+                }
+        }
+
+        // As the Android renderer does, a page leaves the navigation stack only once the pop has
+        // been drawn: later in the UI queue, not during the PopAsync call.
+        private void OnPopRequested(object sender, NavigationRequestedEventArgs args)
+        {
+            var drawn = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            UiThread.Main.Post(() => drawn.SetResult(true));
+            args.Task = drawn.Task;
         }
 
         /// <summary>The element with input focus (as a tapped or Focus()ed entry), or null.</summary>

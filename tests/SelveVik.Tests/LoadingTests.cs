@@ -98,7 +98,7 @@ namespace SelveVik.Tests
             app.Run("tap " + app.Item("imagebutton").Number);
             Assert.DoesNotContain("@100001", app.Run("ok"));
             Assert.Contains("Искате ли да приключите пакетажа на ПЛ-0002?", app.Run("tap " + app.Item("button [End]").Number));
-            Assert.DoesNotContain("== Add packages ==", app.Run("ok"));
+            Assert.StartsWith("== Товарене ==", app.Run("ok"));
             Assert.Contains("Успешно приключихте пакетажа на ПЛ-0002!", app.Screen.Toasts);
 
             var list = List(app, "ПЛ-0002");
