@@ -32,11 +32,13 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    // Sales list inventories too, and the incoming tab purchases and sale credits.
+                    // Sales list inventories too, the incoming tab purchases and sale credits, and
+                    // the add-on's direct purchase its own input documents.
                     var types = req.DocumentType switch
                     {
                         (int)DocumentForCheckTypes.Sale => new[] { 1, 7 },
                         (int)DocumentForCheckTypes.Incoming => new[] { 3, 4 },
+                        (int)DocumentForCheckTypes.Purchase => new[] { 20, 21, 22, 23, 24, 25, 26 },
                         _ => new[] { req.DocumentType },
                     };
                     var all = OpenDocuments(s, req.BusinessGroup_Id, req.IsPreCollectionChecked)

@@ -129,7 +129,8 @@ namespace SelveVik.Stubs.Server
                 }
             });
 
-            // Code -2: the package is already on a list.
+            // Code -2: the package is already on a list. Loading sends receiver ids joined with
+            // ";", the direct purchase one receiver's code.
             app.MapPost("/api/VelvaLix/ValidateBox", (ValidateBoxRequestModel req, Store s) =>
             {
                 lock (s.Lock)
@@ -139,7 +140,8 @@ namespace SelveVik.Stubs.Server
                     {
                         return new BaseResultModel { Code = -1, Message = $"Няма пакет {req.BoxId}." };
                     }
-                    if (!(req.ReceiverId ?? "").Split(';').Contains(box.ReceiverId))
+                    var asked = (req.ReceiverId ?? "").Split(';');
+                    if (!asked.Contains(box.ReceiverId) && !asked.Contains(s.Receivers.FirstOrDefault(r => r.Id == box.ReceiverId)?.Code))
                     {
                         return new BaseResultModel { Code = -1, Message = $"Пакет {box.BoxNo} е за друг получател." };
                     }

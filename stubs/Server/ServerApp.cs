@@ -34,6 +34,7 @@ namespace SelveVik.Stubs.Server
             PackageEndpoints.Map(app);
             LoadingEndpoints.Map(app);
             DocumentEndpoints.Map(app);
+            PurchaseEndpoints.Map(app);
             return app;
         }
 

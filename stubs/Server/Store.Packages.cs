@@ -21,6 +21,8 @@ namespace SelveVik.Stubs.Server
         public string Code { get; set; }
         public string Name { get; set; }
         public int Type { get; set; }
+        /// <summary>A client abroad: goods put in its packages need a country of origin.</summary>
+        public bool Foreign { get; set; }
     }
 
     public class PackageData

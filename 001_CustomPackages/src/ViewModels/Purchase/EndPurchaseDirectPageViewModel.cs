@@ -368,7 +368,8 @@ namespace CustomPackages.ViewModels.Purchase
 				BusinessGroup_Id = localBusinessGroup.Id,
 				User_Id = localUser.Id,
 				DocumentForCheckHeaderId = documentHeader.Id,
-				ItemId = itemId
+				ItemId = itemId,
+				Type = type
 			});
 
 			if (res.Code != 1)

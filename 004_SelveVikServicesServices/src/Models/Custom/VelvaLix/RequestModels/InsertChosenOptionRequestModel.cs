@@ -4,5 +4,7 @@ namespace SelveVik.Services.Models.Custom.VelvaLix.RequestModels
     {
         public string DocumentForCheckHeaderId { get; set; }
         public string ItemId { get; set; }
+        /// <summary>0 a barcode added, 1 not found, 2 no barcode.</summary>
+        public byte Type { get; set; }
     }
 }
