@@ -26,7 +26,7 @@ namespace SelveVik.Tests
         /// <summary>Focuses the receiver entry, which opens the search, then searches and picks the row.</summary>
         private static string AddReceiver(AppSession app, string search, string row)
         {
-            RunAwaitingPage(app, "tap " + app.Item("entry \"Добави").Number);
+            app.RunAwaitingPage("tap " + app.Item("entry \"Добави").Number);
             Type(app, "search", search);
             return app.Run("tap " + Row(app, row));
         }
@@ -112,7 +112,7 @@ namespace SelveVik.Tests
             using var app = new AppSession();
             OpenReceivers(app, "ПЛ-0002");
 
-            RunAwaitingPage(app, "tap " + app.Item("entry \"Добави").Number);
+            app.RunAwaitingPage("tap " + app.Item("entry \"Добави").Number);
             Assert.Contains("Моля, въведете поне 3 символа!", Type(app, "search", "K1"));
             app.Run("ok");
             Type(app, "search", "k10");

@@ -31,30 +31,13 @@ namespace SelveVik.Tests
         /// <summary>Types into the first entry whose kind and text start as given, then Enter.</summary>
         internal static string Type(AppSession app, string entry, string text) => app.Run("type " + app.Item(entry).Number + " " + text);
 
-        /// <summary>
-        /// Runs a command that opens a page whose answer the app awaits: the screen is read without
-        /// waiting for that answer.
-        /// </summary>
-        internal static string RunAwaitingPage(AppSession app, string command)
-        {
-            app.Screen.MaxWait = TimeSpan.FromSeconds(1);
-            try
-            {
-                return app.Run(command);
-            }
-            finally
-            {
-                app.Screen.MaxWait = TimeSpan.FromSeconds(20);
-            }
-        }
-
         /// <summary>The number of the first list row showing the text.</summary>
         internal static string Row(AppSession app, string text) =>
             app.Screen.Text.Split('\n').Select(l => l.Trim()).First(l => l.Contains(" row") && l.Contains(text)).Split(' ')[0];
 
-        private static PackageData Package(AppSession app, string boxNo) => app.Server.Store.Packages.Single(p => p.BoxNo == boxNo);
+        internal static PackageData Package(AppSession app, string boxNo) => app.Server.Store.Packages.Single(p => p.BoxNo == boxNo);
 
-        private static decimal Held(AppSession app, string boxNo, string itemId) =>
+        internal static decimal Held(AppSession app, string boxNo, string itemId) =>
             Package(app, boxNo).Items.FirstOrDefault(i => i.ItemId == itemId)?.Quantity ?? 0;
 
         private const string FromBox = "entry \"Search by box no\" = \"\"";
@@ -155,7 +138,7 @@ namespace SelveVik.Tests
             Assert.Contains("не се намира в пакет: @100001", app.Run("scan ^3809900100022"));
             app.Run("ok");
 
-            var differences = RunAwaitingPage(app, "tap t1");
+            var differences = app.RunAwaitingPage("tap t1");
             Assert.Contains("row: PK-1001 | 5 | 3 | 2", differences);
             Assert.Contains("row: PK-2001 | 2 | 0 | 2", differences);
             app.Run("tap " + app.Item("button [End]").Number);

@@ -17,9 +17,6 @@ namespace SelveVik.Tests
     {
         private static DocumentData Document(AppSession app, string id) => app.Server.Store.Documents.Single(d => d.Id == id);
 
-        private static decimal Held(AppSession app, string boxNo, string itemId) =>
-            app.Server.Store.Packages.Single(p => p.BoxNo == boxNo).Items.FirstOrDefault(i => i.ItemId == itemId)?.Quantity ?? 0;
-
         /// <summary>Opens the document from the purchase list and, if given, one of its lines.</summary>
         private static string OpenDocument(AppSession app, string documentNo, string item = null)
         {
@@ -92,17 +89,17 @@ namespace SelveVik.Tests
         {
             using var app = new AppSession();
             OpenDocument(app, "ДП-7001", "PUR-VAZA");
-            var countries = RunAwaitingPage(app, "scan ^@380772");
+            var countries = app.RunAwaitingPage("scan ^@380772");
             Assert.Contains("== Избор на държава ==", countries);
             Assert.Contains("= \"CN\"", countries);
             Assert.Contains("row: Китай", countries);
             app.Run("wait 1100");
             Assert.Contains("row: KP-302 | 2 | 0", app.Run("back"));
 
-            RunAwaitingPage(app, "scan ^@380772");
+            app.RunAwaitingPage("scan ^@380772");
             Assert.Contains("row: Германия", app.Run("type 1 Гер"));
             Assert.Contains("row: KP-302 | 2 | 1", app.Run("tap " + Row(app, "Германия")));
-            RunAwaitingPage(app, "scan ^@380772");
+            app.RunAwaitingPage("scan ^@380772");
             Assert.Contains("row: KP-302 | 2 | 2", app.Run("type 1 DE"));
 
             Assert.Equal(2, Held(app, "@380772", "PUR-VAZA"));
@@ -170,7 +167,7 @@ namespace SelveVik.Tests
         {
             using var app = new AppSession();
             OpenDocument(app, "ДП-7001");
-            var end = RunAwaitingPage(app, "tap " + No(app.Run("show"), "[Приключи с разлики]"));
+            var end = app.RunAwaitingPage("tap " + No(app.Run("show"), "[Приключи с разлики]"));
             Assert.Contains("В документ ДП-7001 има : 3 реда с разлики.", end);
             Assert.Contains("row: PUR-VAZA | 5 | 0 | 5", end);
             Assert.Contains("В документ ДП-7001 има : 2 реда с разлики.", app.Run("tap " + app.Item("button [Ненамерен]").Number));
@@ -191,16 +188,16 @@ namespace SelveVik.Tests
         {
             using var app = new AppSession();
             OpenDocument(app, "ДП-7001");
-            RunAwaitingPage(app, "tap " + No(app.Run("show"), "[Приключи с разлики]"));
+            app.RunAwaitingPage("tap " + No(app.Run("show"), "[Приключи с разлики]"));
             app.Run("tap " + app.Item("button [Добави баркод]").Number);
-            Assert.Contains("== ДП-7001 ==", RunAwaitingPage(app, "answer 3807700000099"));
+            Assert.Contains("== ДП-7001 ==", app.RunAwaitingPage("answer 3807700000099"));
             Assert.Contains("3807700000099", app.Server.Store.Items.Single(i => i.Id == "PUR-VAZA").Barcodes);
 
-            var end = RunAwaitingPage(app, "tap " + No(app.Run("show"), "[Приключи с разлики]"));
+            var end = app.RunAwaitingPage("tap " + No(app.Run("show"), "[Приключи с разлики]"));
             Assert.Contains("В документ ДП-7001 има : 2 реда с разлики.", end);
             Assert.Contains("row: PUR-KILIM", end);
-            Assert.Contains("== ДП-7001 ==", RunAwaitingPage(app, "tap " + app.Item("button [Липсва баркод]").Number));
-            Assert.Contains("В документ ДП-7001 има : 1 ред с разлики.", RunAwaitingPage(app, "tap " + No(app.Run("show"), "[Приключи с разлики]")));
+            Assert.Contains("== ДП-7001 ==", app.RunAwaitingPage("tap " + app.Item("button [Липсва баркод]").Number));
+            Assert.Contains("В документ ДП-7001 има : 1 ред с разлики.", app.RunAwaitingPage("tap " + No(app.Run("show"), "[Приключи с разлики]")));
             Assert.Equal(new byte?[] { 0, 2 }, app.Server.Store.PurchaseChoices.Select(c => c.Option));
         }
 
@@ -221,7 +218,7 @@ namespace SelveVik.Tests
             using var app = new AppSession();
             OpenDocument(app, "ДП-7001", "PUR-KILIM");
             Assert.Contains("Сигурни ли сте, че искате да принтирате етикет?", Tap(app, "[Принтиране на етикет]"));
-            Assert.Contains("== Печат на етикет ==", RunAwaitingPage(app, "ok"));
+            Assert.Contains("== Печат на етикет ==", app.RunAwaitingPage("ok"));
             Assert.Contains("Успешно принтирахте етикет!", app.Run("type 2 3"));
             Assert.Contains(app.Server.Store.PrintJobs, j => j.ItemId == "PUR-KILIM" && j.Quantity == 3 && j.PrinterNo == 1);
 

@@ -38,23 +38,6 @@ namespace SelveVik.Tests
             return Regex.Match(app.Screen.Text, @"(\d+) row: " + Regex.Escape(text)).Groups[1].Value;
         }
 
-        /// <summary>
-        /// A command that opens a scan page: the page behind it waits for the scan, so the screen
-        /// is not waited on for long.
-        /// </summary>
-        private static string UntilScanPage(AppSession app, string command)
-        {
-            app.Screen.MaxWait = TimeSpan.FromSeconds(1.5);
-            try
-            {
-                return app.Run(command);
-            }
-            finally
-            {
-                app.Screen.MaxWait = TimeSpan.FromSeconds(20);
-            }
-        }
-
         private static RevisionData Revision(AppSession app, string id) => app.Server.Store.Revisions.Single(r => r.Id == id);
 
         [Fact]
@@ -91,7 +74,7 @@ namespace SelveVik.Tests
         {
             using var app = new AppSession();
             Start(app, "0011", "ivan", "1234", "рафт");
-            Assert.Contains("== Сканиране на рафт ==", UntilScanPage(app, "tap " + Row(app, "РВ-0011-3")));
+            Assert.Contains("== Сканиране на рафт ==", app.RunAwaitingPage("tap " + Row(app, "РВ-0011-3")));
 
             var lines = app.Run("type " + app.Item("entry").Number + " #R-01");
             Assert.Contains("label Рафт: #R-01", lines);
@@ -116,11 +99,11 @@ namespace SelveVik.Tests
             Assert.Contains("row: REV-003 | Винтоверт 750W | 0", withShelf);
             app.Run("back");
 
-            UntilScanPage(app, "tap " + Row(app, "РВ-0011-3"));
+            app.RunAwaitingPage("tap " + Row(app, "РВ-0011-3"));
             var refused = app.Run("type " + app.Item("entry").Number + " #R-03");
             Assert.Contains("Този рафт присъства в ревизия и не може да бъде избран!", refused);
             Assert.DoesNotContain("Рафт:", app.Run("ok"));
-            UntilScanPage(app, "tap " + app.Item("toolbar [Сканирай рафт]").Number);
+            app.RunAwaitingPage("tap " + app.Item("toolbar [Сканирай рафт]").Number);
             Assert.Contains("Не е намерен рафт!", app.Run("type " + app.Item("entry").Number + " #R-99"));
             Assert.Empty(Revision(app, "REV-3").ShelfIds);
             Assert.Empty(Revision(app, "REV-3").ItemIds);
@@ -176,12 +159,12 @@ namespace SelveVik.Tests
             Assert.Contains("Не сте потвърдили рафт!", app.Run("tap " + app.Item("button [Маркирай]").Number));
             app.Run("ok");
             app.Run("scan ^#R-03");
-            Assert.Contains("== Сканиране на сериен номер ==", UntilScanPage(app, "tap " + app.Item("button [Маркирай]").Number));
+            Assert.Contains("== Сканиране на сериен номер ==", app.RunAwaitingPage("tap " + app.Item("button [Маркирай]").Number));
             Assert.Contains("row: REV-003 | Винтоверт 750W | 1", app.Run("type " + app.Item("entry").Number + " SN-1"));
 
             app.Run("scan ^3800000100042");
             app.Run("scan ^#R-03");
-            UntilScanPage(app, "tap " + app.Item("button [Маркирай]").Number);
+            app.RunAwaitingPage("tap " + app.Item("button [Маркирай]").Number);
             Assert.Contains("Сериен номер SN-1 вече е преброен в ревизия РВ-0011-1.", app.Run("type " + app.Item("entry").Number + " SN-1"));
             var counted = Revision(app, "REV-1").Lines.Single(l => l.ItemId == "REV-003");
             Assert.Equal(("#R-03", 1m, "SN-1"), (counted.ShelfCode, counted.Quantity, counted.SerialNo));

@@ -56,12 +56,10 @@ namespace SelveVik.Tests
         {
             using var app = new AppSession();
             app.Server.Store.AppVersion.Version = "1.1.0";
-            app.Screen.MaxWait = TimeSpan.FromSeconds(2);
 
-            var update = app.Run("type " + app.Item("entry \"Парола\"").Number + " 1234");
+            var update = app.RunAwaitingPage("type " + app.Item("entry \"Парола\"").Number + " 1234");
             Assert.Contains("Инсталирана версия:\n3 label 1.0.0\n4 label Нова версия:\n5 label 1.1.0\n6 label От дата:\n7 label 30.11.2026", update);
 
-            app.Screen.MaxWait = TimeSpan.FromSeconds(20);
             var installed = app.Run("tap " + app.Item("button [Обнови]").Number);
             Assert.Contains("android: started android.intent.action.VIEW file://", installed);
             Assert.Contains("не е активирано", installed);

@@ -51,6 +51,23 @@ namespace SelveVik.Tests.Harness
         public string Run(string command) => Screen.Run(command);
 
         /// <summary>
+        /// Runs a command that opens a page whose answer the app awaits: the screen is read
+        /// without waiting for that answer.
+        /// </summary>
+        public string RunAwaitingPage(string command)
+        {
+            Screen.MaxWait = TimeSpan.FromSeconds(1.5);
+            try
+            {
+                return Run(command);
+            }
+            finally
+            {
+                Screen.MaxWait = TimeSpan.FromSeconds(20);
+            }
+        }
+
+        /// <summary>
         /// Shows the screen until it fulfils the condition (work the app does on its own, such as
         /// loading a page's lists), at most a few seconds.
         /// </summary>
