@@ -24,17 +24,17 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    var doc = s.Documents.FirstOrDefault(d => d.Id == req.DocumentForCheckId && d.BusinessGroup_Id == req.BusinessGroup_Id && !d.Closed);
+                    var doc = s.FindOpenDocument(req.BusinessGroup_Id, req.DocumentForCheckId);
                     var open = s.DocumentPackages.FirstOrDefault(p => p.DocumentId == req.DocumentForCheckId && !p.Closed);
                     if (doc == null)
                     {
-                        return new CRUDDetailedPackageResultModel { Code = -1, Message = "Документът не е намерен или е приключен." };
+                        return Refusal.Of<CRUDDetailedPackageResultModel>(Refusal.DocumentNotOpen);
                     }
                     if (req.CRUDTypes == CRUDTypes.Create)
                     {
                         if (open != null)
                         {
-                            return new CRUDDetailedPackageResultModel { Code = -1, Message = $"Пакет {open.Id} още е отворен." };
+                            return Refusal.Of<CRUDDetailedPackageResultModel>($"Пакет {open.Id} още е отворен.");
                         }
                         // Packages are numbered per document: ПР-1001/1, ПР-1001/2, ...
                         var id = doc.DocumentNo + "/" + (s.DocumentPackages.Count(p => p.DocumentId == doc.Id) + 1);
@@ -44,7 +44,7 @@ namespace SelveVik.Stubs.Server
                     }
                     if (open == null || open.Id != req.BoxId)
                     {
-                        return new CRUDDetailedPackageResultModel { Code = -1, Message = $"Пакет {req.BoxId} не е отворен." };
+                        return Refusal.Of<CRUDDetailedPackageResultModel>($"Пакет {req.BoxId} не е отворен.");
                     }
                     open.Closed = true;
                     (open.Description, open.Height, open.Width, open.Length) = (req.Box?.Description, req.Box?.Height, req.Box?.Width, req.Box?.Length);
@@ -57,9 +57,9 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    if (!s.Documents.Any(d => d.Id == req.DocumentForCheckId && d.BusinessGroup_Id == req.BusinessGroup_Id && !d.Closed) || !(req.Boxes?.Count > 0))
+                    if (s.FindOpenDocument(req.BusinessGroup_Id, req.DocumentForCheckId) == null || !(req.Boxes?.Count > 0))
                     {
-                        return new BaseResultModel { Code = -1, Message = "Няма такъв отворен документ или кашони за записване." };
+                        return Refusal.Of("Няма такъв отворен документ или кашони за записване.");
                     }
                     // Saved again, the boxes replace the ones saved before.
                     s.DocumentBoxes.RemoveAll(b => b.DocumentId == req.DocumentForCheckId);

@@ -64,10 +64,10 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    var doc = FindDocument(s, req.BusinessGroup_Id, req.Document_Id);
+                    var doc = s.FindOpenDocument(req.BusinessGroup_Id, req.Document_Id);
                     if (doc == null)
                     {
-                        return new GetDocumentLinesResultModel { Code = -1, Message = "Документът не е намерен или е приключен." };
+                        return Refusal.Of<GetDocumentLinesResultModel>(Refusal.DocumentNotOpen);
                     }
                     var code = req.SearchString?.Trim();
                     bool ToDo(DocumentLineData l) => (req.CheckType == 1 ? l.CollectedQuantity : l.Quantity) < l.DocumentQuantity;
@@ -79,15 +79,15 @@ namespace SelveVik.Stubs.Server
                             var shelf = s.FindShelf(doc.BusinessGroup_Id, code);
                             if (shelf == null)
                             {
-                                return new GetDocumentLinesResultModel { Code = -1, Message = $"Няма рафт с код {code}." };
+                                return Refusal.Of<GetDocumentLinesResultModel>(Refusal.NoShelf(code));
                             }
-                            lines = lines.Where(l => ToDo(l) && s.Stock.Any(x => x.ShelfId == shelf.Id && x.ItemId == l.ItemId && x.Quantity > 0));
+                            lines = lines.Where(l => ToDo(l) && s.ItemIdsOnShelf(shelf.Id).Contains(l.ItemId));
                             break;
                         case 2:
                             // One item (and part number) of the document, done or not; an item the
                             // document lacks comes as a line without id and quantity.
                             lines = lines.Where(l => l.ItemId == code && (req.PartNo == null || l.PartNo == req.PartNo)).ToList();
-                            if (!lines.Any() && s.Items.Any(i => i.Id == code))
+                            if (!lines.Any() && s.FindItem(code) != null)
                             {
                                 lines = new[] { new DocumentLineData { ItemId = code, PartNo = req.PartNo } };
                             }
@@ -99,7 +99,7 @@ namespace SelveVik.Stubs.Server
                         default:
                             // 0: a scanned barcode or (part of) an item code; 1: the lines still to
                             // do, a typed code also found in descriptions; 3: every line.
-                            lines = lines.Where(l => (req.Type == 3 || ToDo(l)) && (string.IsNullOrEmpty(code) || Matches(s.Items.First(i => i.Id == l.ItemId), code, req.Type != 0)));
+                            lines = lines.Where(l => (req.Type == 3 || ToDo(l)) && (string.IsNullOrEmpty(code) || s.FindItem(l.ItemId).Matches(code, req.Type != 0)));
                             break;
                     }
                     var (page, total, pages) = Paging.Take(lines.OrderBy(l => l.Priority).ThenBy(l => l.Id).ToList(), req.Page, req.PageSize);
@@ -112,8 +112,8 @@ namespace SelveVik.Stubs.Server
                 lock (s.Lock)
                 {
                     // A line the document lacks (an item received beyond it) has no receivers.
-                    return FindDocument(s, req.BusinessGroup_Id, req.DocumentForCheckId) == null
-                        ? new GetAllocateOfReceivedGoodsResultModel { Code = -1, Message = "Документът не е намерен или е приключен." }
+                    return s.FindOpenDocument(req.BusinessGroup_Id, req.DocumentForCheckId) == null
+                        ? Refusal.Of<GetAllocateOfReceivedGoodsResultModel>(Refusal.DocumentNotOpen)
                         : new GetAllocateOfReceivedGoodsResultModel { Code = 1, AllocateOfReceivedGoods = Allocations(s, req.DocumentForCheckLineId) };
                 }
             });
@@ -123,7 +123,7 @@ namespace SelveVik.Stubs.Server
                 lock (s.Lock)
                 {
                     var code = req.SearchString?.Trim();
-                    var items = string.IsNullOrEmpty(code) ? new List<ItemData>() : s.Items.Where(i => Matches(i, code, false)).ToList();
+                    var items = string.IsNullOrEmpty(code) ? new List<ItemData>() : s.Items.Where(i => i.Matches(code, false)).ToList();
                     return new GetDocumentLinesResultModel
                     {
                         Code = 1, TotalItems = items.Count, TotalPages = 1,
@@ -143,7 +143,7 @@ namespace SelveVik.Stubs.Server
                     {
                         Code = 1,
                         ItemShelfsLocations = s.Stock.Where(x => x.BusinessGroup_Id == req.BusinessGroup_Id && x.ItemId == req.ItemId && x.ShelfId != null && (all || x.Quantity > 0))
-                            .Select(x => (Stock: x, Shelf: s.Shelves.First(h => h.Id == x.ShelfId))).Where(x => !x.Shelf.IsCart)
+                            .Select(x => (Stock: x, Shelf: s.FindShelf(req.BusinessGroup_Id, x.ShelfId))).Where(x => !x.Shelf.IsCart)
                             .OrderByDescending(x => x.Stock.MainPriority).ThenBy(x => x.Stock.Priority)
                             .Select(x => new Shelf
                             {
@@ -159,8 +159,8 @@ namespace SelveVik.Stubs.Server
                 lock (s.Lock)
                 {
                     var cart = s.FindShelf(req.BusinessGroup_Id, req.ShelfCode);
-                    return cart == null ? new BaseResultModel { Code = -1, Message = $"Няма количка с код {req.ShelfCode}." }
-                        : !cart.IsCart ? new BaseResultModel { Code = -1, Message = $"{req.ShelfCode} е рафт, а не количка." }
+                    return cart == null ? Refusal.Of($"Няма количка с код {req.ShelfCode}.")
+                        : !cart.IsCart ? Refusal.Of($"{req.ShelfCode} е рафт, а не количка.")
                         : new BaseResultModel { Code = 1, Message = cart.Description };
                 }
             });
@@ -180,7 +180,7 @@ namespace SelveVik.Stubs.Server
                     // By shelf: the units in stock there; otherwise the serial numbers marked on the
                     // document for the item.
                     var serials = req.SerialNumbersSearchType == SerialNumbersSearchTypes.ShelfId
-                        ? LocationEndpoints.SerialsOnShelf(s, req)
+                        ? s.SerialsInStock(req.BusinessGroup_Id, req.ItemId).Where(sn => sn.ShelfId == req.ShelfId).Select(sn => new SerialNumber { Id = sn.Id, SerialNo = sn.SerialNo }).ToList()
                         : s.DocumentSerials.Where(x => x.DocumentId == req.DocumentForCheckId && x.ItemId == req.ItemId).Select(x => new SerialNumber { Id = x.Id, SerialNo = x.SerialNo }).ToList();
                     return new GetSerialNumbersResultModel { Code = 1, ItemSerialNumbers = serials };
                 }
@@ -191,17 +191,17 @@ namespace SelveVik.Stubs.Server
                 lock (s.Lock)
                 {
                     var marked = s.DocumentSerials.FirstOrDefault(x => x.Id == req.ItemSerialNoId && x.DocumentId == req.DocumentForCheckHeaderId);
-                    var doc = FindDocument(s, req.BusinessGroup_Id, req.DocumentForCheckHeaderId);
+                    var doc = s.FindOpenDocument(req.BusinessGroup_Id, req.DocumentForCheckHeaderId);
                     var line = doc?.Lines.FirstOrDefault(l => l.Id == marked?.LineId);
                     if (line == null)
                     {
-                        return new BaseResultModel { Code = -1, Message = "Серийният номер не е маркиран в документа." };
+                        return Refusal.Of("Серийният номер не е маркиран в документа.");
                     }
                     s.DocumentSerials.Remove(marked);
                     // The unit goes back to stock (outgoing) or leaves it (incoming).
                     var unit = s.Serials.First(x => x.BusinessGroup_Id == doc.BusinessGroup_Id && x.ItemId == marked.ItemId && x.SerialNo == marked.SerialNo);
                     unit.Direction = doc.Direction == 1 ? 1 : 0;
-                    s.MoveStock(doc.BusinessGroup_Id, unit.ItemId, s.Shelves.FirstOrDefault(x => x.Id == unit.ShelfId), doc.Direction == 1 ? 1 : -1, doc.Id);
+                    s.MoveStock(doc.BusinessGroup_Id, unit.ItemId, s.FindShelf(doc.BusinessGroup_Id, unit.ShelfId), doc.Direction == 1 ? 1 : -1, doc.Id);
                     Count(line, marked.Collected, -1);
                     return new BaseResultModel { Code = 1 };
                 }
@@ -214,7 +214,7 @@ namespace SelveVik.Stubs.Server
                     var doc = s.Documents.FirstOrDefault(d => d.BusinessGroup_Id == req.BusinessGroup_Id && d.DocumentId == req.DocumentId && !d.Closed);
                     if (doc == null)
                     {
-                        return new BaseResultModel { Code = -1, Message = "Документът не е намерен или вече е приключен." };
+                        return Refusal.Of(Refusal.DocumentNotOpen);
                     }
                     doc.Closed = true;
                     return new BaseResultModel { Code = 1 };
@@ -230,7 +230,7 @@ namespace SelveVik.Stubs.Server
                     var doc = s.Documents.FirstOrDefault(d => d.BusinessGroup_Id == req.BusinessGroup_Id && d.DocumentNo == req.DocumentNo && d.DocumentType == 10 && !d.Closed);
                     if (doc == null)
                     {
-                        return new BaseResultModel { Code = -1, Message = $"Няма предварително събиране по документ {req.DocumentNo}." };
+                        return Refusal.Of($"Няма предварително събиране по документ {req.DocumentNo}.");
                     }
                     foreach (var m in s.ShelfMovements.Where(m => m.DocumentId == doc.Id).ToList())
                     {
@@ -246,11 +246,11 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    if (FindDocument(s, req.BusinessGroup_Id, req.DocumentForCheckId) == null || req.PrinterNo == 0)
+                    if (s.FindOpenDocument(req.BusinessGroup_Id, req.DocumentForCheckId) == null || req.PrinterNo == 0)
                     {
-                        return new BaseResultModel { Code = -1, Message = "Няма такъв документ или принтер." };
+                        return Refusal.Of("Няма такъв документ или принтер.");
                     }
-                    s.PrintJobs.Add(new PrintJobData { BusinessGroup_Id = req.BusinessGroup_Id, DocumentId = req.DocumentForCheckId, PrinterNo = req.PrinterNo, Quantity = 1 });
+                    s.PrintJobs.Add(new PrintJobData { DocumentId = req.DocumentForCheckId, PrinterNo = req.PrinterNo, Quantity = 1 });
                     return new BaseResultModel { Code = 1 };
                 }
             });
@@ -259,11 +259,11 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    if (!s.Items.Any(i => i.Id == req.ItemId) || req.Quantity <= 0 || req.PrinterNo == 0)
+                    if (s.FindItem(req.ItemId) == null || req.Quantity <= 0 || req.PrinterNo == 0)
                     {
-                        return new BaseResultModel { Code = -1, Message = "Няма такъв артикул или принтер, или броят не е положителен." };
+                        return Refusal.Of("Няма такъв артикул или принтер, или броят не е положителен.");
                     }
-                    s.PrintJobs.Add(new PrintJobData { BusinessGroup_Id = req.BusinessGroup_Id, ItemId = req.ItemId, PrinterNo = req.PrinterNo, Quantity = req.Quantity });
+                    s.PrintJobs.Add(new PrintJobData { ItemId = req.ItemId, PrinterNo = req.PrinterNo, Quantity = req.Quantity });
                     return new BaseResultModel { Code = 1 };
                 }
             });
@@ -272,11 +272,11 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    var item = s.Items.FirstOrDefault(i => i.Id == req.ItemId);
+                    var item = s.FindItem(req.ItemId);
                     var owner = s.Items.FirstOrDefault(i => i.Barcodes.Contains(req.Barcode));
                     if (item == null || string.IsNullOrWhiteSpace(req.Barcode) || owner != null)
                     {
-                        return new BaseResultModel { Code = -1, Message = owner != null ? $"Баркод {req.Barcode} вече е на артикул {owner.Id}." : "Няма такъв артикул или баркодът е празен." };
+                        return Refusal.Of(owner != null ? $"Баркод {req.Barcode} вече е на артикул {owner.Id}." : "Няма такъв артикул или баркодът е празен.");
                     }
                     item.Barcodes.Add(req.Barcode);
                     return new BaseResultModel { Code = 1 };
@@ -303,18 +303,18 @@ namespace SelveVik.Stubs.Server
         /// </summary>
         private static BaseResultModel Publish(Store s, PublishCheckedQtyRequestModel req)
         {
-            var doc = FindDocument(s, req.BusinessGroup_Id, req.DocumentForCheckId);
-            var item = s.Items.FirstOrDefault(i => i.Id == req.ItemId);
+            var doc = s.FindOpenDocument(req.BusinessGroup_Id, req.DocumentForCheckId);
+            var item = s.FindItem(req.ItemId);
             if (doc == null || item == null)
             {
-                return new BaseResultModel { Code = -1, Message = "Документът или артикулът не е намерен." };
+                return Refusal.Of("Документът или артикулът не е намерен.");
             }
             bool collect = req.CheckType == 1, send = doc.Direction == 1;
             var lines = doc.Lines.Where(l => l.ItemId == item.Id && (req.PartNo == null || l.PartNo == req.PartNo)).ToList();
             var line = lines.FirstOrDefault(l => (collect ? l.CollectedQuantity : l.Quantity) < l.DocumentQuantity) ?? lines.FirstOrDefault();
             if (line == null && send)
             {
-                return new BaseResultModel { Code = -1, Message = $"Артикул {item.Id} не е в документа." };
+                return Refusal.Of(Refusal.NotInDocument(item.Id));
             }
             ShelfData shelf = null, cart = null;
             if (s.Group(doc.BusinessGroup_Id)?.UseShelfs == true)
@@ -323,17 +323,17 @@ namespace SelveVik.Stubs.Server
                 cart = collect ? s.FindShelf(doc.BusinessGroup_Id, req.TmpShelf_Code) : null;
                 if (shelf == null || (!send && shelf.IsCart) || (collect && cart?.IsCart != true))
                 {
-                    return new BaseResultModel { Code = -1, Message = $"Невалиден рафт {req.ShelfCode}{(collect ? " или количка " + req.TmpShelf_Code : "")}." };
+                    return Refusal.Of($"Невалиден рафт {req.ShelfCode}{(collect ? " или количка " + req.TmpShelf_Code : "")}.");
                 }
                 if (shelf.InRevision)
                 {
-                    return new BaseResultModel { Code = -1, Message = $"Рафт {shelf.ShelfCode} е в ревизия." };
+                    return Refusal.Of($"Рафт {shelf.ShelfCode} е в ревизия.");
                 }
             }
             var quantity = string.IsNullOrEmpty(req.SerialNo) ? req.Quantity : 1;
             if (send && (s.Stock.FirstOrDefault(x => x.BusinessGroup_Id == doc.BusinessGroup_Id && x.ItemId == item.Id && x.ShelfId == shelf?.Id)?.Quantity ?? 0) < quantity)
             {
-                return new BaseResultModel { Code = -1, Message = $"Няма достатъчна наличност от {item.Id}{(shelf != null ? " на рафт " + shelf.ShelfCode : "")}." };
+                return Refusal.Of($"Няма достатъчна наличност от {item.Id}{(shelf != null ? " на рафт " + shelf.ShelfCode : "")}.");
             }
             if (!string.IsNullOrEmpty(req.SerialNo))
             {
@@ -341,7 +341,7 @@ namespace SelveVik.Stubs.Server
                 if (!item.ItemTracking || s.DocumentSerials.Any(x => x.DocumentId == doc.Id && x.ItemId == item.Id && x.SerialNo == req.SerialNo)
                     || (send ? unit?.Direction != 1 || (shelf != null && unit.ShelfId != shelf.Id) : unit?.Direction == 1))
                 {
-                    return new BaseResultModel { Code = -1, Message = $"Сериен номер {req.SerialNo} не може да бъде маркиран за артикул {item.Id}." };
+                    return Refusal.Of($"Сериен номер {req.SerialNo} не може да бъде маркиран за артикул {item.Id}.");
                 }
                 if (unit == null)
                 {
@@ -394,16 +394,6 @@ namespace SelveVik.Stubs.Server
         private static IEnumerable<DocumentData> OpenDocuments(Store s, string businessGroupId, int hidePreCollected) =>
             s.Documents.Where(d => d.BusinessGroup_Id == businessGroupId && !d.Closed && !(hidePreCollected == 1 && d.IsForCollection));
 
-        private static DocumentData FindDocument(Store s, string businessGroupId, string id) =>
-            s.Documents.FirstOrDefault(d => d.BusinessGroup_Id == businessGroupId && d.Id == id && !d.Closed);
-
-        /// <summary>
-        /// A barcode, or (part of) an item code; with descriptions, a word of the description too.
-        /// </summary>
-        private static bool Matches(ItemData item, string code, bool descriptions) =>
-            item.Barcodes.Contains(code) || item.Id.Contains(code, StringComparison.OrdinalIgnoreCase)
-            || (descriptions && (item.Description ?? "").Contains(code, StringComparison.OrdinalIgnoreCase));
-
         private static List<AllocateOfReceivedGoods> Allocations(Store s, string lineId) =>
             s.Allocations.Where(a => lineId != null && a.LineId == lineId).Select(a => new AllocateOfReceivedGoods
             {
@@ -412,7 +402,7 @@ namespace SelveVik.Stubs.Server
 
         private static DocumentLine ToLine(Store s, DocumentLineData l)
         {
-            var i = s.Items.First(x => x.Id == l.ItemId);
+            var i = s.FindItem(l.ItemId);
             return new DocumentLine(null)
             {
                 Id = l.Id, ItemId = i.Id, Description = i.Description, DocumentQuantity = l.DocumentQuantity, Quantity = l.Quantity,

@@ -79,12 +79,12 @@ namespace SelveVik.Stubs.Server
                     var list = s.FindPackageList(req.BusinessGroup_Id, req.PackageId);
                     if (list == null)
                     {
-                        return new GetReceiversForPackageResultModel { Code = -1, Message = $"Няма пакетажен лист {req.PackageId}." };
+                        return Refusal.Of<GetReceiversForPackageResultModel>($"Няма пакетажен лист {req.PackageId}.");
                     }
                     return new GetReceiversForPackageResultModel
                     {
                         Code = 1,
-                        Receivers = list.Receivers.Select(row => (row, r: s.Receivers.First(r => r.Id == row.ReceiverId)))
+                        Receivers = list.Receivers.Select(row => (row, r: s.FindReceiver(row.ReceiverId)))
                             .Select(x => new ReceiverModel { Id = x.row.Id, ReceiverId = x.r.Id, Code = x.r.Code, Name = x.r.Name, Type = x.r.Type, PackageId = list.Id, BgId = list.BusinessGroup_Id, UserId = list.User_Id })
                             .ToList(),
                     };
@@ -103,13 +103,13 @@ namespace SelveVik.Stubs.Server
                     var receiver = s.Receivers.FirstOrDefault(r => r.Id == req.Receiver.ReceiverId && r.Type == req.Receiver.Type);
                     if (receiver == null)
                     {
-                        return new BaseResultModel { Code = -1, Message = $"Няма получател {req.Receiver.ReceiverId}." };
+                        return Refusal.Of($"Няма получател {req.Receiver.ReceiverId}.");
                     }
                     if (list.Receivers.Any(r => r.ReceiverId == receiver.Id))
                     {
-                        return new BaseResultModel { Code = -1, Message = $"Получател {receiver.Name} вече е добавен." };
+                        return Refusal.Of($"Получател {receiver.Name} вече е добавен.");
                     }
-                    list.Receivers.Add(new PackageListReceiverData { Id = Guid.NewGuid().ToString("N"), ReceiverId = receiver.Id, Type = receiver.Type });
+                    list.Receivers.Add(new PackageListReceiverData { Id = Guid.NewGuid().ToString("N"), ReceiverId = receiver.Id });
                     return new BaseResultModel { Code = 1 };
                 }
             });
@@ -125,7 +125,7 @@ namespace SelveVik.Stubs.Server
                     }
                     return list.Receivers.RemoveAll(r => r.Id == req.Receiver.Id) == 1
                         ? new BaseResultModel { Code = 1 }
-                        : new BaseResultModel { Code = -1, Message = "Получателят не е в пакетажния лист." };
+                        : Refusal.Of("Получателят не е в пакетажния лист.");
                 }
             });
 
@@ -138,12 +138,12 @@ namespace SelveVik.Stubs.Server
                     var box = s.FindPackage(req.BusinessGroup_Id, req.BoxId);
                     if (box == null)
                     {
-                        return new BaseResultModel { Code = -1, Message = $"Няма пакет {req.BoxId}." };
+                        return Refusal.Of(Refusal.NoPackage(req.BoxId));
                     }
                     var asked = (req.ReceiverId ?? "").Split(';');
-                    if (!asked.Contains(box.ReceiverId) && !asked.Contains(s.Receivers.FirstOrDefault(r => r.Id == box.ReceiverId)?.Code))
+                    if (!asked.Contains(box.ReceiverId) && !asked.Contains(s.FindReceiver(box.ReceiverId)?.Code))
                     {
-                        return new BaseResultModel { Code = -1, Message = $"Пакет {box.BoxNo} е за друг получател." };
+                        return Refusal.Of($"Пакет {box.BoxNo} е за друг получател.");
                     }
                     return Packed(s, box.BoxNo) ?? new BaseResultModel { Code = 1 };
                 }
@@ -157,7 +157,7 @@ namespace SelveVik.Stubs.Server
                     var box = s.FindPackage(req.BusinessGroup_Id, req.BoxId);
                     if (list == null || box == null)
                     {
-                        return refused ?? new BaseResultModel { Code = -1, Message = $"Няма пакет {req.BoxId}." };
+                        return refused ?? Refusal.Of(Refusal.NoPackage(req.BoxId));
                     }
                     refused = Packed(s, box.BoxNo);
                     if (refused != null)
@@ -176,7 +176,7 @@ namespace SelveVik.Stubs.Server
                     var list = s.FindPackageList(req.BusinessGroup_Id, req.Id);
                     if (list == null)
                     {
-                        return new GetPackingBoxesResultModel { Code = -1, Message = $"Няма пакетажен лист {req.Id}." };
+                        return Refusal.Of<GetPackingBoxesResultModel>($"Няма пакетажен лист {req.Id}.");
                     }
                     return new GetPackingBoxesResultModel { Code = 1, Boxes = list.Boxes.Select(b => new PackingBox { Id = b.Id, BoxId = b.BoxId }).ToList() };
                 }
@@ -193,7 +193,7 @@ namespace SelveVik.Stubs.Server
                     }
                     return list.Boxes.RemoveAll(b => b.BoxId == req.BoxId) == 1
                         ? new BaseResultModel { Code = 1 }
-                        : new BaseResultModel { Code = -1, Message = $"Пакет {req.BoxId} не е в пакетажния лист." };
+                        : Refusal.Of($"Пакет {req.BoxId} не е в пакетажния лист.");
                 }
             });
 
@@ -219,8 +219,8 @@ namespace SelveVik.Stubs.Server
         private static PackageListData Open(Store s, string businessGroupId, string id, out BaseResultModel refused)
         {
             var list = s.FindPackageList(businessGroupId, id);
-            refused = list == null ? new BaseResultModel { Code = -1, Message = $"Няма пакетажен лист {id}." }
-                : list.Finished ? new BaseResultModel { Code = -1, Message = $"Пакетажен лист {list.DocumentNo} е приключен." }
+            refused = list == null ? Refusal.Of($"Няма пакетажен лист {id}.")
+                : list.Finished ? Refusal.Of($"Пакетажен лист {list.DocumentNo} е приключен.")
                 : null;
             return refused == null ? list : null;
         }

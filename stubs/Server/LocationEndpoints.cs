@@ -1,8 +1,5 @@
 using SelveVik.Services.Models;
 using SelveVik.Services.Models.Documents;
-using SelveVik.Services.Models.Documents.Enums;
-using SelveVik.Services.Models.Documents.RequestModels;
-using SelveVik.Services.Models.Documents.ResultModels;
 using SelveVik.Services.Models.Locations;
 using SelveVik.Services.Models.Locations.Enums;
 using SelveVik.Services.Models.Locations.RequestModels;
@@ -26,9 +23,8 @@ namespace SelveVik.Stubs.Server
                     var found = s.Items.Where(i => req.ItemLocationSearchType switch
                     {
                         ItemLocationSearchTypes.SearchByItemId => i.Id == text,
-                        ItemLocationSearchTypes.SearchByBarCode => i.Id == text || i.Barcodes.Contains(text),
-                        _ => text != "" && (i.Id.Contains(text, StringComparison.OrdinalIgnoreCase) || i.Barcodes.Contains(text)
-                            || (i.Description ?? "").Contains(text, StringComparison.OrdinalIgnoreCase)),
+                        ItemLocationSearchTypes.SearchByBarCode => i.HasCode(text),
+                        _ => text != "" && i.Matches(text, true),
                     }).OrderBy(i => i.Id != text);
                     return new GetItemLocationsResultModel { Code = 1, ItemLocations = found.Select(i => Location(s, req, i)).ToList() };
                 }
@@ -64,26 +60,17 @@ namespace SelveVik.Stubs.Server
                     var shelf = s.FindShelf(req.BusinessGroup_Id, req.ShelfCode);
                     if (shelf == null)
                     {
-                        return new GetShelfAvailabilityResultModel { Code = -1, Message = $"Няма рафт с код {req.ShelfCode}." };
+                        return Refusal.Of<GetShelfAvailabilityResultModel>(Refusal.NoShelf(req.ShelfCode));
                     }
                     return new GetShelfAvailabilityResultModel
                     {
                         Code = 1,
                         ShelfAvailabilities = s.Stock.Where(st => st.BusinessGroup_Id == req.BusinessGroup_Id && st.ShelfId == shelf.Id && st.Quantity > 0)
-                            .Select(st => new ShelfAvailability { ShelfCode = shelf.ShelfCode, ItemId = st.ItemId, Quantity = st.Quantity, Description = s.Items.FirstOrDefault(i => i.Id == st.ItemId)?.Description })
+                            .Select(st => new ShelfAvailability { ShelfCode = shelf.ShelfCode, ItemId = st.ItemId, Quantity = st.Quantity, Description = s.FindItem(st.ItemId)?.Description })
                             .ToList(),
                     };
                 }
             });
-        }
-
-        /// <summary>
-        /// The item's serial numbers in stock on the shelf (Documents/GetSerialNumbers by shelf).
-        /// </summary>
-        public static List<SerialNumber> SerialsOnShelf(Store s, GetSerialNumbersRequestModel req)
-        {
-            return s.Serials.Where(sn => sn.BusinessGroup_Id == req.BusinessGroup_Id && sn.ItemId == req.ItemId && sn.ShelfId == req.ShelfId && sn.Direction == 1)
-                .Select(sn => new SerialNumber { Id = sn.Id, SerialNo = sn.SerialNo }).ToList();
         }
 
         /// <summary>
@@ -104,10 +91,10 @@ namespace SelveVik.Stubs.Server
                 QtyInStock = inStock,
                 FreeQuantity = Math.Max(inStock - reserved, 0),
                 ItemShelfsLocations = !req.UseShelfs ? new List<Shelf>() : stock.Where(st => st.ShelfId != null)
-                    .Select(st => (st, sh: s.Shelves.First(sh => sh.Id == st.ShelfId)))
+                    .Select(st => (st, sh: s.FindShelf(req.BusinessGroup_Id, st.ShelfId)))
                     .Select(x => new Shelf { Id = x.sh.Id, ShelfCode = x.sh.ShelfCode, Description = x.sh.Description, IsCart = x.sh.IsCart, Quantity = x.st.Quantity, Priority = x.st.Priority, MainPriority = x.st.MainPriority })
                     .ToList(),
-                ItemSerialNumbers = s.Serials.Where(sn => sn.BusinessGroup_Id == req.BusinessGroup_Id && sn.ItemId == item.Id && sn.Direction == 1)
+                ItemSerialNumbers = s.SerialsInStock(req.BusinessGroup_Id, item.Id)
                     .Select(sn => new SerialNumber { Id = sn.Id, SerialNo = sn.SerialNo }).ToList(),
             };
         }
@@ -120,33 +107,32 @@ namespace SelveVik.Stubs.Server
         {
             var bg = req.BusinessGroup_Id;
             var oldShelfId = string.IsNullOrEmpty(req.OldShelfId) ? null : req.OldShelfId;
-            var oldShelf = s.Shelves.FirstOrDefault(sh => sh.BusinessGroup_Id == bg && sh.Id == oldShelfId);
-            var newShelf = s.Shelves.FirstOrDefault(sh => sh.BusinessGroup_Id == bg && sh.Id == req.NewShelfId);
-            var item = s.Items.FirstOrDefault(i => i.Id == req.ItemIds);
+            var oldShelf = s.FindShelf(bg, oldShelfId);
+            var newShelf = s.FindShelf(bg, req.NewShelfId);
+            var item = s.FindItem(req.ItemIds);
             if (item == null || newShelf == null || (oldShelfId != null && oldShelf == null) || newShelf == oldShelf)
             {
                 return "Невалиден артикул или рафт за релокация.";
             }
             var from = s.StockRow(bg, item.Id, oldShelfId);
             var where = oldShelf == null ? "извън рафт" : "на рафт " + oldShelf.ShelfCode;
+            var quantity = req.Quanty;
             if (!string.IsNullOrEmpty(req.Serial))
             {
-                var serial = s.Serials.FirstOrDefault(sn => sn.BusinessGroup_Id == bg && sn.ItemId == item.Id && sn.SerialNo == req.Serial && sn.Direction == 1);
+                var serial = s.SerialsInStock(bg, item.Id).FirstOrDefault(sn => sn.SerialNo == req.Serial);
                 if (serial == null || serial.ShelfId != oldShelfId)
                 {
                     return $"Сериен номер {req.Serial} не е {where}.";
                 }
                 serial.ShelfId = newShelf.Id;
-                from.Quantity -= 1;
-                s.StockRow(bg, item.Id, newShelf.Id).Quantity += 1;
-                return null;
+                quantity = 1;
             }
-            if (item.ItemTracking || req.Quanty <= 0 || from.Quantity < req.Quanty)
+            else if (item.ItemTracking || quantity <= 0 || from.Quantity < quantity)
             {
                 return item.ItemTracking ? $"Артикул {item.Id} се релокира по сериен номер." : $"Няма достатъчно количество от артикул {item.Id} {where}.";
             }
-            from.Quantity -= req.Quanty;
-            s.StockRow(bg, item.Id, newShelf.Id).Quantity += req.Quanty;
+            from.Quantity -= quantity;
+            s.StockRow(bg, item.Id, newShelf.Id).Quantity += quantity;
             return null;
         }
     }

@@ -33,7 +33,7 @@ namespace SelveVik.Stubs.Server
                     var p = s.FindPackage(req.BusinessGroup_Id, req.BoxNo);
                     if (p == null)
                     {
-                        return NotFound(req.BoxNo);
+                        return Refusal.Of(Refusal.NoPackage(req.BoxNo));
                     }
                     (p.Length, p.Width, p.Height) = (req.Length, req.Width, req.Height);
                     if (req.IsPrintLabel)
@@ -71,11 +71,10 @@ namespace SelveVik.Stubs.Server
                     var p = s.FindPackage(req.BusinessGroup_Id, req.BoxNo);
                     if (p == null)
                     {
-                        return new GetArticleFromBoxResultModel { Code = -1, Message = $"Няма пакет {req.BoxNo}." };
+                        return Refusal.Of<GetArticleFromBoxResultModel>(Refusal.NoPackage(req.BoxNo));
                     }
                     // Found by item code (ScanType 0) or barcode (1), and only if the package holds it.
-                    var row = p.Items.FirstOrDefault(i => s.Items.Any(item => item.Id == i.ItemId
-                        && (req.ScanType == 1 ? item.Barcodes.Contains(req.ItemId) : item.Id == req.ItemId)));
+                    var row = p.Items.FirstOrDefault(i => req.ScanType == 1 ? s.FindItem(i.ItemId)?.Barcodes.Contains(req.ItemId) == true : i.ItemId == req.ItemId);
                     return new GetArticleFromBoxResultModel { Code = 1, ItemId = row?.ItemId, Quantity = (int)(row?.Quantity ?? 0) };
                 }
             });
@@ -94,7 +93,7 @@ namespace SelveVik.Stubs.Server
                     decimal held = from.Items.FirstOrDefault(i => i.ItemId == req.Item_Id)?.Quantity ?? 0;
                     if (req.Quantity <= 0 || req.Quantity > held)
                     {
-                        return new BaseResultModel { Code = -1, Message = $"В пакет {from.BoxNo} има {held} бр. от {req.Item_Id}." };
+                        return Refusal.Of($"В пакет {from.BoxNo} има {held} бр. от {req.Item_Id}.");
                     }
                     from.Add(req.Item_Id, -req.Quantity);
                     to.Add(req.Item_Id, req.Quantity);
@@ -130,7 +129,7 @@ namespace SelveVik.Stubs.Server
                     var p = s.FindPackage(req.BusinessGroup_Id, req.BoxId);
                     if (p == null)
                     {
-                        return NotFound(req.BoxId);
+                        return Refusal.Of(Refusal.NoPackage(req.BoxId));
                     }
                     foreach (var counted in req.Items ?? new List<BoxArticle>())
                     {
@@ -141,8 +140,6 @@ namespace SelveVik.Stubs.Server
             });
         }
 
-        private static BaseResultModel NotFound(string boxNo) => new BaseResultModel { Code = -1, Message = $"Няма пакет {boxNo}." };
-
         /// <summary>
         /// Why the contents of one package may not go into the other, or null if they may.
         /// </summary>
@@ -150,11 +147,11 @@ namespace SelveVik.Stubs.Server
         {
             if (from == null || to == null)
             {
-                return NotFound(from == null ? fromNo : toNo);
+                return Refusal.Of(Refusal.NoPackage(from == null ? fromNo : toNo));
             }
             if (from == to || !from.SameReceiver(to))
             {
-                return new BaseResultModel { Code = -1, Message = $"Пакети {from.BoxNo} и {to.BoxNo} не са за един и същи получател." };
+                return Refusal.Of($"Пакети {from.BoxNo} и {to.BoxNo} не са за един и същи получател.");
             }
             return null;
         }
@@ -165,7 +162,7 @@ namespace SelveVik.Stubs.Server
         /// </summary>
         private static List<ItemInBox> Rows(Store s, IEnumerable<PackageData> packages, string text, byte scanType)
         {
-            return packages.SelectMany(p => p.Items.Select(i => (p, i, item: s.Items.FirstOrDefault(x => x.Id == i.ItemId))))
+            return packages.SelectMany(p => p.Items.Select(i => (p, i, item: s.FindItem(i.ItemId))))
                 .Where(r => string.IsNullOrEmpty(text) || (scanType == 1
                     ? r.item?.Barcodes.Contains(text) == true
                     : r.i.ItemId.Contains(text, StringComparison.OrdinalIgnoreCase)))

@@ -19,16 +19,16 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    if (Open(s, req.BusinessGroup_Id, req.DocumentForCheckHeaderId) == null)
+                    if (s.FindOpenDocument(req.BusinessGroup_Id, req.DocumentForCheckHeaderId) == null)
                     {
-                        return new GetDocumentPackageStatResultModel { Code = -1, Message = "Документът не е намерен или е приключен." };
+                        return Refusal.Of<GetDocumentPackageStatResultModel>(Refusal.DocumentNotOpen);
                     }
                     return new GetDocumentPackageStatResultModel
                     {
                         Code = 1,
                         Clients = s.Distributions.Where(d => d.DocumentId == req.DocumentForCheckHeaderId).GroupBy(d => d.ReceiverId).Select(g =>
                         {
-                            var receiver = s.Receivers.First(r => r.Id == g.Key);
+                            var receiver = s.FindReceiver(g.Key);
                             return new PurchaseClientInfo
                             {
                                 Id = receiver.Code, Name = receiver.Name, Count = g.Select(d => d.LineId).Distinct().Count(),
@@ -44,17 +44,17 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    var doc = Open(s, req.BusinessGroup_Id, req.DocumentId);
+                    var doc = s.FindOpenDocument(req.BusinessGroup_Id, req.DocumentId);
                     if (doc == null)
                     {
-                        return new GetItemDistributionResultModel { Code = -1, Message = "Документът не е намерен или е приключен." };
+                        return Refusal.Of<GetItemDistributionResultModel>(Refusal.DocumentNotOpen);
                     }
                     return new GetItemDistributionResultModel
                     {
                         Code = 1,
                         List = s.Distributions.Where(d => d.DocumentId == doc.Id && ItemOf(s, d) == req.ItemId).Select(d =>
                         {
-                            var receiver = s.Receivers.First(r => r.Id == d.ReceiverId);
+                            var receiver = s.FindReceiver(d.ReceiverId);
                             return new DistributionPurch
                             {
                                 Id = d.Id, DocumentId = doc.Id, DocumemtNo = d.OrderNo, DocumentType = doc.DocumentType, DocumentLineId = d.Id,
@@ -70,9 +70,9 @@ namespace SelveVik.Stubs.Server
                 lock (s.Lock)
                 {
                     var box = s.FindPackage(req.BusinessGroup_Id, req.BoxNo);
-                    var receiver = s.Receivers.FirstOrDefault(r => r.Id == box?.ReceiverId);
+                    var receiver = s.FindReceiver(box?.ReceiverId);
                     return receiver == null
-                        ? new GetBoxContragentResultModel { Code = -1, Message = $"Няма пакет {req.BoxNo}." }
+                        ? Refusal.Of<GetBoxContragentResultModel>(Refusal.NoPackage(req.BoxNo))
                         : new GetBoxContragentResultModel { Code = 1, ContragentCode = receiver.Code };
                 }
             });
@@ -83,7 +83,7 @@ namespace SelveVik.Stubs.Server
                 lock (s.Lock)
                 {
                     var receiver = s.Receivers.FirstOrDefault(r => r.Code == req.Code);
-                    return receiver == null ? new BaseResultModel { Code = -1, Message = $"Няма контрагент {req.Code}." }
+                    return receiver == null ? Refusal.Of($"Няма контрагент {req.Code}.")
                         : new BaseResultModel { Code = receiver.Foreign ? 1 : 0 };
                 }
             });
@@ -92,9 +92,9 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    return s.Items.Any(i => i.Id == req.ItemId)
+                    return s.FindItem(req.ItemId) != null
                         ? new LoadCountryOfOriginResultModel { Code = 1, CountryOfOrigin = s.PurchaseItems.FirstOrDefault(i => i.ItemId == req.ItemId)?.CountryOfOrigin }
-                        : new LoadCountryOfOriginResultModel { Code = -1, Message = $"Няма артикул {req.ItemId}." };
+                        : Refusal.Of<LoadCountryOfOriginResultModel>(Refusal.NoItem(req.ItemId));
                 }
             });
 
@@ -104,18 +104,18 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    var doc = Open(s, req.BusinessGroup_Id, req.DocId);
+                    var doc = s.FindOpenDocument(req.BusinessGroup_Id, req.DocId);
                     var row = s.Distributions.FirstOrDefault(d => d.DocumentId == doc?.Id && d.Id == req.Line?.LineDetail_Id);
                     var line = doc?.Lines.FirstOrDefault(l => l.Id == row?.LineId && l.ItemId == req.Line.Item?.Id);
                     var box = s.FindPackage(req.BusinessGroup_Id, req.Box_Id);
                     if (line == null || box == null || box.ReceiverId != row.ReceiverId)
                     {
-                        return new BaseResultModel { Code = -1, Message = "Редът, пакетът или получателят не е намерен." };
+                        return Refusal.Of("Редът, пакетът или получателят не е намерен.");
                     }
                     var quantity = req.Line.Current;
                     if (quantity <= 0 || quantity > row.NeededQuantity)
                     {
-                        return new BaseResultModel { Code = -1, Message = $"За получателя остават {row.NeededQuantity} бр." };
+                        return Refusal.Of($"За получателя остават {row.NeededQuantity} бр.");
                     }
                     row.NeededQuantity -= quantity;
                     row.CollectedQuantity += quantity;
@@ -135,9 +135,9 @@ namespace SelveVik.Stubs.Server
                 lock (s.Lock)
                 {
                     var receiver = s.Receivers.FirstOrDefault(r => r.Code == req.Receiver);
-                    if (Open(s, req.BusinessGroup_Id, req.DocumentForCheckHeaderId) == null || receiver == null || req.Count < 1 || req.Count > 40)
+                    if (s.FindOpenDocument(req.BusinessGroup_Id, req.DocumentForCheckHeaderId) == null || receiver == null || req.Count < 1 || req.Count > 40)
                     {
-                        return new BaseResultModel { Code = -1, Message = "Няма такъв документ или клиент, или броят не е между 1 и 40." };
+                        return Refusal.Of("Няма такъв документ или клиент, или броят не е между 1 и 40.");
                     }
                     var next = s.Packages.Max(p => int.TryParse(p.BoxNo.TrimStart('@'), out var n) ? n : 0);
                     var created = Enumerable.Range(next + 1, req.Count).Select(n => new PackageData
@@ -156,10 +156,10 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    var doc = Open(s, req.BusinessGroup_Id, req.DocumentForCheckHeaderId);
+                    var doc = s.FindOpenDocument(req.BusinessGroup_Id, req.DocumentForCheckHeaderId);
                     if (doc == null)
                     {
-                        return new GetPendingLinesForStatisticResultModel { Code = -1, Message = "Документът не е намерен или е приключен." };
+                        return Refusal.Of<GetPendingLinesForStatisticResultModel>(Refusal.DocumentNotOpen);
                     }
                     var chosen = s.PurchaseChoices.Where(c => c.DocumentId == doc.Id && c.Option != null).Select(c => c.ItemId).ToList();
                     return new GetPendingLinesForStatisticResultModel
@@ -168,7 +168,7 @@ namespace SelveVik.Stubs.Server
                         Lines = doc.Lines.Where(l => (req.CheckType == 1 ? l.CollectedQuantity : l.Quantity) < l.DocumentQuantity && (req.GetAll == 1 || !chosen.Contains(l.ItemId)))
                             .Select(l => new DocumentLineItem
                             {
-                                Id = l.Id, ItemId = l.ItemId, Description = s.Items.First(i => i.Id == l.ItemId).Description,
+                                Id = l.Id, ItemId = l.ItemId, Description = s.FindItem(l.ItemId).Description,
                                 Quantity = l.Quantity, DocumentQuantity = l.DocumentQuantity, CollectedQuantity = l.CollectedQuantity,
                             }).ToList(),
                     };
@@ -182,7 +182,7 @@ namespace SelveVik.Stubs.Server
                     var choice = Choice(s, req.BusinessGroup_Id, req.DocumentForCheckId, req.ItemId);
                     if (choice == null)
                     {
-                        return NotInDocument(req.ItemId);
+                        return Refusal.Of(Refusal.NotInDocument(req.ItemId));
                     }
                     choice.Missing = true;
                     return new BaseResultModel { Code = 1 };
@@ -196,7 +196,7 @@ namespace SelveVik.Stubs.Server
                     var choice = Choice(s, req.BusinessGroup_Id, req.DocumentForCheckHeaderId, req.ItemId);
                     if (choice == null)
                     {
-                        return NotInDocument(req.ItemId);
+                        return Refusal.Of(Refusal.NotInDocument(req.ItemId));
                     }
                     choice.Option = req.Type;
                     return new BaseResultModel { Code = 1 };
@@ -204,13 +204,8 @@ namespace SelveVik.Stubs.Server
             });
         }
 
-        private static DocumentData Open(Store s, string businessGroupId, string id) =>
-            s.Documents.FirstOrDefault(d => d.BusinessGroup_Id == businessGroupId && d.Id == id && !d.Closed);
-
         private static string ItemOf(Store s, DistributionData d) =>
             s.Documents.First(x => x.Id == d.DocumentId).Lines.First(l => l.Id == d.LineId).ItemId;
-
-        private static BaseResultModel NotInDocument(string itemId) => new BaseResultModel { Code = -1, Message = $"Артикул {itemId} не е в документа." };
 
         /// <summary>
         /// The choice recorded for an item of the open document, made on first use; null if the
@@ -218,7 +213,7 @@ namespace SelveVik.Stubs.Server
         /// </summary>
         private static PurchaseChoiceData Choice(Store s, string businessGroupId, string documentId, string itemId)
         {
-            var doc = Open(s, businessGroupId, documentId);
+            var doc = s.FindOpenDocument(businessGroupId, documentId);
             if (doc == null || !doc.Lines.Any(l => l.ItemId == itemId))
             {
                 return null;

@@ -18,13 +18,13 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    var useShelfs = s.BusinessGroups.FirstOrDefault(b => b.Id == req.BusinessGroup_Id)?.UseShelfs ?? false;
+                    var useShelfs = s.Group(req.BusinessGroup_Id)?.UseShelfs ?? false;
                     var found = s.Revisions.Where(r => !r.Closed && r.BusinessGroup_Id == req.BusinessGroup_Id
                             && (string.IsNullOrWhiteSpace(req.DocumentNo) || r.DocumentNo.Contains(req.DocumentNo.Trim(), StringComparison.OrdinalIgnoreCase)))
                         .OrderBy(r => r.DocumentDate)
                         .Select(r =>
                         {
-                            var shelf = s.Shelves.FirstOrDefault(x => x.Id == r.ShelfIds.LastOrDefault());
+                            var shelf = s.FindShelf(r.BusinessGroup_Id, r.ShelfIds.LastOrDefault());
                             return new RevisionHeader
                             {
                                 Id = r.Id,
@@ -49,19 +49,18 @@ namespace SelveVik.Stubs.Server
                     var revision = FindOpen(s, req.BusinessGroup_Id, req.RevisionId);
                     if (revision == null)
                     {
-                        return new GetItemsForRevisionResultModel { Code = -1, Message = NotOpen(s, req.RevisionId) };
+                        return Refusal.Of<GetItemsForRevisionResultModel>(NotOpen(s, req.RevisionId));
                     }
                     var code = req.SearchParam?.Trim() ?? "";
                     var shelf = s.FindShelf(req.BusinessGroup_Id, code);
                     var items = req.RevisionSearchItemType switch
                     {
-                        RevisionSearchItemTypes.RevisionItems => revision.ItemIds.Select(id => s.Items.FirstOrDefault(i => i.Id == id)).Where(i => i != null),
+                        RevisionSearchItemTypes.RevisionItems => revision.ItemIds.Select(s.FindItem).Where(i => i != null),
                         // Typed on the lines page: part of a code or barcode.
                         RevisionSearchItemTypes.BarcodeItems => s.Items.Where(i => i.Id.Contains(code, StringComparison.OrdinalIgnoreCase) || i.Barcodes.Any(b => b.Contains(code))),
                         // Scanned on the lines page: a shelf's items, or else as a barcode below.
-                        RevisionSearchItemTypes.Shelf when shelf != null => s.Stock.Where(x => x.ShelfId == shelf.Id && x.Quantity > 0)
-                            .Select(x => x.ItemId).Distinct().Select(id => s.Items.FirstOrDefault(i => i.Id == id)).Where(i => i != null),
-                        _ => s.Items.Where(i => i.Id.Equals(code, StringComparison.OrdinalIgnoreCase) || i.Barcodes.Contains(code)),
+                        RevisionSearchItemTypes.Shelf when shelf != null => s.ItemIdsOnShelf(shelf.Id).Select(s.FindItem).Where(i => i != null),
+                        _ => s.Items.Where(i => i.HasCode(code)),
                     };
                     var (page, total, pages) = Paging.Take(items.Select(i => Row(s, revision, i)).ToList(), req.Page, req.PageSize);
                     return new GetItemsForRevisionResultModel { Code = 1, ItemsForRevision = page, TotalItems = total, TotalPages = pages };
@@ -73,19 +72,18 @@ namespace SelveVik.Stubs.Server
                 lock (s.Lock)
                 {
                     var revision = FindOpen(s, req.BusinessGroup_Id, req.RevisionId);
-                    var item = s.Items.FirstOrDefault(i => i.Id == req.ItemId);
-                    var serial = string.IsNullOrEmpty(req.SerialNo) ? req.SerNo : req.SerialNo;
+                    var item = s.FindItem(req.ItemId);
                     var refused = revision == null ? NotOpen(s, req.RevisionId)
-                        : item == null ? $"Няма артикул {req.ItemId}."
-                        : !string.IsNullOrEmpty(req.ShelfCode) && s.FindShelf(req.BusinessGroup_Id, req.ShelfCode) == null ? $"Няма рафт {req.ShelfCode} в обект {req.BusinessGroup_Id}."
-                        : item.ItemTracking && string.IsNullOrEmpty(serial) ? $"Артикул {item.Id} се брои по сериен номер."
-                        : item.ItemTracking && revision.Lines.Any(l => l.SerialNo == serial) ? $"Сериен номер {serial} вече е преброен в ревизия {revision.DocumentNo}."
+                        : item == null ? Refusal.NoItem(req.ItemId)
+                        : !string.IsNullOrEmpty(req.ShelfCode) && s.FindShelf(req.BusinessGroup_Id, req.ShelfCode) == null ? Refusal.NoShelf(req.ShelfCode)
+                        : item.ItemTracking && string.IsNullOrEmpty(req.SerialNo) ? $"Артикул {item.Id} се брои по сериен номер."
+                        : item.ItemTracking && revision.Lines.Any(l => l.SerialNo == req.SerialNo) ? $"Сериен номер {req.SerialNo} вече е преброен в ревизия {revision.DocumentNo}."
                         : null;
                     if (refused != null)
                     {
-                        return new BaseResultModel { Code = -1, Message = refused };
+                        return Refusal.Of(refused);
                     }
-                    revision.Lines.Add(new RevisionLineData { ItemId = item.Id, ShelfCode = req.ShelfCode, Quantity = req.Quantity, SerialNo = serial, User_Id = req.User_Id });
+                    revision.Lines.Add(new RevisionLineData { ItemId = item.Id, ShelfCode = req.ShelfCode, Quantity = req.Quantity, SerialNo = req.SerialNo, User_Id = req.User_Id });
                     if (!revision.ItemIds.Contains(item.Id))
                     {
                         revision.ItemIds.Add(item.Id);
@@ -101,11 +99,11 @@ namespace SelveVik.Stubs.Server
                     var revision = FindOpen(s, req.BusinessGroup_Id, req.RevisionId);
                     if (revision == null)
                     {
-                        return new GetRevisionStatisticResultModel { Code = -1, Message = NotOpen(s, req.RevisionId) };
+                        return Refusal.Of<GetRevisionStatisticResultModel>(NotOpen(s, req.RevisionId));
                     }
                     var rows = revision.Lines.GroupBy(l => l.ItemId).Select(g =>
                     {
-                        var item = s.Items.FirstOrDefault(i => i.Id == g.Key);
+                        var item = s.FindItem(g.Key);
                         return new RevisionStatistic { ItemId = g.Key, Description = item?.Description, No2 = item?.CatalogNo, Quantity = g.Sum(l => l.Quantity) };
                     }).ToList();
                     var (page, total, pages) = Paging.Take(rows, req.Page, req.PageSize);
@@ -120,7 +118,7 @@ namespace SelveVik.Stubs.Server
                     var revision = FindOpen(s, req.BusinessGroup_Id, req.RevisionId);
                     if (revision == null)
                     {
-                        return new BaseResultModel { Code = -1, Message = NotOpen(s, req.RevisionId) };
+                        return Refusal.Of(NotOpen(s, req.RevisionId));
                     }
                     revision.Closed = true;
                     return new BaseResultModel { Code = 1 };
@@ -134,7 +132,7 @@ namespace SelveVik.Stubs.Server
                 {
                     var shelf = s.FindShelf(req.BusinessGroup_Id, req.ShelfId);
                     return shelf == null
-                        ? new CheckIfShelfInRevisionResultModel { Code = -1, Message = $"Няма рафт {req.ShelfId} в обект {req.BusinessGroup_Id}." }
+                        ? Refusal.Of<CheckIfShelfInRevisionResultModel>(Refusal.NoShelf(req.ShelfId))
                         : new CheckIfShelfInRevisionResultModel { Code = 1, InRevision = s.ShelfInRevision(shelf.Id) ? 1 : 0 };
                 }
             });
@@ -147,16 +145,15 @@ namespace SelveVik.Stubs.Server
                     var revision = FindOpen(s, req.BusinessGroup_Id, req.Revision_Id);
                     var shelf = s.FindShelf(req.BusinessGroup_Id, req.Shelf_Code);
                     var refused = revision == null ? NotOpen(s, req.Revision_Id)
-                        : shelf == null ? $"Няма рафт {req.Shelf_Code} в обект {req.BusinessGroup_Id}."
+                        : shelf == null ? Refusal.NoShelf(req.Shelf_Code)
                         : s.ShelfInRevision(shelf.Id) ? $"Рафт {shelf.ShelfCode} вече е в ревизия."
                         : null;
                     if (refused != null)
                     {
-                        return new BaseResultModel { Code = -1, Message = refused };
+                        return Refusal.Of(refused);
                     }
                     revision.ShelfIds.Add(shelf.Id);
-                    revision.ItemIds.AddRange(s.Stock.Where(x => x.ShelfId == shelf.Id && x.Quantity > 0).Select(x => x.ItemId)
-                        .Distinct().Where(id => !revision.ItemIds.Contains(id)).ToList());
+                    revision.ItemIds.AddRange(s.ItemIdsOnShelf(shelf.Id).Where(id => !revision.ItemIds.Contains(id)).ToList());
                     return new BaseResultModel { Code = 1 };
                 }
             });
@@ -186,7 +183,7 @@ namespace SelveVik.Stubs.Server
                 OrderMultiple = item.OrderMultiple,
                 Quantity = revision.Lines.Where(l => l.ItemId == item.Id).Sum(l => l.Quantity),
                 QtyInStock = stock.Sum(x => x.Quantity),
-                FreeQty = stock.Where(x => !s.Shelves.Any(sh => sh.Id == x.ShelfId && sh.IsCart)).Sum(x => x.Quantity),
+                FreeQty = stock.Where(x => s.FindShelf(revision.BusinessGroup_Id, x.ShelfId)?.IsCart != true).Sum(x => x.Quantity),
             };
         }
     }

@@ -20,7 +20,7 @@ namespace SelveVik.Stubs.Server
                 {
                     var shelf = s.FindShelf(req.BusinessGroup_Id, req.Shelf_Id);
                     return shelf == null
-                        ? new GetShelfIdResultModel { Code = -1, Message = $"Няма рафт {req.Shelf_Id} в обект {req.BusinessGroup_Id}." }
+                        ? Refusal.Of<GetShelfIdResultModel>(Refusal.NoShelf(req.Shelf_Id))
                         : new GetShelfIdResultModel { Code = 1, Id = shelf.Id, ShelfCode = shelf.ShelfCode };
                 }
             });
@@ -33,7 +33,7 @@ namespace SelveVik.Stubs.Server
                     var shelf = s.FindShelf(req.BusinessGroup_Id, req.ShelfCode);
                     if (shelf == null)
                     {
-                        return new GetShelfResultModel { Code = 1, Message = $"Няма рафт {req.ShelfCode} в обект {req.BusinessGroup_Id}." };
+                        return new GetShelfResultModel { Code = 1, Message = Refusal.NoShelf(req.ShelfCode) };
                     }
                     var stock = s.Stock.Where(x => x.ShelfId == shelf.Id && x.ItemId == req.ItemId).ToList();
                     return new GetShelfResultModel

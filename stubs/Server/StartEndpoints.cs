@@ -39,9 +39,9 @@ namespace SelveVik.Stubs.Server
             {
                 lock (s.Lock)
                 {
-                    if (!s.BusinessGroups.Any(b => b.Id == req.BusinessGroup_Id))
+                    if (s.Group(req.BusinessGroup_Id) == null)
                     {
-                        return new GetUsersByBusinessGroupResultModel { Code = -1, Message = $"Няма бизнес група {req.BusinessGroup_Id}." };
+                        return Refusal.Of<GetUsersByBusinessGroupResultModel>($"Няма бизнес група {req.BusinessGroup_Id}.");
                     }
                     return new GetUsersByBusinessGroupResultModel
                     {
@@ -94,7 +94,7 @@ namespace SelveVik.Stubs.Server
                 {
                     if (!Version.TryParse(req.CurrentVersion, out var current))
                     {
-                        return new CheckApplicationVersionResultModel { Code = -1, Message = $"Невалидна версия '{req.CurrentVersion}'." };
+                        return Refusal.Of<CheckApplicationVersionResultModel>($"Невалидна версия '{req.CurrentVersion}'.");
                     }
                     return new CheckApplicationVersionResultModel
                     {
@@ -130,23 +130,6 @@ namespace SelveVik.Stubs.Server
                     return new GetPictureInfoResultModel { Code = 1, Pictures = s.Pictures.Where(p => ids.Contains(p.ItemId)).ToList() };
                 }
             });
-        }
-    }
-
-    public static class Paging
-    {
-        /// <summary>
-        /// One page (numbered from 1) of a list, the item count and the page count.
-        /// </summary>
-        public static (List<T> Page, int Total, int Pages) Take<T>(List<T> all, int page, int pageSize)
-        {
-            if (pageSize <= 0)
-            {
-                pageSize = Math.Max(all.Count, 1);
-            }
-            page = Math.Max(page, 1);
-            var pages = (all.Count + pageSize - 1) / pageSize;
-            return (all.Skip((page - 1) * pageSize).Take(pageSize).ToList(), all.Count, pages);
         }
     }
 }

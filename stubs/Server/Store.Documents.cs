@@ -13,24 +13,6 @@ namespace SelveVik.Stubs.Server
         public List<AllocationData> Allocations { get; set; } = new();
         public List<DocumentBoxData> DocumentBoxes { get; set; } = new();
 
-        public BusinessGroupData Group(string id) => BusinessGroups.FirstOrDefault(b => b.Id == id);
-
-        /// <summary>
-        /// Moves a quantity of an item onto (positive) or off (negative) a shelf, and records it.
-        /// </summary>
-        public void MoveStock(string businessGroupId, string itemId, ShelfData shelf, decimal quantity, string documentId)
-        {
-            var stock = Stock.FirstOrDefault(x => x.BusinessGroup_Id == businessGroupId && x.ItemId == itemId && x.ShelfId == shelf?.Id);
-            if (stock == null)
-            {
-                Stock.Add(stock = new StockData { BusinessGroup_Id = businessGroupId, ItemId = itemId, ShelfId = shelf?.Id });
-            }
-            stock.Quantity += quantity;
-            if (shelf != null)
-            {
-                ShelfMovements.Add(new ShelfMovementData { BusinessGroup_Id = businessGroupId, ItemId = itemId, ShelfCode = shelf.ShelfCode, Quantity = quantity, DocumentId = documentId, Date = DateTime.Now });
-            }
-        }
     }
 
     /// <summary>
@@ -51,7 +33,6 @@ namespace SelveVik.Stubs.Server
     /// </summary>
     public class PrintJobData
     {
-        public string BusinessGroup_Id { get; set; }
         public string DocumentId { get; set; }
         public string ItemId { get; set; }
         public decimal Quantity { get; set; }

@@ -33,7 +33,6 @@ namespace SelveVik.Stubs.Server
     {
         public string Id { get; set; }
         public string ReceiverId { get; set; }
-        public int Type { get; set; }
     }
 
     public class PackageListBoxData

@@ -30,5 +30,25 @@ namespace SelveVik.Stubs.Server
             }
             return row;
         }
+
+        /// <summary>
+        /// Moves a quantity of an item onto (positive) or off (negative) a shelf, and records it.
+        /// </summary>
+        public void MoveStock(string businessGroupId, string itemId, ShelfData shelf, decimal quantity, string documentId)
+        {
+            StockRow(businessGroupId, itemId, shelf?.Id).Quantity += quantity;
+            if (shelf != null)
+            {
+                ShelfMovements.Add(new ShelfMovementData { BusinessGroup_Id = businessGroupId, ItemId = itemId, ShelfCode = shelf.ShelfCode, Quantity = quantity, DocumentId = documentId, Date = DateTime.Now });
+            }
+        }
+
+        /// <summary>
+        /// The items in stock on a shelf.
+        /// </summary>
+        public IEnumerable<string> ItemIdsOnShelf(string shelfId)
+        {
+            return Stock.Where(x => x.ShelfId == shelfId && x.Quantity > 0).Select(x => x.ItemId).Distinct();
+        }
     }
 }

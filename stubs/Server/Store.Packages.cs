@@ -13,6 +13,8 @@ namespace SelveVik.Stubs.Server
         {
             return Packages.FirstOrDefault(p => p.BusinessGroup_Id == businessGroupId && p.BoxNo == boxNo);
         }
+
+        public ReceiverData FindReceiver(string id) => Receivers.FirstOrDefault(r => r.Id == id);
     }
 
     public class ReceiverData
