@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): box types, and the packages and boxes recorded per document.
 using SelveVik.Services.Models;
 using SelveVik.Services.Models.Documents.Boxes;
 using SelveVik.Services.Models.Documents.Boxes.RequestModels;

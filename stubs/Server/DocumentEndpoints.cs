@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): document lists, lines, marking, serial numbers, finishing, printing, barcodes and shelf movements.
 using SelveVik.Services.Models;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Documents.Enums;

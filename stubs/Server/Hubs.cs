@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): the SignalR hubs.
 using Microsoft.AspNetCore.SignalR;
 using SelveVik.Models.Documents;
 

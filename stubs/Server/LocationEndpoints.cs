@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): item locations, relocation and shelf availability.
 using SelveVik.Services.Models;
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Locations;

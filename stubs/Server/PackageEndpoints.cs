@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): the add-on's packages menu.
 using SelveVik.Services.Models;
 using SelveVik.Services.Models.Custom.VelvaLix;
 using SelveVik.Services.Models.Custom.VelvaLix.RequestModels;

@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): refusals and paging shared by the endpoints.
 using SelveVik.Services.Models;
 
 namespace SelveVik.Stubs.Server

@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): revisions (stock counts).
 using SelveVik.Services.Models;
 using SelveVik.Services.Models.Revisions;
 using SelveVik.Services.Models.Revisions.Enums;

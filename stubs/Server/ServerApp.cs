@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): building and starting the server.
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 

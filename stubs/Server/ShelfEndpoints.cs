@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): shelf lookups.
 using SelveVik.Services.Models.Documents;
 using SelveVik.Services.Models.Documents.RequestModels;
 using SelveVik.Services.Models.Documents.ResultModels;

@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): the calls from the start to the main menu.
 using SelveVik.Services.Models;
 using SelveVik.Services.Models.Documents.Boxes;
 using SelveVik.Services.Models.Nomenclature;

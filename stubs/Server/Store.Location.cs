@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): shelves and stock moves.
 namespace SelveVik.Stubs.Server
 {
     /// <summary>

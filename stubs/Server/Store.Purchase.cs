@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): direct-purchase data.
 namespace SelveVik.Stubs.Server
 {
     /// <summary>

@@ -1,3 +1,4 @@
+// Part of the stand-in for the WMS API server (stubs/Server): the update file, the vendor's licence check and the stand-in's own way to add a document.
 using Microsoft.AspNetCore.SignalR;
 using SelveVik.Models.Documents;
 using SelveVik.Services.Models;
