@@ -44,15 +44,6 @@ namespace SelveVik.Helpers
         }
 
         /// <summary>
-        /// Same as ConvertNullableDecimalToString, for nullable quantities the callers format with
-        /// ConvertDecimalToString (they check for null first or fall back with ?? "").
-        /// </summary>
-        public static string ConvertDecimalToString(this decimal? value)
-        {
-            return ConvertNullableDecimalToString(value);
-        }
-
-        /// <summary>
         /// "12.5", "12,5" and " 12.5 " all give 12.5; empty or unreadable text gives 0 (callers
         /// validate the text before converting it).
         /// </summary>

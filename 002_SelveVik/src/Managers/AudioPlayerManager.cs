@@ -1,21 +1,18 @@
-using Xamarin.Forms;
-
 namespace SelveVik.Managers
 {
     /// <summary>
-    /// Plays the app's sounds through the IAudioPlayer the head registered in DependencyService;
-    /// with none registered the app stays silent. Forms must be initialised (Forms.Init) first.
+    /// The app's sounds: an alert sound for errors, warnings and toasts, a notification sound for
+    /// a new document or another user joining a document. The head has no sound output (the
+    /// device's audio plugin is not available), so they play nothing.
     /// </summary>
     public static class AudioPlayerManager
     {
         public static void Play()
         {
-            DependencyService.Get<IAudioPlayer>()?.Play();
         }
 
         public static void PlayNotification()
         {
-            DependencyService.Get<IAudioPlayer>()?.PlayNotification();
         }
     }
 }

@@ -8,48 +8,19 @@ using SelveVik.Managers.Download.Contracts;
 namespace SelveVik.Managers.Download
 {
     /// <summary>
-    /// Downloads a file over HTTP into the temp folder and reports the outcome once through
+    /// Downloads a file over HTTP into the temp folder and reports its end once through
     /// DownloadStatusChanged.
     /// </summary>
     public class DownloadManager : IDownloadManager
     {
         private static readonly HttpClient httpClient = new HttpClient();
 
-        private readonly object gate = new object();
-        private EventHandler<DownloadStatusEventArgs> downloadStatusChanged;
-        private DownloadStatusEventArgs undeliveredStatus;
-
         /// <summary>
-        /// Raised on the synchronization context DownloadFile was called on (the UI thread), or on
-        /// a worker thread if there was none. A handler added after the download has already ended
-        /// with no one listening gets that outcome at once, since callers may start the download
-        /// before they subscribe.
+        /// Raised on the synchronization context DownloadFile was called on (the UI thread), so a
+        /// handler the caller adds right after DownloadFile is in place by then; without one, on
+        /// a worker thread.
         /// </summary>
-        public event EventHandler<DownloadStatusEventArgs> DownloadStatusChanged
-        {
-            add
-            {
-                DownloadStatusEventArgs pending;
-                lock (gate)
-                {
-                    downloadStatusChanged += value;
-                    pending = undeliveredStatus;
-                    undeliveredStatus = null;
-                }
-
-                if (pending != null)
-                {
-                    value?.Invoke(this, pending);
-                }
-            }
-            remove
-            {
-                lock (gate)
-                {
-                    downloadStatusChanged -= value;
-                }
-            }
-        }
+        public event EventHandler<DownloadStatusEventArgs> DownloadStatusChanged;
 
         public void DownloadFile(string downloadPath, string url)
         {
@@ -57,25 +28,17 @@ namespace SelveVik.Managers.Download
 
             Task.Run(async () =>
             {
-                Exception error = null;
                 try
                 {
                     await DownloadAsync(downloadPath, url);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    error = e;
+                    // A failed download leaves no file at downloadPath, which is what the caller
+                    // looks at.
                 }
 
-                var status = new DownloadStatusEventArgs(downloadPath, error);
-                if (context != null)
-                {
-                    context.Post(_ => RaiseDownloadStatusChanged(status), null);
-                }
-                else
-                {
-                    RaiseDownloadStatusChanged(status);
-                }
+                (context ?? new SynchronizationContext()).Post(_ => DownloadStatusChanged?.Invoke(this, new DownloadStatusEventArgs()), null);
             });
         }
 
@@ -125,21 +88,6 @@ namespace SelveVik.Managers.Download
                 File.Delete(downloadPath);
             }
             File.Move(partPath, downloadPath);
-        }
-
-        private void RaiseDownloadStatusChanged(DownloadStatusEventArgs status)
-        {
-            EventHandler<DownloadStatusEventArgs> handlers;
-            lock (gate)
-            {
-                handlers = downloadStatusChanged;
-                if (handlers == null)
-                {
-                    undeliveredStatus = status;
-                }
-            }
-
-            handlers?.Invoke(this, status);
         }
     }
 }

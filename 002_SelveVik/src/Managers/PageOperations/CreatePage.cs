@@ -31,28 +31,18 @@ namespace SelveVik.Managers.PageOperations
             // in both opens the internal one.
             PageFormList form = GetForms().FirstOrDefault(f => f.Id == formId);
 
-            if (form == null)
-                throw new InvalidOperationException($"Форма {formId} липсва в списъка с форми от сървъра. Моля, свържете се с администратор.");
-
-            if (string.IsNullOrWhiteSpace(form.PageTypeName))
-                throw new InvalidOperationException($"За форма {formId} сървърът не е посочил страница. Моля, свържете се с администратор.");
-
             // An assembly-qualified name ("Namespace.Class, Assembly") makes Type.GetType load the
             // named assembly, e.g. the add-on, when it is deployed with the app.
-            Type pageType = Type.GetType(form.PageTypeName, false);
+            Type pageType = form?.PageTypeName == null ? null : Type.GetType(form.PageTypeName, false);
 
-            if (pageType == null || !typeof(Page).IsAssignableFrom(pageType))
-                throw new InvalidOperationException($"Страницата {form.PageTypeName} на форма {formId} не е намерена в приложението.");
+            if (pageType == null)
+                throw new InvalidOperationException($"Форма {formId} липсва в списъка с форми от сървъра или страницата ѝ не е в приложението. Моля, свържете се с администратор.");
 
             try
             {
                 return (Page)Activator.CreateInstance(pageType, args);
             }
-            catch (MissingMethodException)
-            {
-                throw new InvalidOperationException($"Страницата {form.PageTypeName} на форма {formId} няма конструктор с подадените {args?.Length ?? 0} параметъра.");
-            }
-            catch (TargetInvocationException exception) when (exception.InnerException != null)
+            catch (TargetInvocationException exception)
             {
                 // The page constructor's own exception is rethrown, so callers show its message
                 // instead of the reflection wrapper's.
@@ -70,19 +60,7 @@ namespace SelveVik.Managers.PageOperations
         /// <returns>The new page</returns>
         public static Page CreateContentPageForTabbedPage(PagesFormTypes formType, string title, ImageSource icon)
         {
-            Page page;
-
-            switch (formType)
-            {
-                case PagesFormTypes.Registration:
-                    page = new SaleDocumentListPage();
-                    break;
-                case PagesFormTypes.Incoming:
-                    page = new PurchaseDocumentListPage();
-                    break;
-                default:
-                    throw new ArgumentOutOfRangeException(nameof(formType), formType, "Непознат тип на страница.");
-            }
+            Page page = formType == PagesFormTypes.Incoming ? (Page)new PurchaseDocumentListPage() : new SaleDocumentListPage();
 
             page.Title = title;
             page.IconImageSource = icon;
@@ -98,8 +76,7 @@ namespace SelveVik.Managers.PageOperations
             AllPageForms allPageForms = AWMSData.LocalData.AllPageForms;
 
             return (allPageForms?.PageForms ?? Enumerable.Empty<PageFormList>())
-                .Concat(allPageForms?.АdditionalМainPagesForms ?? Enumerable.Empty<PageFormList>())
-                .Where(f => f != null);
+                .Concat(allPageForms?.АdditionalМainPagesForms ?? Enumerable.Empty<PageFormList>());
         }
     }
 }

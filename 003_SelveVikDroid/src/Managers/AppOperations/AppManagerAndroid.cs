@@ -6,8 +6,7 @@ using SelveVik.Managers.Download.Install;
 namespace SelveVik.Droid.Managers.AppOperations
 {
     /// <summary>
-    /// The Android part of AppManager. Updates are downloaded into the app's own cache folder,
-    /// which needs no storage permission; installing hands the file to the system installer.
+    /// The Android part of AppManager: installing hands the file to the system installer.
     /// </summary>
     public class AppManagerAndroid : IAppManagerPlatform
     {
@@ -23,16 +22,6 @@ namespace SelveVik.Droid.Managers.AppOperations
         public static void Init(Activity activity)
         {
             AppManager.Init(new AppManagerAndroid(activity));
-        }
-
-        public Task<bool> GetExternalStoragePermissions()
-        {
-            return Task.FromResult(true);
-        }
-
-        public Task<bool> GetPermissions()
-        {
-            return Task.FromResult(true);
         }
 
         public Task InstallDownloadedFile(string filePath)

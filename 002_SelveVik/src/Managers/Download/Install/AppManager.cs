@@ -1,13 +1,11 @@
-using System;
 using System.IO;
 using System.Threading.Tasks;
 
 namespace SelveVik.Managers.Download.Install
 {
     /// <summary>
-    /// Permissions, file clean-up and installing a downloaded update. Permissions and installing
-    /// are done by the platform part the head registers with Init; until then those calls fail
-    /// with an InvalidOperationException (in the returned task).
+    /// Permissions, file clean-up and installing a downloaded update. Installing is done by the
+    /// platform part the head registers with Init.
     /// </summary>
     public sealed class AppManager
     {
@@ -27,14 +25,21 @@ namespace SelveVik.Managers.Download.Install
             Instance.platform = platform;
         }
 
+        /// <summary>
+        /// Always granted: updates are downloaded into the temp folder (DownloadManager), which
+        /// needs no storage permission.
+        /// </summary>
         public Task<bool> GetExternalStoragePermissions()
         {
-            return platform?.GetExternalStoragePermissions() ?? Task.FromException<bool>(NoPlatform());
+            return Task.FromResult(true);
         }
 
+        /// <summary>
+        /// As GetExternalStoragePermissions.
+        /// </summary>
         public Task<bool> GetPermissions()
         {
-            return platform?.GetPermissions() ?? Task.FromException<bool>(NoPlatform());
+            return Task.FromResult(true);
         }
 
         /// <summary>
@@ -61,18 +66,8 @@ namespace SelveVik.Managers.Download.Install
                 return false;
             }
 
-            if (platform == null)
-            {
-                throw NoPlatform();
-            }
-
             await platform.InstallDownloadedFile(filePath);
             return true;
-        }
-
-        private static InvalidOperationException NoPlatform()
-        {
-            return new InvalidOperationException("AppManager has no platform part: the head must call AppManager.Init at start-up.");
         }
     }
 }

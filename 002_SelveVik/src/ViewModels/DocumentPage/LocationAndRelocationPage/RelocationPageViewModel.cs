@@ -161,35 +161,24 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         /// </summary>
         private async Task SelectShelf(bool isFromShelf)
         {
-            try
-            {
-                if (IsBusy)
-                    return;
+            if (IsBusy)
+                return;
 
-                IsBusy = true;
+            IsBusy = true;
+            BaseScanBarcodePage scanPage = new BaseScanBarcodePage("Сканиране на рафт",
+                isFromShelf ? "Моля, сканирайте рафт, от който да релокирате артикули." : "Моля, сканирайте рафт, на който да релокирате артикулите.",
+                "Моля, сканирайте рафт.", false);
+            string shelfCode = await PushPageForResult(scanPage, scanPage.ReturnPageResult());
+            IsBusy = false;
 
-                BaseScanBarcodePage scanPage = new BaseScanBarcodePage("Сканиране на рафт",
-                    isFromShelf ? "Моля, сканирайте рафт, от който да релокирате артикули." : "Моля, сканирайте рафт, на който да релокирате артикулите.",
-                    "Моля, сканирайте рафт.", false);
-                string shelfCode = await PushPageForResult(scanPage, scanPage.ReturnPageResult());
-
-                if (string.IsNullOrEmpty(shelfCode))
-                    return;
-
-                ShowLoading(SharedResources.PleaseWait);
-                await SetShelf(shelfCode, isFromShelf);
-            }
-            catch (Exception exception)
-            {
-                await ShowAlertAsync(exception.Message, "Внимание", "Продължи");
-            }
-            finally
-            {
-                HideLoading();
-                IsBusy = false;
-            }
+            if (!string.IsNullOrEmpty(shelfCode))
+                await ShelfOperations(shelfCode, isFromShelf);
         }
 
+        /// <summary>
+        /// Checks the shelf on the server and sets it. Source and target must differ. A new source
+        /// shelf drops the collected lines, since they were checked against the old one.
+        /// </summary>
         private async Task ShelfOperations(string shelfCode, bool isFromShelf)
         {
             try
@@ -200,7 +189,31 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 
-                await SetShelf(shelfCode, isFromShelf);
+                Shelf shelf = await GetShelf(shelfCode);
+
+                if (isFromShelf)
+                {
+                    if (toShelf != null && toShelf.Id == shelf.Id)
+                        throw new Exception($"Рафт {shelf.ShelfCode} е избран като рафт, на който да релокирате!");
+
+                    if (fromShelf != null && fromShelf.Id != shelf.Id && relocationLines.Any())
+                    {
+                        relocationLines.Clear();
+                        CreateItemsQuantityCollection();
+                        ShowToast("Избраните артикули от рафт " + fromShelf.ShelfCode + " са премахнати.", 2.5);
+                    }
+
+                    fromShelf = shelf;
+                }
+                else
+                {
+                    if (fromShelf != null && fromShelf.Id == shelf.Id)
+                        throw new Exception($"Рафт {shelf.ShelfCode} е избран като рафт, от който да релокирате!");
+
+                    toShelf = shelf;
+                }
+
+                UpdateContent();
             }
             catch (Exception exception)
             {
@@ -214,72 +227,25 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         }
 
         /// <summary>
-        /// Checks the shelf on the server and sets it. Source and target must differ. A new source
-        /// shelf drops the collected lines, since they were checked against the old one.
-        /// </summary>
-        private async Task SetShelf(string shelfCode, bool isFromShelf)
-        {
-            Shelf shelf = await GetShelf(shelfCode);
-
-            if (isFromShelf)
-            {
-                if (toShelf != null && toShelf.Id == shelf.Id)
-                    throw new Exception($"Рафт {shelf.ShelfCode} е избран като рафт, на който да релокирате!");
-
-                if (fromShelf != null && fromShelf.Id != shelf.Id && relocationLines.Any())
-                {
-                    relocationLines.Clear();
-                    CreateItemsQuantityCollection();
-                    ShowToast("Избраните артикули от рафт " + fromShelf.ShelfCode + " са премахнати.", 2.5);
-                }
-
-                fromShelf = shelf;
-            }
-            else
-            {
-                if (fromShelf != null && fromShelf.Id == shelf.Id)
-                    throw new Exception($"Рафт {shelf.ShelfCode} е избран като рафт, от който да релокирате!");
-
-                toShelf = shelf;
-            }
-
-            UpdateContent();
-        }
-
-        /// <summary>
-        /// The shelf must exist (Location/CheckIfShelfExists). Its description is shown only on
-        /// the confirmation page, so a failed description lookup leaves it empty.
+        /// Looks the shelf up as the item pages do (Documents/GetShelf); its description is shown
+        /// on the confirmation page.
         /// </summary>
         private async Task<Shelf> GetShelf(string shelfCode)
         {
-            GetShelfIdResultModel shelfIdResult = await loctionService.CheckIfShelfExists(new CheckIfShelfExistsRequestModel
-            {
-                BusinessGroup_Id = localBusinessGroup.Id,
-                Shelf_Id = shelfCode
-            });
-
-            if (string.IsNullOrEmpty(shelfIdResult.Id))
-                throw new Exception($"Не е намерен рафт с код {shelfCode}! Моля, проверете сканирания етикет. {shelfIdResult.Message}".Trim());
-
-            Shelf shelf = new Shelf
-            {
-                Id = shelfIdResult.Id,
-                ShelfCode = shelfIdResult.ShelfCode ?? shelfCode,
-                Description = ""
-            };
-
             var shelfResult = await documentService.GetShelf(new GetShelfRequestModel
             {
                 BusinessGroup_Id = localBusinessGroup.Id,
                 User_Id = localUser.Id,
-                ShelfCode = shelf.ShelfCode,
+                ShelfCode = shelfCode,
                 Type = 0
             });
 
-            if (shelfResult.Code == 1 && shelfResult.Shelf != null)
-                shelf.Description = shelfResult.Shelf.Description ?? "";
+            if (shelfResult.Code != 1)
+                throw new Exception("Грешка с взимане на рафтовете! " + shelfResult.Message);
+            if (shelfResult.Shelf == null || shelfResult.Shelf.Id == null)
+                throw new Exception($"Не е намерен рафт с код {shelfCode}! Моля, проверете сканирания етикет. {shelfResult.Message}".Trim());
 
-            return shelf;
+            return shelfResult.Shelf;
         }
 
         /// <summary>
@@ -463,15 +429,9 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         {
             try
             {
+                // The button shows only once both shelves and some lines are chosen.
                 if (IsBusy)
                     return;
-
-                if (fromShelf == null)
-                    throw new Exception("Не сте избрали рафт, от който да релокирате!");
-                if (toShelf == null)
-                    throw new Exception("Не сте избрали рафт, на който да релокирате!");
-                if (!relocationLines.Any())
-                    throw new Exception("Не сте избрали артикули за релокация!");
 
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);

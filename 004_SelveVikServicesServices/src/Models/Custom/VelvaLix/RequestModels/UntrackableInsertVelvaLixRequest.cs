@@ -1,10 +1,9 @@
 namespace SelveVik.Services.Models.Custom.VelvaLix.RequestModels
 {
-    public class UntrackableInsertVelvaLixRequest
+    public class UntrackableInsertVelvaLixRequest : BaseRequestModel
     {
         public int ActionType { get; set; }
         public string Box_Id { get; set; }
-        public string BusinessGroup_Id { get; set; }
         public string CartCode { get; set; }
         public string CountryOfOrigin { get; set; }
         public string DocId { get; set; }
@@ -13,6 +12,5 @@ namespace SelveVik.Services.Models.Custom.VelvaLix.RequestModels
         public int PrinterNo { get; set; }
         public string ShelfId { get; set; }
         public int UseShelf { get; set; }
-        public string User_Id { get; set; }
     }
 }
