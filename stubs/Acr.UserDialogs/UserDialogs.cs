@@ -71,7 +71,7 @@ namespace Acr.UserDialogs
                         config.CancelText ?? "Cancel",
                         config.Placeholder,
                         config.MaxLength ?? -1,
-                        ToKeyboard(config.InputType),
+                        Keyboard.Default,
                         initial);
                     if (text == null)
                         return new PromptResult(false, null);
@@ -125,15 +125,6 @@ namespace Acr.UserDialogs
             MessagingCenter.Send<object, string>(Instance, LoadingMessage, null);
         }
 
-        static Keyboard ToKeyboard(InputType inputType)
-        {
-            switch (inputType)
-            {
-                default:
-                    return Keyboard.Default;
-            }
-        }
-
         /// <summary>
         /// Runs <paramref name="show"/> on the main thread against the visible page and hands its
         /// result (or failure) back to the caller.
@@ -159,7 +150,7 @@ namespace Acr.UserDialogs
 
         /// <summary>
         /// The visible page: the top modal page, else the main page, then down through each
-        /// NavigationPage / MultiPage (TabbedPage) / FlyoutPage to the page shown.
+        /// NavigationPage / MultiPage (TabbedPage) to the page shown.
         /// </summary>
         static Page CurrentPage()
         {
@@ -176,8 +167,6 @@ namespace Acr.UserDialogs
                     next = navigationPage.CurrentPage;
                 else if (page is MultiPage<Page> multiPage)
                     next = multiPage.CurrentPage;
-                else if (page is FlyoutPage flyoutPage)
-                    next = flyoutPage.Detail;
                 if (next == null || next == page)
                     return page;
                 page = next;

@@ -2,12 +2,11 @@
 // stands in for an Android handheld; reusable by tests. It knows no app types: it drives a
 // FormsAppCompatActivity and reads what Xamarin.Forms shows through Application.Current.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Android.OS;
+using Acr.UserDialogs;
 using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -27,8 +26,8 @@ namespace Host
         }
 
         public string Number { get; }
-        /// <summary>label, button, imagebutton, entry, search, editor, picker, date, time, switch,
-        /// checkbox, radio, image, tap (a tappable layout), list, row, cell, toolbar.</summary>
+        /// <summary>label, button, imagebutton, entry, search, picker, switch, radio, list, row,
+        /// toolbar.</summary>
         public string Kind { get; }
         /// <summary>The Forms element (View, Cell, ToolbarItem); for a row, its Cell.</summary>
         public object Element { get; }
@@ -36,12 +35,7 @@ namespace Host
         public string Text { get; }
 
         internal ListView List;
-        internal int Group = -1, Index;
-        internal object Item;
-        internal View ItemsView;
-        internal TableView Table;
-
-        public override string ToString() => Number + " " + Kind + " " + Text;
+        internal int Index;
     }
 
     /// <summary>An open dialog (Forms' DisplayAlert / DisplayActionSheet / DisplayPromptAsync).</summary>
@@ -50,14 +44,10 @@ namespace Host
         internal ScreenDialog(object args) => Args = args;
 
         internal object Args { get; }
-        /// <summary>alert, sheet or prompt.</summary>
-        public string Kind => Args is AlertArguments ? "alert" : Args is ActionSheetArguments ? "sheet" : "prompt";
         public string Title => (Args as AlertArguments)?.Title ?? (Args as ActionSheetArguments)?.Title ?? (Args as PromptArguments)?.Title;
         public string Message => (Args as AlertArguments)?.Message ?? (Args as PromptArguments)?.Message;
-        /// <summary>The action sheet's choices in printed order (buttons, then the destructive one).</summary>
-        public IReadOnlyList<string> Choices => Args is ActionSheetArguments s
-            ? (s.Buttons ?? Enumerable.Empty<string>()).Concat(s.Destruction != null ? new[] { s.Destruction } : new string[0]).ToList()
-            : (IReadOnlyList<string>)new string[0];
+        /// <summary>The action sheet's choices in printed order.</summary>
+        public IReadOnlyList<string> Choices => Args is ActionSheetArguments s ? s.Buttons.ToList() : (IReadOnlyList<string>)new string[0];
     }
 
     /// <summary>
@@ -67,12 +57,15 @@ namespace Host
     /// </summary>
     public sealed class Screen : IHostPresenter, IDisposable
     {
-        public const string ToastMessage = "Acr.UserDialogs.Toast";
-        public const string LoadingMessage = "Acr.UserDialogs.Loading";
-
         public const string Help =
             "commands: tap N | tap tN (toolbar) | type N TEXT (+Enter) | set N TEXT (no Enter) | pick N K | tab K | scroll N [up] | " +
-            "ok | cancel | choose K | answer TEXT | scan CODE | key NAME [DEVICE] | enter | back | intent KEY=VALUE | notification N | show | wait MS | quit";
+            "ok | cancel | choose K | answer TEXT | scan CODE | enter | back | notification N | show | wait MS | quit";
+
+        /// <summary>How long the UI thread must be idle before the screen is read.</summary>
+        private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(200);
+
+        /// <summary>List rows visible at once (ItemAppearing fires for these; `scroll` shows more).</summary>
+        private const int RowsPerScreen = 8;
 
         private readonly object _lock = new object();
         private readonly List<ScreenDialog> _dialogs = new List<ScreenDialog>();
@@ -80,7 +73,7 @@ namespace Host
         private readonly List<string> _newToasts = new List<string>();
         private readonly List<(int Id, Android.App.Notification Notification)> _notifications = new List<(int, Android.App.Notification)>();
         private readonly List<string> _newSystem = new List<string>();
-        private readonly ConditionalWeakTable<View, ListState> _lists = new ConditionalWeakTable<View, ListState>();
+        private readonly ConditionalWeakTable<ListView, ListState> _lists = new ConditionalWeakTable<ListView, ListState>();
         private List<ScreenItem> _items = new List<ScreenItem>();
         private string _loading;
         private bool _inCommand;
@@ -91,18 +84,12 @@ namespace Host
             Activity = activity ?? throw new ArgumentNullException(nameof(activity));
         }
 
-        public FormsAppCompatActivity Activity { get; }
+        private FormsAppCompatActivity Activity { get; }
 
         public UiThread Ui => UiThread.Main;
 
-        /// <summary>How long the UI thread must be idle before the screen is read.</summary>
-        public TimeSpan Quiet { get; set; } = TimeSpan.FromMilliseconds(200);
-
         /// <summary>The longest wait for async work a command started (network calls etc.).</summary>
         public TimeSpan MaxWait { get; set; } = TimeSpan.FromSeconds(20);
-
-        /// <summary>List rows visible at once (ItemAppearing fires for these; `scroll` shows more).</summary>
-        public int RowsPerScreen { get; set; } = 8;
 
         /// <summary>The last screen text returned.</summary>
         public string Text { get; private set; } = "";
@@ -116,23 +103,20 @@ namespace Host
         /// <summary>Every toast shown since Start.</summary>
         public IReadOnlyList<string> Toasts { get { lock (_lock) return _toasts.ToList(); } }
 
-        /// <summary>The loading text shown now (null when hidden).</summary>
-        public string Loading { get { lock (_lock) return _loading; } }
-
         /// <summary>Raised (on any thread) when the page, a dialog, a toast or the loading text changes
         /// outside a command: the console host prints the screen then.</summary>
         public event Action Changed;
 
         /// <summary>Becomes the presenter, then creates the activity (OnCreate on the UI thread:
         /// Forms.Init, new App, LoadApplication) and returns the first screen.</summary>
-        public string Start(Bundle savedInstanceState = null)
+        public string Start()
         {
             FormsAppCompatActivity.Presenter = this;
-            MessagingCenter.Subscribe<object, string>(this, ToastMessage, (s, text) => OnToast(text));
-            MessagingCenter.Subscribe<object, string>(this, LoadingMessage, (s, text) => OnLoading(text));
+            MessagingCenter.Subscribe<object, string>(this, UserDialogs.ToastMessage, (s, text) => OnToast(text));
+            MessagingCenter.Subscribe<object, string>(this, UserDialogs.LoadingMessage, (s, text) => OnLoading(text));
             Android.App.NotificationManager.Instance.Posted += OnNotification;
             Android.Content.Context.ActivityStarted += OnActivityStarted;
-            return Run(() => Activity.PerformCreate(savedInstanceState), null);
+            return Run(() => Activity.PerformCreate(null), null);
         }
 
         /// <summary>Runs one command (see Help) and returns the screen afterwards.</summary>
@@ -168,23 +152,8 @@ namespace Host
                     case "scan":
                         if (rest.Length == 0) throw new CommandException("scan what?");
                         return Run(() => Activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Multiple, Keycode.Unknown, rest)), null);
-                    case "enter": return Run(() => Key(Keycode.Enter, 7), null);
-                    case "key":
-                        {
-                            var parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                            if (parts.Length == 0 || !Enum.TryParse<Keycode>(parts[0], true, out var code))
-                                throw new CommandException("key NAME [DEVICE], NAME one of: " + string.Join(" ", Enum.GetNames(typeof(Keycode))));
-                            int device = parts.Length > 1 ? ParseNumber(parts[1], allowNegative: true) : 7;
-                            return Run(() => Key(code, device), null);
-                        }
+                    case "enter": return Run(Enter, null);
                     case "back": return Run(() => Activity.OnBackPressed(), null);
-                    case "intent":
-                        {
-                            int eq = rest.IndexOf('=');
-                            if (eq <= 0) throw new CommandException("intent KEY=VALUE");
-                            var intent = new Android.Content.Intent().PutExtra(rest.Substring(0, eq), rest.Substring(eq + 1));
-                            return Run(() => Activity.PerformNewIntent(intent), null);
-                        }
                     case "notification":
                         {
                             int k = ParseNumber(rest);
@@ -213,8 +182,8 @@ namespace Host
         {
             if (FormsAppCompatActivity.Presenter == this)
                 FormsAppCompatActivity.Presenter = null;
-            MessagingCenter.Unsubscribe<object, string>(this, ToastMessage);
-            MessagingCenter.Unsubscribe<object, string>(this, LoadingMessage);
+            MessagingCenter.Unsubscribe<object, string>(this, UserDialogs.ToastMessage);
+            MessagingCenter.Unsubscribe<object, string>(this, UserDialogs.LoadingMessage);
             Android.App.NotificationManager.Instance.Posted -= OnNotification;
             Android.Content.Context.ActivityStarted -= OnActivityStarted;
         }
@@ -353,9 +322,9 @@ namespace Host
             return (Find(number), text);
         }
 
-        private static int ParseNumber(string text, bool allowNegative = false)
+        private static int ParseNumber(string text)
         {
-            if (!int.TryParse(text.Trim(), out int n) || (!allowNegative && n < 1))
+            if (!int.TryParse(text.Trim(), out int n) || n < 1)
                 throw new CommandException("not a number: " + text);
             return n;
         }
@@ -371,55 +340,17 @@ namespace Host
             RequireEnabled(item);
             switch (item.Element)
             {
-                case ToolbarItem toolbar:
-                    ((IMenuItemController)toolbar).Activate();
-                    return;
-                case Cell cell when item.List != null:
-                    if (item.Group >= 0)
-                        item.List.NotifyRowTapped(item.Group, item.Index, cell);
-                    else
-                        item.List.NotifyRowTapped(item.Index, cell);
-                    return;
-                case SwitchCell switchCell:
-                    SetFromUser(switchCell, SwitchCell.OnProperty, !switchCell.On);
-                    return;
-                case Cell cell when item.Table != null:
-                    ((ITableViewController)item.Table).Model.RowSelected(cell);
-                    return;
-            }
-            if (item.Kind == "row" && item.ItemsView is SelectableItemsView selectable)
-            {
-                if (selectable.SelectionMode != SelectionMode.None)
-                    ((IElementController)selectable).SetValueFromRenderer(SelectableItemsView.SelectedItemProperty, item.Item);
-                if (item.Element is View rowView && SendTaps(rowView))
-                    return;
-                return;
-            }
-            var view = item.Element as View;
-            if (view != null && SendTaps(view))
-                return;
-            switch (item.Element)
-            {
+                case ToolbarItem toolbar: ((IMenuItemController)toolbar).Activate(); break;
+                case Cell cell: item.List.NotifyRowTapped(item.Index, cell); break;
                 case Button button: ((IButtonController)button).SendClicked(); break;
                 case ImageButton imageButton: imageButton.SendClicked(); break;
                 case Switch sw: SetFromUser(sw, Switch.IsToggledProperty, !sw.IsToggled); break;
-                case CheckBox cb: SetFromUser(cb, CheckBox.IsCheckedProperty, !cb.IsChecked); break;
                 case RadioButton rb: SetFromUser(rb, RadioButton.IsCheckedProperty, true); break;
-                case InputView input: Activity.SetFocus(input); break;
+                case InputView _:
                 case Picker _:
-                case DatePicker _:
-                case TimePicker _:
                     Activity.SetFocus((VisualElement)item.Element); break;
                 default: throw new CommandException(item.Number + " (" + item.Kind + ") does nothing when tapped");
             }
-        }
-
-        private static bool SendTaps(View view)
-        {
-            var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList();
-            foreach (var tap in taps)
-                tap.SendTapped(view);
-            return taps.Count > 0;
         }
 
         private static void SetFromUser(BindableObject target, BindableProperty property, object value)
@@ -428,30 +359,15 @@ namespace Host
         private void Type(ScreenItem item, string text, bool enter)
         {
             RequireEnabled(item);
-            switch (item.Element)
+            if (!(item.Element is Entry || item.Element is SearchBar))
+                throw new CommandException(item.Number + " is not a text field");
+            var input = (InputView)item.Element;
+            Activity.SetFocus(input);
+            SetFromUser(input, input is SearchBar ? SearchBar.TextProperty : Entry.TextProperty, text);
+            if (enter)
             {
-                case InputView input when !(input is Entry || input is SearchBar || input is Editor):
-                    throw new CommandException(item.Number + " is not a text field");
-                case InputView input:
-                    if (input.IsReadOnly) throw new CommandException(item.Number + " is read-only");
-                    Activity.SetFocus(input);
-                    if (input.MaxLength >= 0 && text.Length > input.MaxLength)
-                        text = text.Substring(0, input.MaxLength);
-                    SetFromUser(input, input is SearchBar ? SearchBar.TextProperty : input is Editor ? Editor.TextProperty : Entry.TextProperty, text);
-                    if (enter)
-                    {
-                        if (input is Entry entry) ((IEntryController)entry).SendCompleted();
-                        else if (input is SearchBar bar) ((ISearchBarController)bar).OnSearchButtonPressed();
-                        else if (input is Editor editor) ((IEditorController)editor).SendCompleted();
-                    }
-                    return;
-                case DatePicker date:
-                    if (!DateTime.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d))
-                        throw new CommandException("a date like 2024-05-31");
-                    SetFromUser(date, DatePicker.DateProperty, d.Date);
-                    return;
-                default:
-                    throw new CommandException(item.Number + " is not a text field");
+                if (input is Entry entry) ((IEntryController)entry).SendCompleted();
+                else ((ISearchBarController)input).OnSearchButtonPressed();
             }
         }
 
@@ -477,15 +393,16 @@ namespace Host
 
         private void Scroll(ScreenItem item, bool up)
         {
-            if (!(item.Element is ListView || item.Element is ItemsView) || !_lists.TryGetValue((View)item.Element, out var state))
+            if (!(item.Element is ListView list) || !_lists.TryGetValue(list, out var state))
                 throw new CommandException(item.Number + " is not a list");
             state.Start = up ? Math.Max(0, state.Start - RowsPerScreen) : Math.Min(state.Start + RowsPerScreen, Math.Max(0, state.Count - 1));
         }
 
-        private void Key(Keycode code, int device)
+        /// <summary>The hardware Enter key (device 7), pressed and released.</summary>
+        private void Enter()
         {
             foreach (var action in new[] { KeyEventActions.Down, KeyEventActions.Up })
-                Activity.DispatchKeyEvent(new KeyEvent(action, code, null, deviceId: device, source: InputSourceType.Keyboard, scanCode: 28));
+                Activity.DispatchKeyEvent(new KeyEvent(action, Keycode.Enter, null, deviceId: 7, source: InputSourceType.Keyboard, scanCode: 28));
         }
 
         private static void AnswerOk(ScreenDialog d)
@@ -532,7 +449,6 @@ namespace Host
             public int Start;
             public int Count;
             public readonly List<(object Item, Cell Cell)> Shown = new List<(object, Cell)>();
-            public readonly Dictionary<object, View> Views = new Dictionary<object, View>(ReferenceEqualityComparer.Instance);
         }
 
         private sealed class Writer
@@ -594,9 +510,6 @@ namespace Host
 
                 if (page is ContentPage content)
                     Walk(w, content.Content);
-                else if (!(page is NavigationPage) && !(page is MultiPage<Page>))
-                    foreach (var child in ((IElementController)page).LogicalChildren)
-                        Walk(w, child);
             }
 
             lock (_lock)
@@ -644,15 +557,12 @@ namespace Host
             {
                 case null: return "image";
                 case FileImageSource f: return f.File;
-                case UriImageSource u: return u.Uri?.ToString();
                 default: return source.GetType().Name;
             }
         }
 
         private static string LabelText(Label label)
             => label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
-
-        private static bool HasTaps(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
         private static string Off(VisualElement v) => v.IsEnabled ? "" : " (off)";
 
@@ -662,7 +572,7 @@ namespace Host
             if (input is Entry e && e.IsPassword)
                 text = new string('*', text.Length);
             return (string.IsNullOrEmpty(placeholder) ? "" : "\"" + Clean(placeholder) + "\" ") + "= \"" + Clean(text) + "\""
-                   + (input.IsFocused ? " (focus)" : "") + (input.IsReadOnly ? " (read-only)" : "");
+                   + (input.IsFocused ? " (focus)" : "");
         }
 
         private static string PickerText(Picker p)
@@ -682,15 +592,9 @@ namespace Host
                 case ImageButton ib: return ("imagebutton", "[" + ImageName(ib.Source) + "]" + Off(ib));
                 case SearchBar sb: return ("search", FieldText(sb, sb.Placeholder) + Off(sb));
                 case Entry en: return ("entry", FieldText(en, en.Placeholder) + Off(en));
-                case Editor ed: return ("editor", FieldText(ed, ed.Placeholder) + Off(ed));
                 case Picker p: return ("picker", PickerText(p) + Off(p));
-                case DatePicker d: return ("date", d.Date.ToString("yyyy-MM-dd") + Off(d));
-                case TimePicker t: return ("time", t.Time.ToString() + Off(t));
                 case Switch s: return ("switch", (s.IsToggled ? "on" : "off") + Off(s));
-                case CheckBox c: return ("checkbox", (c.IsChecked ? "[x]" : "[ ]") + Off(c));
                 case RadioButton r: return ("radio", (r.IsChecked ? "(o) " : "( ) ") + Clean(r.Content as string ?? r.Value?.ToString()) + Off(r));
-                case ActivityIndicator a: return ("busy", a.IsRunning ? "..." : null);
-                case Image i: return ("image", "[" + ImageName(i.Source) + "]");
             }
             return null;
         }
@@ -700,28 +604,17 @@ namespace Host
             if (element == null || element is VisualElement ve && !ve.IsVisible)
                 return;
             if (element is ListView list) { RenderList(w, list); return; }
-            if (element is ItemsView items) { RenderItemsView(w, items); return; }
-            if (element is TableView table) { RenderTable(w, table); return; }
             if (element is View view)
             {
                 var leaf = Leaf(view);
                 if (leaf != null)
                 {
                     var (kind, text) = leaf.Value;
-                    bool taps = HasTaps(view);
-                    if (kind == "busy")
-                    {
-                        if (text != null)
-                            w.Line("(busy)");
-                        return;
-                    }
-                    // Empty labels, idle indicators and plain images are not listed.
-                    if (taps || (kind != "image" && !string.IsNullOrEmpty(text)))
-                        w.Add(kind, view, (text ?? "") + (taps ? " (tap)" : ""));
+                    // Empty labels are not listed.
+                    if (!string.IsNullOrEmpty(text))
+                        w.Add(kind, view, text);
                     return;
                 }
-                if (HasTaps(view))
-                    w.Add("tap", view, "(" + view.GetType().Name + ")");
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Walk(w, child);
@@ -738,20 +631,17 @@ namespace Host
                 if (e is View view)
                 {
                     var leaf = Leaf(view);
-                    bool taps = HasTaps(view);
-                    if (leaf != null || taps)
+                    if (leaf != null)
                     {
-                        var (kind, text) = leaf ?? ("tap", "(" + view.GetType().Name + ")");
-                        bool interactive = taps || !(view is Label || view is Image || view is ActivityIndicator);
-                        if (interactive)
+                        var (kind, text) = leaf.Value;
+                        if (!(view is Label))
                         {
-                            var item = w.Add(kind, view, text ?? "", line: false);
+                            var item = w.Add(kind, view, text, line: false);
                             parts.Add(item.Number + " " + kind + " " + text);
                         }
-                        else if (!string.IsNullOrEmpty(text) && kind != "image")
+                        else if (!string.IsNullOrEmpty(text))
                             parts.Add(text);
-                        if (leaf != null)
-                            return;
+                        return;
                     }
                 }
                 foreach (var child in ((IElementController)e).LogicalChildren)
@@ -761,24 +651,12 @@ namespace Host
             return string.Join(" | ", parts);
         }
 
-        private string CellText(Writer w, Cell cell)
-        {
-            switch (cell)
-            {
-                case ViewCell vc: return RowText(w, vc.View);
-                case TextCell tc: return string.Join(" | ", new[] { tc.Text, tc.Detail }.Where(s => !string.IsNullOrEmpty(s)).Select(Clean));
-                case SwitchCell sc: return Clean(sc.Text) + " " + (sc.On ? "on" : "off");
-                case EntryCell ec: return Clean(ec.Label) + " = \"" + Clean(ec.Text) + "\"";
-                default: return cell?.BindingContext?.ToString() ?? "";
-            }
-        }
-
-        private ListState StateFor(View list, object source, int count)
+        private ListState StateFor(ListView list, int count)
         {
             var state = _lists.GetOrCreateValue(list);
-            if (!ReferenceEquals(state.Source, source))
+            if (!ReferenceEquals(state.Source, list.ItemsSource))
             {
-                state.Source = source;
+                state.Source = list.ItemsSource;
                 state.Start = 0;
             }
             state.Count = count;
@@ -789,45 +667,25 @@ namespace Host
 
         private void RenderList(Writer w, ListView list)
         {
-            var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-            var rows = new List<(int Group, int Index, Cell Cell)>();
-            var headers = new Dictionary<int, string>();
-            if (list.IsGroupingEnabled)
-            {
-                for (int g = 0; g < templated.Count; g++)
-                {
-                    var group = templated.GetGroup(g);
-                    headers[rows.Count] = group.HeaderContent is Cell h ? CellHeader(h) : Clean(group.Name);
-                    for (int i = 0; i < group.Count; i++)
-                        rows.Add((g, i, group[i]));
-                }
-            }
-            else
-                for (int i = 0; i < templated.Count; i++)
-                    rows.Add((-1, i, templated[i]));
-
-            var state = StateFor(list, list.ItemsSource, rows.Count);
+            var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            var state = StateFor(list, rows.Count);
             int end = Math.Min(rows.Count, state.Start + RowsPerScreen);
             var listItem = w.Add("list", list, rows.Count == 0 ? "(empty)" :
                 rows.Count + " rows" + (state.Start > 0 || end < rows.Count ? ", showing " + (state.Start + 1) + "-" + end : "") + Off(list));
-            if (list.IsRefreshing)
-                w.Line("  (refreshing)");
 
             var shown = new List<(object, Cell)>();
             for (int r = state.Start; r < end; r++)
             {
-                if (headers.TryGetValue(r, out var header) && !string.IsNullOrEmpty(header))
-                    w.Line("  -- " + header);
-                var (group, index, cell) = rows[r];
-                if (cell is ViewCell vc && vc.View != null && !vc.View.IsVisible)
+                var cell = rows[r];
+                // Every list of the app has a ViewCell template.
+                var view = ((ViewCell)cell).View;
+                if (view != null && !view.IsVisible)
                     continue;
                 var item = w.Add("row", cell, "", line: false);
                 item.List = list;
-                item.Group = group;
-                item.Index = index;
-                item.Item = cell.BindingContext;
+                item.Index = r;
                 bool selected = list.SelectedItem != null && Equals(list.SelectedItem, cell.BindingContext);
-                w.Line("  " + item.Number + " row" + (selected ? "*" : "") + ": " + CellText(w, cell) + (cell.IsEnabled ? "" : " (off)"));
+                w.Line("  " + item.Number + " row" + (selected ? "*" : "") + ": " + RowText(w, view) + (cell.IsEnabled ? "" : " (off)"));
                 shown.Add((cell.BindingContext, cell));
             }
             if (end < rows.Count)
@@ -843,67 +701,6 @@ namespace Host
             {
                 _firedAppearing = true;
                 list.SendCellAppearing(c);
-            }
-        }
-
-        private static string CellHeader(Cell h)
-        {
-            switch (h)
-            {
-                case TextCell tc: return Clean(tc.Text);
-                case ViewCell vc: return Clean(string.Join(" | ", vc.View?.Descendants().OfType<Label>().Select(LabelText).Where(s => !string.IsNullOrEmpty(s)) ?? new string[0]));
-                default: return "";
-            }
-        }
-
-        private void RenderItemsView(Writer w, ItemsView view)
-        {
-            var source = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
-            var state = StateFor(view, view.ItemsSource, source.Count);
-            int end = Math.Min(source.Count, state.Start + RowsPerScreen);
-            var listItem = w.Add("list", view, source.Count == 0 ? "(empty)" :
-                source.Count + " rows" + (state.Start > 0 || end < source.Count ? ", showing " + (state.Start + 1) + "-" + end : ""));
-            for (int r = state.Start; r < end; r++)
-            {
-                var data = source[r];
-                if (data == null || !state.Views.TryGetValue(data, out var content))
-                {
-                    var template = view.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(data, view) : view.ItemTemplate;
-                    content = template?.CreateContent() as View;
-                    if (content != null)
-                    {
-                        content.BindingContext = data;
-                        view.AddLogicalChild(content);
-                        if (data != null)
-                            state.Views[data] = content;
-                    }
-                }
-                var item = w.Add("row", content, "", line: false);
-                item.ItemsView = view;
-                item.Item = data;
-                item.Index = r;
-                bool selected = view is SelectableItemsView s && s.SelectedItem != null && Equals(s.SelectedItem, data);
-                w.Line("  " + item.Number + " row" + (selected ? "*" : "") + ": " + (content != null ? RowText(w, content) : Clean(data?.ToString())));
-            }
-            if (end < source.Count)
-                w.Line("  (" + (source.Count - end) + " more: scroll " + listItem.Number + ")");
-        }
-
-        private void RenderTable(Writer w, TableView table)
-        {
-            var model = ((ITableViewController)table).Model;
-            for (int s = 0; s < model.GetSectionCount(); s++)
-            {
-                var title = table.Root.ElementAtOrDefault(s)?.Title;
-                if (!string.IsNullOrEmpty(title))
-                    w.Line("-- " + Clean(title));
-                for (int r = 0; r < model.GetRowCount(s); r++)
-                {
-                    var cell = model.GetCell(s, r);
-                    var item = w.Add("cell", cell, "", line: false);
-                    item.Table = table;
-                    w.Line(item.Number + " cell: " + CellText(w, cell));
-                }
             }
         }
     }

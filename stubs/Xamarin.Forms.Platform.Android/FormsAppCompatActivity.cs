@@ -47,24 +47,13 @@ namespace Xamarin.Forms.Platform.Android
             if (!Forms.IsInitialized) throw new InvalidOperationException("call Forms.Init() before LoadApplication()");
             SubscribeDialogs();
 
-            if (Application != null)
-            {
-                Application.PropertyChanged -= OnApplicationPropertyChanged;
-                Application.ModalPushed -= OnModalChanged;
-                Application.ModalPopped -= OnModalChanged;
-            }
             Application = application;
             Application.SetCurrentApplication(application);
             application.PropertyChanged += OnApplicationPropertyChanged;
             application.ModalPushed += OnModalChanged;
             application.ModalPopped += OnModalChanged;
 
-            var ui = UiThread.Main;
-            ui.Post(() =>
-            {
-                if (Application == application)
-                    application.SendStart();
-            });
+            UiThread.Main.Post(application.SendStart);
             ScheduleRefresh();
         }
 
@@ -83,48 +72,29 @@ namespace Xamarin.Forms.Platform.Android
                 _ = app.NavigationProxy.PopModalAsync();
         }
 
-        /// <summary>Keys go to the focused text field, as to a native EditText: characters (also a
-        /// scanner's whole-string event, KeyCode Unknown with Characters) are inserted at the end,
-        /// Del removes the last one, Enter (key up) completes the field. Others are not handled.</summary>
+        /// <summary>Keys go to the focused text field, as to a native EditText: a scanner's
+        /// whole-string event (KeyCode Unknown with Characters) is inserted at the end, Enter (key
+        /// up) completes the field. Others are not handled.</summary>
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (e == null || !(_focused is InputView input) || !input.IsEnabled || input.IsReadOnly
-                || !(input is Entry || input is SearchBar || input is Editor))
+            if (e == null || !(_focused is InputView input) || !input.IsEnabled || !(input is Entry || input is SearchBar))
                 return base.DispatchKeyEvent(e);
-            string text = input.Text ?? "";
             if (e.Action == KeyEventActions.Multiple && e.KeyCode == Keycode.Unknown && e.Characters != null)
-                SetText(input, text + e.Characters);
+            {
+                var property = input is SearchBar ? SearchBar.TextProperty : Entry.TextProperty;
+                ((IElementController)input).SetValueFromRenderer(property, (input.Text ?? "") + e.Characters);
+            }
             else if (e.KeyCode == Keycode.Enter)
             {
-                if (input is Editor && e.Action == KeyEventActions.Down)
-                    SetText(input, text + "\n");
-                else if (e.Action == KeyEventActions.Up)
+                if (e.Action == KeyEventActions.Up)
                 {
                     if (input is Entry entry) ((IEntryController)entry).SendCompleted();
-                    else if (input is SearchBar bar) ((ISearchBarController)bar).OnSearchButtonPressed();
+                    else ((ISearchBarController)input).OnSearchButtonPressed();
                 }
-            }
-            else if (e.KeyCode == Keycode.Del)
-            {
-                if (e.Action == KeyEventActions.Down && text.Length > 0)
-                    SetText(input, text.Substring(0, text.Length - 1));
-            }
-            else if (e.UnicodeChar != 0 && (e.Action == KeyEventActions.Down || e.Action == KeyEventActions.Up))
-            {
-                if (e.Action == KeyEventActions.Down)
-                    SetText(input, text + (char)e.UnicodeChar);
             }
             else
                 return base.DispatchKeyEvent(e);
             return true;
-        }
-
-        private static void SetText(InputView input, string text)
-        {
-            if (input.MaxLength >= 0 && text.Length > input.MaxLength)
-                text = text.Substring(0, input.MaxLength);
-            var property = input is SearchBar ? SearchBar.TextProperty : input is Editor ? Editor.TextProperty : Entry.TextProperty;
-            ((IElementController)input).SetValueFromRenderer(property, text);
         }
 
         /// <summary>Recomputes the visible chain now (normally done on the UI thread after each
@@ -166,7 +136,6 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     NavigationPage nav => nav.CurrentPage,
                     MultiPage<Page> multi => multi.CurrentPage,
-                    FlyoutPage flyout => flyout.Detail,
                     _ => null,
                 };
             }
@@ -200,9 +169,6 @@ namespace Xamarin.Forms.Platform.Android
             args.Task = drawn.Task;
         }
 
-        /// <summary>The element with input focus (as a tapped or Focus()ed entry), or null.</summary>
-        public VisualElement FocusedElement => _focused;
-
         /// <summary>Gives the element input focus, as a touch would (Unfocused on the previous one,
         /// then Focused). Also what VisualElement.Focus() does for elements on a shown page.</summary>
         public bool SetFocus(VisualElement element)
@@ -219,7 +185,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>Takes the focus away (Unfocused).</summary>
-        public void ClearFocus()
+        private void ClearFocus()
         {
             var old = _focused;
             _focused = null;
@@ -266,7 +232,7 @@ namespace Xamarin.Forms.Platform.Android
 
         private void OnPagePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(NavigationPage.CurrentPage) || e.PropertyName == "Detail")
+            if (e.PropertyName == nameof(NavigationPage.CurrentPage))
                 ScheduleRefresh();
         }
 

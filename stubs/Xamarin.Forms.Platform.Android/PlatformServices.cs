@@ -102,14 +102,9 @@ namespace Xamarin.Forms.Platform.Android
 
         public void QuitApplication() => _ui.RequestQuit();
 
-        /// <summary>No native views: a rough text-based size so layout code gets numbers.</summary>
+        /// <summary>No native views (and no page is ever laid out here): a fixed size.</summary>
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
-        {
-            double width = 100, height = 40;
-            if (view is Label label && label.Text != null)
-                width = Math.Min(label.Text.Length * 8, double.IsInfinity(widthConstraint) ? 1000 : widthConstraint);
-            return new SizeRequest(new Size(width, height));
-        }
+            => new SizeRequest(new Size(100, 40));
     }
 
     internal sealed class HostTicker : Ticker

@@ -32,14 +32,10 @@ namespace Xamarin.Forms.Platform.Android
             _thread.Start();
         }
 
-        public int ManagedThreadId => _thread.ManagedThreadId;
-
         public bool IsCurrent => Thread.CurrentThread == _thread;
 
-        /// <summary>Exceptions thrown by posted work (on a device they would crash the app).</summary>
-        public event Action<Exception> UnhandledException;
-
-        /// <summary>Takes and clears the exceptions recorded since the last call.</summary>
+        /// <summary>Takes and clears the exceptions thrown by posted work since the last call (on a
+        /// device they would crash the app).</summary>
         public IReadOnlyList<Exception> TakeErrors()
         {
             lock (_gate)
@@ -106,20 +102,19 @@ namespace Xamarin.Forms.Platform.Android
         /// <paramref name="quiet"/>, and no async void method of the latest Invoke is still pending
         /// (unless <paramref name="waitingForUser"/> says the app waits for the user, e.g. an open
         /// dialog). Returns false if <paramref name="timeout"/> passed first.</summary>
-        public bool WaitForIdle(TimeSpan quiet, TimeSpan timeout, Func<bool> waitingForUser = null)
+        public bool WaitForIdle(TimeSpan quiet, TimeSpan timeout, Func<bool> waitingForUser)
         {
             if (IsCurrent) throw new InvalidOperationException("WaitForIdle would block the UI thread");
             var end = DateTime.UtcNow + timeout;
             while (true)
             {
-                bool idle;
+                bool quietNow, idle;
                 lock (_gate)
                 {
-                    idle = _queue.Count == 0 && !_running && DateTime.UtcNow - _lastWork >= quiet;
-                    if (idle && UiContext.AnyPending(_epoch))
-                        idle = false;
+                    quietNow = _queue.Count == 0 && !_running && DateTime.UtcNow - _lastWork >= quiet;
+                    idle = quietNow && !UiContext.AnyPending(_epoch);
                 }
-                if (!idle && waitingForUser != null && QueueEmptyAndQuiet(quiet))
+                if (!idle && quietNow)
                 {
                     bool waiting = false;
                     Run(() => waiting = waitingForUser(), _root, background: true);
@@ -131,12 +126,6 @@ namespace Xamarin.Forms.Platform.Android
                     return false;
                 Thread.Sleep(10);
             }
-        }
-
-        private bool QueueEmptyAndQuiet(TimeSpan quiet)
-        {
-            lock (_gate)
-                return _queue.Count == 0 && !_running && DateTime.UtcNow - _lastWork >= quiet;
         }
 
         /// <summary>Asks the host to end (Application.Quit, the host's quit command).</summary>
@@ -183,7 +172,6 @@ namespace Xamarin.Forms.Platform.Android
                 catch (Exception e)
                 {
                     lock (_gate) _errors.Add(e);
-                    try { UnhandledException?.Invoke(e); } catch { }
                 }
                 finally
                 {

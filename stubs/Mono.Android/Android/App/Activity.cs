@@ -11,9 +11,6 @@ namespace Android.App
 {
     public class Activity : Context
     {
-        /// <summary>True once Finish() was called (e.g. by an unhandled Back).</summary>
-        public bool IsFinishing { get; private set; }
-
         /// <summary>Host entry point: what the OS does when it creates the activity.</summary>
         public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
 
@@ -32,12 +29,12 @@ namespace Android.App
         {
         }
 
-        /// <summary>Default Back: finish the activity.</summary>
-        public virtual void OnBackPressed() => Finish();
+        /// <summary>Back; FormsAppCompatActivity hands it to the Forms pages.</summary>
+        public virtual void OnBackPressed()
+        {
+        }
 
         /// <summary>Default dispatch: no focused native view takes key events on this host.</summary>
         public virtual bool DispatchKeyEvent(KeyEvent e) => false;
-
-        public virtual void Finish() => IsFinishing = true;
     }
 }

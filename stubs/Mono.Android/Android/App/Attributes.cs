@@ -17,8 +17,5 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
     public sealed class ServiceAttribute : Attribute
     {
-        public string Name { get; set; }
-        public bool Enabled { get; set; }
-        public bool Exported { get; set; }
     }
 }

@@ -20,18 +20,11 @@ namespace Android.App
         {
             lock (_gate)
                 return _running.Take(Math.Max(0, maxNum))
-                    .Select(r => new RunningServiceInfo { Service = new ComponentName("host", Java.Lang.Class.FromType(r.Type).CanonicalName) })
+                    .Select(r => new RunningServiceInfo { Service = ComponentName.For(r.Type) })
                     .ToList();
         }
 
-        /// <summary>Host-only: the running instance of a service type, or null.</summary>
-        public Service GetRunningService(Type type)
-        {
-            lock (_gate)
-                return _running.FirstOrDefault(r => r.Type == type).Service;
-        }
-
-        internal ComponentName Start(Intent intent, bool foreground)
+        internal ComponentName Start(Intent intent)
         {
             var type = intent?.ComponentType ?? throw new ArgumentException("only explicit intents (new Intent(context, type)) start services here");
             Service service;
@@ -46,19 +39,10 @@ namespace Android.App
                     created = true;
                 }
             }
-            try
-            {
-                if (created)
-                    service.OnCreate();
-                service.OnStartCommand(intent, 0, ++_nextStartId);
-            }
-            catch
-            {
-                if (created)
-                    lock (_gate) _running.RemoveAll(r => r.Service == service);
-                throw;
-            }
-            return intent.Component;
+            if (created)
+                service.OnCreate();
+            service.OnStartCommand(intent, 0, ++_nextStartId);
+            return ComponentName.For(type);
         }
 
         internal bool Stop(Intent intent)

@@ -23,9 +23,9 @@ namespace Android.Content
 
         /// <summary>Creates the service named by the intent if it is not running (OnCreate), then
         /// hands it the intent (OnStartCommand).</summary>
-        public virtual ComponentName StartService(Intent service) => ActivityManager.Instance.Start(service, foreground: false);
+        public virtual ComponentName StartService(Intent service) => ActivityManager.Instance.Start(service);
 
-        public virtual ComponentName StartForegroundService(Intent service) => ActivityManager.Instance.Start(service, foreground: true);
+        public virtual ComponentName StartForegroundService(Intent service) => ActivityManager.Instance.Start(service);
 
         /// <summary>Stops the running service named by the intent (OnDestroy); false if none ran.</summary>
         public virtual bool StopService(Intent name) => ActivityManager.Instance.Stop(name);
@@ -46,13 +46,10 @@ namespace Android.Content
             ClassName = className;
         }
 
-        public ComponentName(Context context, Type type) : this("host", Java.Lang.Class.FromType(type).CanonicalName)
-        {
-        }
+        /// <summary>Host-only: the name of the component class <paramref name="type"/>.</summary>
+        internal static ComponentName For(Type type) => new ComponentName("host", Java.Lang.Class.FromType(type).CanonicalName);
 
         public string PackageName { get; }
         public string ClassName { get; }
-
-        public override string ToString() => PackageName + "/" + ClassName;
     }
 }

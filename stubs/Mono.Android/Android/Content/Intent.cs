@@ -11,10 +11,6 @@ namespace Android.Content
 
         public const string ActionView = "android.intent.action.VIEW";
 
-        public Intent()
-        {
-        }
-
         /// <summary>An implicit intent for whatever component handles the action.</summary>
         public Intent(string action)
         {
@@ -39,10 +35,7 @@ namespace Android.Content
         public Intent(Context packageContext, Type type)
         {
             ComponentType = type ?? throw new ArgumentNullException(nameof(type));
-            Component = new ComponentName(packageContext, type);
         }
-
-        public ComponentName Component { get; }
 
         /// <summary>Host-only: the CLR type the intent names (null for an implicit intent).</summary>
         public Type ComponentType { get; }

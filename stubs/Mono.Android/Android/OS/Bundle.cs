@@ -1,29 +1,15 @@
 // Stand-in for Android.OS.Bundle, Build / BuildVersionCodes and IBinder (Mono.Android).
-using System.Collections.Generic;
-
 namespace Android.OS
 {
-    /// <summary>Saved instance state; the host always starts fresh (null), so it is a plain map.</summary>
+    /// <summary>Saved instance state; the host always starts fresh (null), so it holds nothing.</summary>
     public class Bundle : Java.Lang.Object
     {
-        internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
-
-        public void PutString(string key, string value) => Values[key] = value;
-
-        public string GetString(string key) => Values.TryGetValue(key, out var v) ? v as string : null;
-
-        public bool ContainsKey(string key) => Values.ContainsKey(key);
     }
 
-    /// <summary>Android API levels (the ones worth naming).</summary>
+    /// <summary>Android API levels (the ones the head compares and the host runs).</summary>
     public enum BuildVersionCodes
     {
-        Lollipop = 21,
-        M = 23,
-        N = 24,
         O = 26,
-        P = 28,
-        Q = 29,
         R = 30,
     }
 
@@ -31,8 +17,8 @@ namespace Android.OS
     {
         public static class VERSION
         {
-            /// <summary>The API level the host pretends to run; settable for tests.</summary>
-            public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.R;
+            /// <summary>The API level the host pretends to run.</summary>
+            public static BuildVersionCodes SdkInt { get; } = BuildVersionCodes.R;
         }
     }
 

@@ -5,22 +5,19 @@ using System;
 namespace Java.Lang
 {
     /// <summary>Root of every stand-in Android type.</summary>
-    public class Object : IDisposable
+    public class Object
     {
-        public virtual void Dispose() { }
     }
 
     /// <summary>Java class handle; here only a wrapper over a CLR type.</summary>
     public sealed class Class : Object
     {
-        private Class(Type type) { Type = type; }
+        private readonly Type _type;
 
-        public Type Type { get; }
+        private Class(Type type) { _type = type; }
 
         /// <summary>The class name; on this host the CLR full name of the type.</summary>
-        public string CanonicalName => Type.FullName;
-
-        public string Name => Type.FullName;
+        public string CanonicalName => _type.FullName;
 
         public static Class FromType(Type type)
         {
