@@ -97,6 +97,23 @@ namespace SelveVik.Tests
         }
 
         [Fact]
+        public void GoingBackToABoxSelectsItsType()
+        {
+            using var app = new AppSession();
+            app.LogInBehindLicence("0011", "maria", "4321");
+            Tap(app, "ПР-1002");
+            Tap(app, "[Приключи с разлики]");
+            var weight = Focused(app.Run("type " + app.Item("entry").Number + " 2"));
+            app.Pick("Изберете вид кашон", "Голям кашон");
+            app.Run("type " + weight + " 4,5");
+            app.Pick("Изберете вид кашон", "Палет");
+            var box = app.Run("tap " + app.Item("imagebutton").Number);
+            Assert.Contains("label Кашон: 1 / 2", box);
+            Assert.Contains("1 Малък кашон | *2 Голям кашон | 3 Палет", box);
+            Assert.Contains("entry = \"60\"", box);
+        }
+
+        [Fact]
         public void ABoxCountBelowOneIsRefused()
         {
             using var app = new AppSession();

@@ -52,6 +52,35 @@ namespace SelveVik.Tests
         }
 
         [Fact]
+        public void AfterAReceiptTheFieldShowsTheQuantityThatIsReceivedNext()
+        {
+            using var app = new AppSession();
+            app.LogInBehindLicence("0011", "ivan", "1234");
+            app.Run("tab 2");
+            Tap(app, "ДОС-4001");
+            Tap(app, "D-HDMI");
+            app.Run("scan ^#P-01");
+            app.Run("type " + app.Item("entry").Number + " 2");
+            Assert.StartsWith("= \"1\"", app.Item("entry").Text);
+            app.Run("tap " + app.Item("button [Маркирай]").Number);
+            Assert.Equal(3, Document(app, "DOC-R1").Lines.First(l => l.ItemId == "D-HDMI").Quantity);
+        }
+
+        [Fact]
+        public void AfterAPageOnTopClosesAConfirmedShelfFocusesTheQuantity()
+        {
+            using var app = new AppSession();
+            app.LogInBehindLicence("0011", "ivan", "1234");
+            app.Run("tab 2");
+            Tap(app, "ДОС-4001");
+            Tap(app, "D-HDMI");
+            app.Run("tap t1");
+            app.Run("back");
+            app.Run("scan ^#P-01");
+            Assert.Contains("entry = \"1\" (focus)", app.Run("wait 600"));
+        }
+
+        [Fact]
         public void ACartIsNoTargetShelf()
         {
             using var app = new AppSession();

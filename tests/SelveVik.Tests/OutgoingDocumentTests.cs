@@ -181,6 +181,32 @@ namespace SelveVik.Tests
         }
 
         [Fact]
+        public void AfterAPageOnTopClosesTheShelfFocusesTheQuantityAndEnterMarks()
+        {
+            using var app = new AppSession();
+            app.LogInBehindLicence("0011", "ivan", "1234");
+            Tap(app, "ПР-1001");
+            Tap(app, "D-HDMI");
+            Tap(app, "[Движение по рафт]");
+            app.Run("back");
+            app.Run("scan ^#A-01-01");
+            Assert.Contains("(focus)", app.Run("wait 600"));
+            app.Run("enter");
+            Assert.Equal(1, Line(app, "DL-S1-1").Quantity);
+        }
+
+        [Fact]
+        public void WhenThePicturesCannotBeFetchedTheLinesLoadWithoutThem()
+        {
+            using var app = new AppSession();
+            app.LogInBehindLicence("0011", "ivan", "1234");
+            app.Server.Store.Pictures = null;
+            var lines = Tap(app, "ПР-1001");
+            Assert.Contains("row: D-HDMI | Кабел HDMI 2 м | Док.: 3 | Мар.: 0", lines);
+            Assert.Null(app.Screen.Dialog);
+        }
+
+        [Fact]
         public void AQuantityTypedBeforeAScannedCodeIsMarked()
         {
             using var app = new AppSession();

@@ -92,7 +92,7 @@ namespace SelveVik.Tests
             var countries = app.RunAwaitingPage("scan ^@380772");
             Assert.Contains("== Избор на държава ==", countries);
             Assert.Contains("= \"CN\"", countries);
-            Assert.Contains("row: Китай", countries);
+            Assert.Contains("row: Китай (CN)", countries);
             app.Run("wait 1100");
             Assert.Contains("row: KP-302 | 2 | 0", app.Run("back"));
 

@@ -70,6 +70,25 @@ namespace SelveVik.Tests
         }
 
         [Fact]
+        public void AScannedNumberOpensItsRevisionOrIsNotFound()
+        {
+            using var app = new AppSession();
+            Start(app, "0011", "ivan", "1234", "артикул");
+            Assert.Contains("Не е намеренa ревизия по търсения критерий :  РВ-9999", app.Run("scan ^РВ-9999"));
+            app.Run("ok");
+            Assert.Contains("== РВ-0011-1 ==", app.Run("scan ^РВ-0011-1"));
+        }
+
+        [Fact]
+        public void WhenThePicturesCannotBeFetchedTheItemsLoadWithoutThem()
+        {
+            using var app = new AppSession();
+            Start(app, "0011", "ivan", "1234", "артикул");
+            app.Server.Store.Pictures = null;
+            Assert.Contains("row: REV-001 | Винт М6х20 | 3", app.Run("type " + app.Item("search").Number + " 0011-1"));
+        }
+
+        [Fact]
         public void RevisionByShelfAsksForTheShelfAndListsAndCountsItsItems()
         {
             using var app = new AppSession();

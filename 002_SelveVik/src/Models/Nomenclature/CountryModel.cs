@@ -9,5 +9,7 @@ namespace SelveVik.Models.Nomenclature
         public string Name { get; set; }
         public string EUCode { get; set; }
         public string IntrastatCode { get; set; }
+        // Shown after the name in the country list, e.g. "Китай (CN)".
+        public string IdFormatted => $" ({Id})";
     }
 }

@@ -77,6 +77,9 @@ namespace SelveVik.Views.Base
 
         string tmpShelfCode;
 
+        // Set once the page has disappeared, so the next appearance subscribes the focus again.
+        bool hasDisappeared;
+
         public PurchaseItemDetailedPage(DocumentForCheckTypes documentForCheckType, Document documentHeader, GetDocumentLinesResultModel documentLines,
             DocumentLine currentDocumentLine, GetItemShelfLocationResultModel itemShelfLocations, string tmpShelfCode)
             : base(documentForCheckType, documentHeader, documentLines, currentDocumentLine, itemShelfLocations, tmpShelfCode)
@@ -88,9 +91,17 @@ namespace SelveVik.Views.Base
             this.documentForCheckType = documentForCheckType;
             this.tmpShelfCode = tmpShelfCode;
 
-            // The focus request is subscribed once per page instance, in the constructor.
-            // OnDisappearing unsubscribes it and OnAppearing does not subscribe it again, so after
-            // the page has disappeared once this message is no longer handled.
+            // Subscribed in the constructor, so the view model's first focus request is handled,
+            // and again when the page reappears after OnDisappearing removed it.
+            SubscribeEntryMarkQtySetFocus();
+
+            // Runs after every field above is assigned, because the view model is built from them.
+            // Anything using vm before this point would meet null.
+            LoadViewModel();
+        }
+
+        void SubscribeEntryMarkQtySetFocus()
+        {
             MessagingCenter.Subscribe<object>(this, $"MessagingCallback_EntryMarkQtySetFocus_{nameof(PurchaseItemDetailedPage)}", (obj) =>
             {
                 // Focus changes must run on the UI thread, because the message may be sent from
@@ -108,10 +119,6 @@ namespace SelveVik.Views.Base
                     enMarkQty.Focus();
                 });
             });
-
-            // Runs after every field above is assigned, because the view model is built from them.
-            // Anything using vm before this point would meet null.
-            LoadViewModel();
         }
 
         /// <summary>
@@ -120,6 +127,9 @@ namespace SelveVik.Views.Base
         /// </summary>
         protected override async void OnAppearing()
         {
+            if (hasDisappeared)
+                SubscribeEntryMarkQtySetFocus();
+
             // Both loads are awaited before the subscriptions below are made, so scanner and Enter
             // messages sent while they run are not handled by this page.
             await vm.CheckOrderMultiple();
@@ -154,6 +164,7 @@ namespace SelveVik.Views.Base
             MessagingCenter.Unsubscribe<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner");
             MessagingCenter.Unsubscribe<object>(this, $"MessagingCallback_EntryMarkQtySetFocus_{nameof(PurchaseItemDetailedPage)}");
             MessagingCenter.Unsubscribe<object>(this, $"MessagingCallback_PressedButton_Enter");
+            hasDisappeared = true;
 
             base.OnDisappearing();
         }
@@ -476,9 +487,9 @@ namespace SelveVik.Views.Base
 
             labelMarkedQty1.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsVisibleEntryMarkQty" });
 
-            // OneWayToSource: typing updates MarkedQuantity, but view model changes never clear or
-            // refill the field. Code that needs the field changed sets Text directly.
-            enMarkQty.SetBinding(Entry.TextProperty, new Binding { Path = "MarkedQuantity", Mode = BindingMode.OneWayToSource });
+            // TwoWay: typing updates MarkedQuantity, and the view model's prefill and reset after
+            // each receipt show in the field.
+            enMarkQty.SetBinding(Entry.TextProperty, new Binding { Path = "MarkedQuantity", Mode = BindingMode.TwoWay });
             enMarkQty.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsVisibleEntryMarkQty" });
 
             var btnMarkQty1 = new Button
@@ -620,7 +631,7 @@ namespace SelveVik.Views.Base
             enAllocateReceivedQtyMarkQty.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsVisibleGridAllocateReceivedQuantities" });
             // Shares MarkedQuantity with enMarkQty, so whichever field was edited last sets the
             // quantity.
-            enAllocateReceivedQtyMarkQty.SetBinding(Entry.TextProperty, new Binding { Path = "MarkedQuantity", Mode = BindingMode.OneWayToSource });
+            enAllocateReceivedQtyMarkQty.SetBinding(Entry.TextProperty, new Binding { Path = "MarkedQuantity", Mode = BindingMode.TwoWay });
 
             gridAllocateReceivedQuantities.Children.Add(labelReceiverName, 0, 0);
             Grid.SetColumnSpan(labelReceiverName, 4);
@@ -733,9 +744,8 @@ namespace SelveVik.Views.Base
             // the view model already holds, so the code is not left in the box.
             if (scanedCode != null && scanedCode.StartsWith("^"))
             {
-                // MarkedQuantity is bound OneWayToSource. Writing entry.Text pushes this value
-                // straight back into the view model, and that happens before the scan is
-                // processed.
+                // MarkedQuantity is bound TwoWay. Writing entry.Text pushes this value straight
+                // back into the view model, and that happens before the scan is processed.
                 var markedQuantity = vm.MarkedQuantity;
                 entry.Text = markedQuantity;
 
@@ -754,7 +764,7 @@ namespace SelveVik.Views.Base
                 // "12^ABC" it removes 4 chars from index 2 and yields "12".
                 var scanedCodeLastPart = scanedCode.Remove(positionChar, scanedCode.Length - positionChar);
 
-                // The typed prefix goes back into the field. Through the OneWayToSource binding it
+                // The typed prefix goes back into the field. Through the TwoWay binding it
                 // becomes MarkedQuantity before the code is handled, so the scan sees that
                 // quantity.
                 entry.Text = scanedCodeLastPart;

@@ -64,6 +64,8 @@ namespace SelveVik.Views.Base
         public DocumentLine currentDocumentLine;
         public DocumentForCheckTypes documentForCheckType;
         public string currentShelfCodeCollection;
+        // Set once the page has disappeared, so the next appearance subscribes again.
+        bool hasDisappeared;
 
         /// <summary>
         /// The base constructor gets the same arguments. They are also kept in fields here because
@@ -95,6 +97,10 @@ namespace SelveVik.Views.Base
         /// </summary>
         protected override async void OnAppearing()
         {
+            // OnDisappearing removed the focus and Enter subscriptions when a page opened on top.
+            if (hasDisappeared)
+                MessagingCenterEvents();
+
             // Runs on every appearance, not just the first, so returning from another page re-runs
             // these checks.
             await vm.CheckOrderMultiple();
@@ -114,7 +120,8 @@ namespace SelveVik.Views.Base
 
         /// <summary>
         /// Virtual so derived pages can change which messages they listen to. These subscriptions
-        /// are made once, in the constructor, and OnDisappearing unsubscribes them.
+        /// are made in the constructor and again on each reappearance, and OnDisappearing
+        /// unsubscribes them.
         /// </summary>
         public virtual void MessagingCenterEvents()
         {
@@ -151,6 +158,7 @@ namespace SelveVik.Views.Base
             MessagingCenter.Unsubscribe<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner");
             MessagingCenter.Unsubscribe<object>(this, "MessagingCallback_EntryMarkQtySetFocus_SaleItemDetailedPage");
             MessagingCenter.Unsubscribe<object>(this, "MessagingCallback_PressedButton_Enter");
+            hasDisappeared = true;
 
             base.OnDisappearing();
         }

@@ -202,9 +202,8 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
             set
             {
                 // Any input containing '^' is dropped, so a scanner prefix typed into the quantity
-                // entry leaves the previous value in place; so is the empty entry's null, which its
-                // binding pushes here when the page is built.
-                if (value == null || value.Contains("^"))
+                // entry leaves the previous value in place.
+                if (value.Contains("^"))
                     return;
 
                 SetProperty(ref markQuantity, value);

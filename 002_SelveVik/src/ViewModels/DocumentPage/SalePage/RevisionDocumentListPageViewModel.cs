@@ -145,14 +145,11 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                     throw new Exception(revisionsResult.Message);
 
                 }
-                // This tests the searchText field bound to the box, not the searchByDocumentNo
-                // argument, so a value passed only as the argument does not raise the not-found
-                // error or open a single match.
-                if (revisionsResult.Revisions.Count == 0 && !string.IsNullOrEmpty(searchText))
+                if (revisionsResult.Revisions.Count == 0 && !string.IsNullOrEmpty(searchByDocumentNo))
                 {
-                    throw new Exception("Не е намеренa ревизия по търсения критерий :  " + searchText);
+                    throw new Exception("Не е намеренa ревизия по търсения критерий :  " + searchByDocumentNo);
                 }
-                else if (revisionsResult.Revisions.Count() == 1 && !string.IsNullOrEmpty(searchText))
+                else if (revisionsResult.Revisions.Count() == 1 && !string.IsNullOrEmpty(searchByDocumentNo))
                 {
                     await OpenRevisionLine(BindRevisionHeaderModel(revisionsResult.Revisions.First()));
                 }

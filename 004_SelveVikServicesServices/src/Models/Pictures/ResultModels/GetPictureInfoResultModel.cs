@@ -5,6 +5,6 @@ namespace SelveVik.Services.Models.Pictures.ResultModels
 {
     public class GetPictureInfoResultModel : BaseResultModel
     {
-        public List<PictureInfoModel> Pictures { get; set; }
+        public List<PictureInfoModel> Pictures { get; set; } = new List<PictureInfoModel>();
     }
 }

@@ -14,6 +14,7 @@ using SelveVik.Views;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -342,12 +343,12 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
                 // above.
                 currentBoxIndex = (param == "BtnArrowPrevious" ? currentBoxIndex -= 1 : currentBoxIndex += 1);
 
-                // A box without an Id clears the selection (-1); otherwise the selection is set to
-                // the position of the first box in allBoxes with the same Id.
+                // A box without an Id clears the selection (-1); otherwise the picker selects the
+                // box type with the same Id.
                 if (currentBox.Id == null)
                     SelectedIndexOfBox = -1;
                 else
-                    SelectedIndexOfBox = allBoxes.FindIndex(b => b.Id == currentBox.Id);
+                    SelectedIndexOfBox = BoxesCollection.ToList().FindIndex(b => b.Id == currentBox.Id);
                 #endregion
 
                 #region UpdateContent and UpdatePrevNextBtnState
