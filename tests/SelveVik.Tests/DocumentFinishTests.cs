@@ -14,6 +14,16 @@ namespace SelveVik.Tests
     {
         private static string Focused(string screen) => Regex.Match(screen, @"(\d+) entry = ""[^""]*"" \(focus\)").Groups[1].Value;
 
+        /// <summary>
+        /// Logs maria (box data) in and finishes ПР-1002 with differences, which asks for its boxes.
+        /// </summary>
+        private static string OpenBoxData(AppSession app)
+        {
+            app.LogInBehindLicence("0011", "maria", "4321");
+            Tap(app, "ПР-1002");
+            return Tap(app, "[Приключи с разлики]");
+        }
+
         [Fact]
         public void TheReferenceListsDifferencesAndAllLinesAndOpensTheItem()
         {
@@ -73,9 +83,7 @@ namespace SelveVik.Tests
         public void FinishingWithBoxDataSavesTheBoxesAndClosesTheDocument()
         {
             using var app = new AppSession();
-            app.LogInBehindLicence("0011", "maria", "4321");
-            Tap(app, "ПР-1002");
-            Assert.Contains("label Изберете брой кашони", Tap(app, "[Приключи с разлики]"));
+            Assert.Contains("label Изберете брой кашони", OpenBoxData(app));
             var box = app.Run("type " + app.Item("entry").Number + " 2");
             Assert.Contains("label Кашон: 1 / 2", box);
 
@@ -100,9 +108,7 @@ namespace SelveVik.Tests
         public void GoingBackToABoxSelectsItsType()
         {
             using var app = new AppSession();
-            app.LogInBehindLicence("0011", "maria", "4321");
-            Tap(app, "ПР-1002");
-            Tap(app, "[Приключи с разлики]");
+            OpenBoxData(app);
             var weight = Focused(app.Run("type " + app.Item("entry").Number + " 2"));
             app.Pick("Изберете вид кашон", "Голям кашон");
             app.Run("type " + weight + " 4,5");
@@ -117,9 +123,7 @@ namespace SelveVik.Tests
         public void ABoxCountBelowOneIsRefused()
         {
             using var app = new AppSession();
-            app.LogInBehindLicence("0011", "maria", "4321");
-            Tap(app, "ПР-1002");
-            Tap(app, "[Приключи с разлики]");
+            OpenBoxData(app);
             Assert.Contains("Количеството трябва да бъде по-голямо от 0!", app.Run("type " + app.Item("entry").Number + " 0"));
             app.Run("ok");
             Assert.Contains("label Изберете брой кашони", app.Run("show"));

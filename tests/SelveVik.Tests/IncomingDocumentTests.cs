@@ -21,6 +21,17 @@ namespace SelveVik.Tests
     {
         private static DocumentData Document(AppSession app, string id) => app.Server.Store.Documents.First(d => d.Id == id);
 
+        /// <summary>
+        /// Logs ivan in and opens an item of ДОС-4001 on the "Получаване" tab.
+        /// </summary>
+        private static void OpenItem(AppSession app, string item)
+        {
+            app.LogInBehindLicence("0011", "ivan", "1234");
+            app.Run("tab 2");
+            Tap(app, "ДОС-4001");
+            Tap(app, item);
+        }
+
         [Fact]
         public void ReceivingPutsTheItemOnTheScannedShelfAndFinishes()
         {
@@ -55,10 +66,7 @@ namespace SelveVik.Tests
         public void AfterAReceiptTheFieldShowsTheQuantityThatIsReceivedNext()
         {
             using var app = new AppSession();
-            app.LogInBehindLicence("0011", "ivan", "1234");
-            app.Run("tab 2");
-            Tap(app, "ДОС-4001");
-            Tap(app, "D-HDMI");
+            OpenItem(app, "D-HDMI");
             app.Run("scan ^#P-01");
             app.Run("type " + app.Item("entry").Number + " 2");
             Assert.StartsWith("= \"1\"", app.Item("entry").Text);
@@ -70,10 +78,7 @@ namespace SelveVik.Tests
         public void AfterAPageOnTopClosesAConfirmedShelfFocusesTheQuantity()
         {
             using var app = new AppSession();
-            app.LogInBehindLicence("0011", "ivan", "1234");
-            app.Run("tab 2");
-            Tap(app, "ДОС-4001");
-            Tap(app, "D-HDMI");
+            OpenItem(app, "D-HDMI");
             app.Run("tap t1");
             app.Run("back");
             app.Run("scan ^#P-01");
@@ -84,10 +89,7 @@ namespace SelveVik.Tests
         public void ACartIsNoTargetShelf()
         {
             using var app = new AppSession();
-            app.LogInBehindLicence("0011", "ivan", "1234");
-            app.Run("tab 2");
-            Tap(app, "ДОС-4001");
-            Tap(app, "D-HDMI");
+            OpenItem(app, "D-HDMI");
             Assert.Contains("Рафт #K-01 е количка. Не може да доставяте артикули в него.!", app.Run("scan ^#K-01"));
             app.Run("ok");
             Assert.Contains("Не сте маркирали рафт, на който ще качите артикула!", app.Run("tap " + app.Item("button [Маркирай]").Number));
@@ -133,10 +135,7 @@ namespace SelveVik.Tests
         {
             using var app = new AppSession();
             app.Screen.MaxWait = TimeSpan.FromSeconds(3);
-            app.LogInBehindLicence("0011", "ivan", "1234");
-            app.Run("tab 2");
-            Tap(app, "ДОС-4001");
-            Tap(app, "D-LAPTOP");
+            OpenItem(app, "D-LAPTOP");
             app.Run("scan ^#P-01");
             Assert.Contains("0 от 1 бр", app.Run("tap " + app.Item("button [Серийни номера]").Number));
             Assert.Contains("Сериен номер LT-0001 не може да бъде маркиран за артикул D-LAPTOP.", app.Run("scan ^LT-0001"));
@@ -152,10 +151,7 @@ namespace SelveVik.Tests
         {
             using (var app = new AppSession())
             {
-                app.LogInBehindLicence("0011", "ivan", "1234");
-                app.Run("tab 2");
-                Tap(app, "ДОС-4001");
-                Tap(app, "D-PAPER");
+                OpenItem(app, "D-PAPER");
                 app.Run("scan ^#P-01");
                 app.Run("wait 600");
                 Assert.Contains("Функциалността за предварително събиране не може да бъде използвана с рафтове!", app.Run("enter"));
