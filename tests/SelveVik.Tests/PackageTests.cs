@@ -187,6 +187,7 @@ namespace SelveVik.Tests
             Open(app, "Операции с пакети", "Resize packages");
             Assert.Contains("Моля въведете код на пакет!", Type(app, "search", "100001"));
             app.Run("ok");
+            Assert.Contains("entry = \"40\"", app.Run("scan ^@100001^"));
             Assert.Contains("Не е намерен пакет с номер: @999 !", Type(app, "search", "@999"));
 
             app.Run("ok");

@@ -87,11 +87,11 @@ namespace CustomPackages.ViewModels.Packages
                 ShowLoading(SharedResources.PleaseWait);
 
                 // Твърди скенери при грешно прочитане на баркода вмъкват ^ накрая и в началото или само накрая. Прочитаме самия код до ^
-                if (searchText.StartsWith("^") && searchText.Length > 1)
+                if ((searchText.StartsWith("^") || searchText.EndsWith("^")) && searchText.Length > 1)
                 {
-                    // Strips leading carets only when something follows them, so a lone "^" is
-                    // left as it is and then rejected by the "@" check below.
-                    searchText = searchText.TrimStart('^').Trim();
+                    // Strips leading and trailing carets only when the text is longer than one
+                    // character, so a lone "^" is left as it is and then rejected by the "@" check below.
+                    searchText = searchText.Trim('^').Trim();
                 }
 
                 //ако кода не започва с @ е невалиден. ^
@@ -147,10 +147,11 @@ namespace CustomPackages.ViewModels.Packages
 
         public async Task EditPackage()
         {
+            if (IsBusy) return;
+            IsBusy = true;
+
             try
             {
-                if (IsBusy) return;
-                IsBusy = true;
 
                 // Writes the parsed values into currentBox before the user confirms, so cancelling
                 // leaves the new dimensions on the box in memory while the entries still show
