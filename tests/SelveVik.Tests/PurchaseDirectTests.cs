@@ -39,6 +39,12 @@ namespace SelveVik.Tests
             var list = Open(app, "Директна покупка");
             Assert.Contains("row: Вносител Марица ООД | ДП-7001 / 07.03.2026", list);
             Assert.DoesNotContain("ДОС-4001", list);
+            var documents = app.Server.Store.Documents;
+            app.Server.Store.Documents = null;
+            Assert.Contains("alert \"Грешка\"", app.Run("scroll " + No(list, "list")));
+            app.Run("ok");
+            app.Server.Store.Documents = documents;
+            app.Run("scroll " + No(list, "list") + " up");
             app.Run("scroll " + No(list, "list"));
             Assert.Contains("ДП-9010", app.Run("scroll " + No(list, "list")));
 

@@ -169,9 +169,8 @@ namespace CustomPackages.ViewModels.Purchase
                 // Strips leading "^" characters only, with no trimming of spaces. This must match
                 // the filter the first page was searched with.
                 searchText = !string.IsNullOrWhiteSpace(searchText) && searchText.Contains("^") ? searchText?.TrimStart('^') : searchText;
-                // The page number is advanced before the request, so the request asks for the next
-                // page.
-                currentPage++;
+                // The request asks for the next page. The page number is advanced only once that
+                // page has been received.
                 documentsSource.Clear();
                 var documentsResult = await documentService.GetDocumentsByType(new GetDocumentsByTypeRequestModel
                 {
@@ -179,13 +178,14 @@ namespace CustomPackages.ViewModels.Purchase
                     User_Id = localUser.Id,
                     DocumentNo = searchText,
                     DocumentType = (int)documentForCheckType,
-                    Page = currentPage,
+                    Page = currentPage + 1,
                     PageSize = pageSize
                 });
 
                 if (documentsResult.Code != 1)
                     throw new Exception(documentsResult.Message);
 
+                currentPage++;
                 CreateDocumentsCollection(documentsResult);
             }
             catch (Exception ex)
