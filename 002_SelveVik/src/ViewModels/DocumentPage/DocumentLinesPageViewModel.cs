@@ -261,6 +261,7 @@ namespace SelveVik.ViewModels.DocumentPage
                 GetDocumentLinesResultModel documentLines = await GetDocumentLines(1, 1, null, pageSize, null, currentPage);
                 if (documentLines.Code != 1)
                 {
+                    currentPage--;
                     throw new Exception(documentLines.Message);
                 }
 
