@@ -103,11 +103,10 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
             }
         }
         /// <summary>
-        /// Input is entries split by ';', each with fields split by '^'. Empty entries and empty
-        /// fields are dropped, so later fields shift left. For example, "A1^5^SN;B2^^X9" gives
-        /// ["A1","5","SN"] for the first entry, but only ["B2","X9"] for the second. That second
-        /// entry then throws IndexOutOfRangeException at index 2. A null string throws before any
-        /// item is added.
+        /// Input is entries split by ';', each with fields split by '^'. Empty entries are
+        /// dropped, but empty fields are kept in place. For example, "A1^5^SN;B2^^X9" gives
+        /// ["A1","5","SN"] for the first entry and ["B2","","X9"] for the second. A null string
+        /// throws before any item is added.
         /// </summary>
         private void SplitItemQuantityString(string itemsQuantity)
         {
@@ -115,7 +114,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
             foreach (var item in arIItemsQuantity)
             {
                 var itemQuantity = new ItemRelocationModel();
-                var arIitem = item.Split(new string[] { "^" }, StringSplitOptions.RemoveEmptyEntries).ToArray();
+                var arIitem = item.Split(new string[] { "^" }, StringSplitOptions.None).ToArray();
 
                 var itemId = arIitem[0];
                 var quantity = 0.0M;
