@@ -456,10 +456,20 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
 
                         // Each option captures its own line, because the foreach variable is
                         // scoped per iteration. The action sheet is shown without waiting, so
-                        // errors raised by a chosen option are not caught by this try block.
+                        // each option shows its own errors; this try block does not see them.
                         foreach (DocumentLine line in lines.Lines)
                         {
-                            options.Add(new ActionSheetOption(line.Item.Id, async () => await MarkQuantityOrOpenNewItem(line, itemBarCode)));
+                            options.Add(new ActionSheetOption(line.Item.Id, async () =>
+                            {
+                                try
+                                {
+                                    await MarkQuantityOrOpenNewItem(line, itemBarCode);
+                                }
+                                catch (Exception optionEx)
+                                {
+                                    await ShowAlertAsync(optionEx.Message, "Грешка", "Продължи");
+                                }
+                            }));
                         }
 
                         actionSheetConfig.Options = options;
@@ -614,7 +624,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
                 ShowLoading(SharedResources.PleaseWait);
 
                 decimal parsed;
-                if (!decimal.TryParse(MarkedQuantity, out parsed))
+                if (!decimal.TryParse(MarkedQuantity?.Replace('.', ','), NumberStyles.Number, new CultureInfo("bg-BG"), out parsed))
                     throw new Exception("Не сте въвели количество!");
 
                 // Zero is rejected. Negative values pass this check and go to the service as they
@@ -623,8 +633,8 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
                     throw new Exception("Количеството трябва да е различно от 0!");
 
 
-                // TryParse above uses the current culture, but the value sent is parsed again with
-                // bg-BG after turning '.' into ','. This way "2.5" and "2,5" both post as 2.5
+                // TryParse above and the value sent both parse with bg-BG after turning '.' into
+                // ','. This way "2.5" and "2,5" both post as 2.5
                 // whatever the device culture is.
                 decimal quantity = Convert.ToDecimal(MarkedQuantity.Replace('.', ','), new CultureInfo("bg-BG"));
 
