@@ -366,7 +366,17 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
                         List<ActionSheetOption> options = new List<ActionSheetOption>();
 
                         foreach (var item in revisionLines.ItemsForRevision)
-                            options.Add(new ActionSheetOption(item.ItemId, async () => await MarkQuantityOrOpenNewItem(item, itemBarCode)));
+                            options.Add(new ActionSheetOption(item.ItemId, async () =>
+                            {
+                                try
+                                {
+                                    await MarkQuantityOrOpenNewItem(item, itemBarCode);
+                                }
+                                catch (Exception ex)
+                                {
+                                    await ShowAlertAsync(ex.Message, "Грешка", "Продължи");
+                                }
+                            }));
 
                         config.Options = options;
                         config.SetCancel("Отказ", null);
@@ -454,6 +464,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
         /// </summary>
         public async Task MarkQuantity(string barcodeFromScanner = null, bool closePage = false)
         {
+            bool markStarted = false;
             try
             {
                 // With shelves in use, a count is only recorded after a shelf barcode has been
@@ -468,6 +479,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
                     return;
 
                 IsBusy = true;
+                markStarted = true;
 
                 BaseViewModel.ShowLoading(SharedResources.PleaseWait);
 
@@ -536,8 +548,11 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
             }
             finally
             {
-                BaseViewModel.HideLoading();
-                IsBusy = false;
+                if (markStarted)
+                {
+                    BaseViewModel.HideLoading();
+                    IsBusy = false;
+                }
 
                 // Runs after every attempt, success or failure, and only fetches a picture when
                 // the item has neither a URL nor Base64 data.
