@@ -443,6 +443,9 @@ namespace SelveVik.ViewModels.DocumentPage
         /// </summary>
         private async void CreateUpdateCollection(GetItemsForRevisionResultModel revisionLines)
         {
+            // For example, with TotalPages 3 and currentPage 3 paging stops; it also stops when
+            // TotalItems is 0.
+            loadMorePages = revisionLines.TotalPages == currentPage || revisionLines.TotalItems == 0 ? false : true;
             GetPictureInfoResultModel pictures = await GetItemPictures(revisionLines.ItemsForRevision);
 
             foreach (var item in pictures.Pictures)
@@ -452,13 +455,9 @@ namespace SelveVik.ViewModels.DocumentPage
                 revisionLines.ItemsForRevision.FirstOrDefault(x => x.ItemId == item.ItemId).PictureInfo = item;
             }
 
-            // For example, with TotalPages 3 and currentPage 3 paging stops; it also stops when
-            // TotalItems is 0.
-            loadMorePages = revisionLines.TotalPages == currentPage || revisionLines.TotalItems == 0 ? false : true;
             revisionLinesSource.AddRange(revisionLines.ItemsForRevision);
-            // Adds every row in revisionLinesSource, so callers must clear the source before each
-            // page to avoid adding rows twice.
-            foreach (var item in revisionLinesSource)
+            // Adds only the rows of the page passed in, so rows are not added twice.
+            foreach (var item in revisionLines.ItemsForRevision)
             {
                 RevisionLinesCollection.Add(BindRevisionLineModel(item));
             }
