@@ -75,7 +75,6 @@ namespace SelveVik.ViewModels.DocumentPage
                     RevisionLinesCollection.Clear();
                 }
 
-                currentPage++;
                 // The buffer holds only the current page, so the loop in
                 // CreateRevisionLinesCollection appends new rows without duplicating earlier ones.
                 revisionStatisticSource.Clear();
@@ -85,7 +84,7 @@ namespace SelveVik.ViewModels.DocumentPage
                     BusinessGroup_Id = this.revisionHeader.BusinessGroupId,
                     User_Id = localUser.Id,
                     RevisionId = this.revisionHeader.Id,
-                    Page = currentPage,
+                    Page = currentPage + 1,
                     PageSize = pageSizeReference
                 });
 
@@ -94,6 +93,7 @@ namespace SelveVik.ViewModels.DocumentPage
                     throw new Exception(result.Message);
                 }
 
+                currentPage++;
                 CreateRevisionLinesCollection(result);
             }
             catch (Exception exp)
