@@ -181,20 +181,23 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
             }
             finally
             {
-                HideLoading();
+                if (!IsBusy)
+                {
+                    HideLoading();
+                }
             }
         }
 
         public async Task UpdateDocumentsCollection(string searchText)
         {
+            // A search that starts while another is running is dropped rather than queued.
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                // A search that starts while another is running is dropped rather than queued.
-                if (IsBusy)
-                {
-                    return;
-                }
-
                 IsBusy = true;
 
                 ShowLoading(Resources.Resx.SharedResources.PleaseWait);
