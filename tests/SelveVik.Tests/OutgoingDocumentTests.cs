@@ -172,7 +172,7 @@ namespace SelveVik.Tests
             Assert.Contains("4006381333931", app.Server.Store.Items.First(i => i.Id == "D-HDMI").Barcodes);
 
             var movements = Tap(app, "[Движение по рафт]");
-            Assert.Contains("#A-01-02 | 5 | 02/24/2026 02:40", movements);
+            Assert.Contains("#A-01-02 | 5 | 02/24/2026 14:40", movements);
             Assert.Contains("#A-01-01 | 25 | 02/20/2026 09:15", movements);
 
             app.Run("back");

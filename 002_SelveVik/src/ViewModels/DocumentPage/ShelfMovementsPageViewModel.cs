@@ -80,7 +80,7 @@ namespace SelveVik.ViewModels.DocumentPage
             {
                 ShelfMovementColletion.Add(new ShelfMovementModel
                 {
-                    Date = item.Date.ToString("MM/dd/yyyy hh:mm"),
+                    Date = item.Date.ToString("MM/dd/yyyy HH:mm"),
                     Quantity = item.Quantity,
                     ShelfCode = item.ShelfCode
                 });
