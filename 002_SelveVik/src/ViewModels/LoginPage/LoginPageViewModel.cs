@@ -160,18 +160,25 @@ namespace SelveVik.ViewModels.LoginPage
 
         private async void PopulateUsers()
         {
-            if (BusinessGroup != null && !string.IsNullOrEmpty(BusinessGroup.Id))
+            try
             {
-                var nomenclatureResult = await nomService.GetUsersByBusinessGroup(new BaseRequestModel { BusinessGroup_Id = BusinessGroup.Id });
-                if (nomenclatureResult.Code == 1) //Sucessful
+                if (BusinessGroup != null && !string.IsNullOrEmpty(BusinessGroup.Id))
                 {
-                    Users = nomenclatureResult.Users;
-                    LoadUsers();
+                    var nomenclatureResult = await nomService.GetUsersByBusinessGroup(new BaseRequestModel { BusinessGroup_Id = BusinessGroup.Id });
+                    if (nomenclatureResult.Code == 1) //Sucessful
+                    {
+                        Users = nomenclatureResult.Users;
+                        LoadUsers();
+                    }
+                    else //Error
+                    {
+                        await ShowAlertAsync(nomenclatureResult.Message, LoginResources.UsersLoadingError, SharedResources.Close);
+                    }
                 }
-                else //Error
-                {
-                    await ShowAlertAsync(nomenclatureResult.Message, LoginResources.UsersLoadingError, SharedResources.Close);
-                }
+            }
+            catch (Exception e)
+            {
+                await ShowAlertAsync(e.Message, LoginResources.UsersLoadingError, SharedResources.Close);
             }
         }
 
