@@ -59,11 +59,12 @@ namespace SelveVik.ViewModels.LoginPage
                 var downloadPath = downloadManager.GetLocalDownloadPathFromUrl(updateURL);
                 await AppManager.Instance.GetPermissions();
                 await AppManager.Instance.DeleteFile(downloadPath);
-                downloadManager.DownloadFile(downloadPath, updateURL);
                 downloadManager.DownloadStatusChanged += async (sender, e) => await DownloadManager_DownloadStatusChanged(sender, e, downloadPath);
+                downloadManager.DownloadFile(downloadPath, updateURL);
             }
             catch (Exception e)
             {
+                HideLoading();
                 await ShowAlertAsync(e.Message + LoginResources.ErrorUpdateMsg, SharedResources.Error, SharedResources.Ok);
             }
         }
