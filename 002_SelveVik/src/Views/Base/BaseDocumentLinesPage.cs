@@ -65,6 +65,11 @@ namespace SelveVik.Views.Base
         /// </summary>
         protected string currentShelfCodeCollection;
 
+        /// <summary>
+        /// Registration of the "ReceiveUpdatedUsers" handler on the shared connection
+        /// </summary>
+        private IDisposable _receiveUpdatedUsersHandler;
+
         #endregion
 
         #region Constructor
@@ -136,10 +141,9 @@ namespace SelveVik.Views.Base
                     }).Wait();
                 }
                 #region recieve broadcast, everyone that works with the same document recieves broadcast
-                // Each page instance adds another handler for "ReceiveUpdatedUsers" on the shared
-                // connection. Nothing on this page removes it, so pages opened earlier keep
-                // reacting to broadcasts.
-                AWMSData.UserHubConnection.On<HashSet<UserHubConnectionModel>, string>("ReceiveUpdatedUsers",
+                // Each page instance adds a handler for "ReceiveUpdatedUsers" on the shared
+                // connection. It is removed in OnDisappearing and added again in OnAppearing.
+                _receiveUpdatedUsersHandler = AWMSData.UserHubConnection.On<HashSet<UserHubConnectionModel>, string>("ReceiveUpdatedUsers",
                     ((connectedUsers, idOfUserOpenedTheDocument) =>
                     {
                         OnIdConnected(connectedUsers, idOfUserOpenedTheDocument);
@@ -217,6 +221,12 @@ namespace SelveVik.Views.Base
                 await vm.ScannerBarcodeOperations(param);
             });
 
+            if (_receiveUpdatedUsersHandler == null)
+            {
+                _receiveUpdatedUsersHandler = AWMSData.UserHubConnection?.On<HashSet<UserHubConnectionModel>, string>("ReceiveUpdatedUsers",
+                    (connectedUsers, idOfUserOpenedTheDocument) => OnIdConnected(connectedUsers, idOfUserOpenedTheDocument));
+            }
+
             // Reloads the line collection each time the page appears, so changes made on detail
             // pages show up on return.
             await vm.CreatePageCollection();
@@ -231,6 +241,9 @@ namespace SelveVik.Views.Base
         protected override void OnDisappearing()
         {
             MessagingCenter.Unsubscribe<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner");
+
+            _receiveUpdatedUsersHandler?.Dispose();
+            _receiveUpdatedUsersHandler = null;
 
             base.OnDisappearing();
 
