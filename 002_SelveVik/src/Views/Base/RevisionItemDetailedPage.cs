@@ -47,6 +47,7 @@ namespace SelveVik.Views.Base
         private RevisionHeader revisionHeader;
         private ItemForRevision currentItemForRevision;
         private RevisionTypes revisionType;
+        private int appearanceVersion;
 
         #endregion
 
@@ -72,9 +73,18 @@ namespace SelveVik.Views.Base
         /// </summary>
         protected override async void OnAppearing()
         {
+            var version = ++appearanceVersion;
+
             await vm.CheckOrderMultiple();
 
             await vm.LoadImage();
+
+            // The page was hidden (or shown again) while loading; subscriptions are not registered here.
+            if (version != appearanceVersion)
+            {
+                base.OnAppearing();
+                return;
+            }
 
             // Scanned barcodes sent through MessagingCenter go to the same view model handler as
             // barcodes typed into the quantity entry.
@@ -118,6 +128,7 @@ namespace SelveVik.Views.Base
         /// </summary>
         protected override void OnDisappearing()
         {
+            appearanceVersion++;
             MessagingCenter.Unsubscribe<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner");
             MessagingCenter.Unsubscribe<object>(this, "MessagingCallback_EntryMarkQtySetFocus_RevisionItemDetailedPage");
             MessagingCenter.Unsubscribe<object>(this, "MessagingCallback_PressedButton_Enter");
