@@ -127,6 +127,9 @@ namespace SelveVik.Tests
             app.Run("wait 1100");
             Assert.Contains("Няма достатъчно количество на избраният рафт!", Relocate(app, "#L-A2", "#L-B1", "6"));
             app.Run("ok");
+            app.Run("wait 1100");
+            Assert.Contains("Няма достатъчно количество на избраният рафт!", Relocate(app, "#L-A2", "#L-B1", "^6"));
+            app.Run("ok");
             Assert.Equal(5, Stock(app, "LOC-100", "LOC-SH2"));
             Assert.Equal(0, Stock(app, "LOC-100", "LOC-SH3"));
         }

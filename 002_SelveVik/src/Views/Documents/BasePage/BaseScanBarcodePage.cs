@@ -149,9 +149,9 @@ namespace SelveVik.Views.Documents.BasePage
 
                     if (hasToBeANumber)
                     {
-                        // The number check runs on the raw text, so a value starting with "^"
-                        // fails it even when a number follows.
-                        if (!decimal.TryParse(scanData, out _))
+                        // The number check runs on the text without the fast-scan "^" prefix,
+                        // so a value starting with "^" passes when a number follows.
+                        if (!decimal.TryParse(scanData.TrimStart('^').Trim(), out _))
                         {
                             throw new Exception("Моля, въведете число!");
                         }
