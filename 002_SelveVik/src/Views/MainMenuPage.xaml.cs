@@ -74,14 +74,14 @@ namespace SelveVik.Views
                 // If either hub has no connection id, both are stopped and reinitialized together.
                 if (string.IsNullOrEmpty(AWMSData.UserHubConnection.ConnectionId) || string.IsNullOrEmpty(AWMSData.NotificationHubConnection.ConnectionId))
                 {
-                    // Running on the thread pool lets the awaits continue while the UI thread is
-                    // blocked in Wait.
-                    Task.Run(async () => {
+                    // Running on the thread pool keeps the reconnect off the UI thread, and the
+                    // page awaits it without blocking.
+                    await Task.Run(async () => {
                         await AWMSData.UserHubConnection.StopAsync();
                         await AWMSData.NotificationHubConnection.StopAsync();
 
                         await AWMSData.InitializeSignalR();
-                    }).Wait();
+                    });
 
                 }
 
