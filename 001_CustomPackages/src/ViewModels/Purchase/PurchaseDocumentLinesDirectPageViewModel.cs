@@ -265,6 +265,7 @@ namespace CustomPackages.ViewModels.Purchase
                 GetDocumentLinesResultModel newDocumentLines = await GetDocumentLines(1, 1, null, pageSize, null, currentPage);
                 if (newDocumentLines.Code != (int)ResultCode.Success)
                 {
+                    currentPage--;
                     throw new Exception(newDocumentLines.Message);
                 }
                 // The server lines are appended to DocumentLines.Lines, so the counts behind

@@ -141,12 +141,13 @@ namespace SelveVik.ViewModels.DocumentPage
                     DocumentLinesCollection.Clear();
                 }
                 // The page number is advanced before the request is made. If the request fails,
-                // currentPage stays advanced and the next call asks for the page after it.
+                // it is taken back and the next call asks for the same page again.
                 currentPage++;
                 documentLinesSource.Clear();
                 var documentLinesResult = await GetDocumentLines(3, 1, pageSizeReference, currentPage);
                 if (documentLinesResult.Code != 1)
                 {
+                    currentPage--;
                     throw new Exception(documentLinesResult.Message);
                 }
                 // DocumentLines keeps every line fetched so far, unfiltered except for the first

@@ -272,6 +272,7 @@ namespace SelveVik.ViewModels.DocumentPage
 
                 if (result.Code != 1)
                 {
+                    currentPage--;
                     throw new Exception(result.Message);
                 }
 

@@ -269,8 +269,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                 // whitespace, and it does so whenever "^" appears anywhere in the text.
                 searchText = !string.IsNullOrWhiteSpace(searchText) && searchText.Contains("^") ? searchText?.TrimStart('^') : searchText;
                 
-                // Advanced before the request, so the page number moves forward even if the
-                // request then fails.
+                // Advanced before the request and taken back if the request fails.
                 currentPage++;
                 // Cleared because CreateDocumentsCollection adds everything in documentsSource;
                 // keeping the previous page here would duplicate it in DocumentsCollection.
@@ -288,6 +287,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
 
                 if (detailsResult.Code != 1)
                 {
+                    currentPage--;
                     throw new Exception(detailsResult.Message);
                 }
 

@@ -179,7 +179,8 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
             {
                 ShowLoading(Resources.Resx.SharedResources.PleaseWait);
 
-                // Incremented before the request, so a failed page is skipped on the next scroll.
+                // Incremented before the request and taken back if it fails, so the next scroll
+                // asks for the failed page again.
                 currentPage++;
 
                 // При търсене на документ chistim документите и начинаме отново от вързваме новите документи ot Scrol all. 
@@ -190,6 +191,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
 
                 if (result.Code != 1)
                 {
+                    currentPage--;
                     throw new Exception(result.Message);
                 }
 

@@ -340,8 +340,8 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
 
                 searchText = !string.IsNullOrWhiteSpace(searchText) && searchText.Contains("^") ? searchText?.TrimStart('^') : searchText;
 
-                // The page is advanced before the request and is not rolled back if the request
-                // fails. The next scroll therefore asks for the page after the failed one.
+                // The page is advanced before the request and rolled back if the request fails.
+                // The next scroll therefore asks for the failed page again.
                 currentPage++;
                 // Clearing documentsSource but not DocumentsCollection makes scrolling append the
                 // next page to the list shown. Without this, earlier pages would be added a second
@@ -351,6 +351,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                 var documentsResult = await GetDocumentsByType(searchText);
                 if (documentsResult.Code != 1)
                 {
+                    currentPage--;
                     throw new Exception(documentsResult.Message);
                 }
 
