@@ -95,9 +95,10 @@ namespace CustomPackages.ViewModels.Purchase
             }
             finally
             {
-                // Hides the loader here as well, because UpdatePageCollection returns early
-                // without touching it when it is already busy.
-                HideLoading();
+                // Hides the loader here as well, unless a search is still running; UpdatePageCollection
+                // returns early without touching it when it is already busy.
+                if (!IsBusy)
+                    HideLoading();
             }
         }
 
@@ -105,13 +106,13 @@ namespace CustomPackages.ViewModels.Purchase
 
         public async Task UpdatePageCollection(string searchText)
         {
+            // Drops a search that starts while another is still running. The scroll path has
+            // no such check.
+            if (IsBusy)
+                return;
+
             try
             {
-                // Drops a search that starts while another is still running. The scroll path has
-                // no such check.
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
                 // Every new search restarts paging from the first page.

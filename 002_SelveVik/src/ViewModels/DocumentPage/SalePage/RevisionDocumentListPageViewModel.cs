@@ -83,7 +83,10 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
             }
             finally
             {
-                HideLoading();
+                if (!IsBusy)
+                {
+                    HideLoading();
+                }
             }
         }
 
@@ -124,13 +127,13 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
 
         public async Task UpdatePageCollection(string searchByDocumentNo = null)
         {
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                if (IsBusy)
-                {
-                    return;
-                }
-
                 IsBusy = true;
 
                 ShowLoading(Resources.Resx.SharedResources.PleaseWait);

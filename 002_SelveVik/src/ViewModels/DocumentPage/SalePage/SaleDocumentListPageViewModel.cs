@@ -262,21 +262,24 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
             }
             finally
             {
-                HideLoading();
+                if (!IsBusy)
+                {
+                    HideLoading();
+                }
             }
         }
 
         public async Task UpdateDocumentsCollection(string searchText = null)
         {
+            // Overlapping refreshes are dropped rather than queued, so a second search while
+            // one is running does nothing. Scroll loading does not check IsBusy.
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                // Overlapping refreshes are dropped rather than queued, so a second search while
-                // one is running does nothing. Scroll loading does not check IsBusy.
-                if (IsBusy)
-                {
-                    return;
-                }
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 
