@@ -590,6 +590,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
 
         public async Task MarkQuantity(string barcodeFromScanner = null)
         {
+            bool markStarted = false;
             try
             {
                 // Customer allocations and shelves cannot be combined. The check runs before the
@@ -620,6 +621,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
                     return;
 
                 IsBusy = true;
+                markStarted = true;
 
                 ShowLoading(SharedResources.PleaseWait);
 
@@ -669,8 +671,11 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
             }
             finally
             {
-                HideLoading();
-                IsBusy = false;
+                if (markStarted)
+                {
+                    HideLoading();
+                    IsBusy = false;
+                }
                 await LoadImage();
             }
         }

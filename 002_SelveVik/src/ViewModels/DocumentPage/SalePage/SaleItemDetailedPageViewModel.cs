@@ -381,6 +381,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
 
         public async Task MarkQuantity(string barcodeFromScanner = null)
         {
+            bool markStarted = false;
             try
             {
                 #region Shelf
@@ -411,6 +412,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                     if (IsBusy)
                         return;
                     IsBusy = true;
+                    markStarted = true;
                     ShowLoading(SharedResources.PleaseWait);
                     
                     // The text is first checked with the current culture. The value actually sent
@@ -471,8 +473,11 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
             }
             finally
             {
-                HideLoading();
-                IsBusy = false;
+                if (markStarted)
+                {
+                    HideLoading();
+                    IsBusy = false;
+                }
             }
         }
 
