@@ -525,8 +525,19 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                     foreach (var line in result.Lines)
                     {
                         // With several matches, the user chooses one. The chosen action runs after
-                        // this method has already returned and hidden the loading indicator.
-                        options.Add(new ActionSheetOption(line.Item.Id, async () => { await MarkQuantityOrOpenNewItem(line, itemBarCode); }));
+                        // this method has already returned and hidden the loading indicator, so it
+                        // shows its own errors.
+                        options.Add(new ActionSheetOption(line.Item.Id, async () =>
+                        {
+                            try
+                            {
+                                await MarkQuantityOrOpenNewItem(line, itemBarCode);
+                            }
+                            catch (Exception optionEx)
+                            {
+                                await ShowAlertAsync(optionEx.Message, "Грешка", "Продължи");
+                            }
+                        }));
                     };
 
                     config.Options = options;
