@@ -98,9 +98,9 @@ namespace CustomPackages.ViewModels.Packages
 
                 ShowLoading(SharedResources.PleaseWait);
 
-                // This parse uses the current culture and only rejects empty or non-numeric input
-                // and zero; the amount actually added is parsed again below with bg-BG rules.
-                if (!decimal.TryParse(MarkedQuantity, out decimal parsedQuantity))
+                // This parse only rejects empty or non-numeric input and zero; like the amount
+                // actually added below, it reads the text with bg-BG rules after turning '.' into ','.
+                if (!decimal.TryParse(MarkedQuantity?.Replace('.', ','), NumberStyles.Number, new CultureInfo("bg-BG"), out decimal parsedQuantity))
                 {
                     throw new Exception("Не сте въвели количество!");
                 }

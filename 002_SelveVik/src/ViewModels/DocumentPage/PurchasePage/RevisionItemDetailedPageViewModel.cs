@@ -483,15 +483,14 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
 
                 BaseViewModel.ShowLoading(SharedResources.PleaseWait);
 
-                if (Decimal.TryParse(MarkedQuantity, out decimal tempQty) == false)
+                if (Decimal.TryParse(MarkedQuantity?.Replace('.', ','), NumberStyles.Number, new CultureInfo("bg-BG"), out decimal tempQty) == false)
                     throw new Exception("Не сте въвели количество!");
                 else if (tempQty == Decimal.Zero)
                     throw new Exception("Количеството трябва да е различно от 0!");
 
-                // The quantity is parsed a second time with commas in place of dots under the
-                // bg-BG culture, so "2.5" and "2,5" both read as 2.5. The TryParse above only
-                // decides whether any number was entered and that it is not zero; it uses the
-                // device culture, so its value is not the one sent.
+                // The quantity is parsed with commas in place of dots under the bg-BG culture,
+                // both above and here, so "2.5" and "2,5" both read as 2.5 whatever the device
+                // culture is.
                 var qty = Convert.ToDecimal(MarkedQuantity.Replace('.', ','), new CultureInfo("bg-BG"));
                 var serialNo = "";
 

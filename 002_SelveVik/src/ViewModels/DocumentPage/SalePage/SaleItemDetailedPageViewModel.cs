@@ -415,10 +415,9 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                     markStarted = true;
                     ShowLoading(SharedResources.PleaseWait);
                     
-                    // The text is first checked with the current culture. The value actually sent
-                    // is then parsed with Bulgarian formatting after turning '.' into ','. For
-                    // example, "1.5" becomes "1,5", which is 1.5.
-                    if (!decimal.TryParse(MarkedQuantity, out var markedQty))
+                    // The text is checked and the value sent is parsed with Bulgarian formatting
+                    // after turning '.' into ','. For example, "1.5" becomes "1,5", which is 1.5.
+                    if (!decimal.TryParse(MarkedQuantity?.Replace('.', ','), NumberStyles.Number, new CultureInfo("bg-BG"), out var markedQty))
                     {
                         throw new Exception("Не сте въвели количество!");
                     }
