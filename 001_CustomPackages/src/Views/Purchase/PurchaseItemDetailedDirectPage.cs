@@ -29,6 +29,7 @@ namespace CustomPackages.Views.Purchase
 
         CustomEntry enMarkQty;
         ScanEntry enScan;
+        int appearanceVersion;
         PurchaseItemDetailedDirectPageViewModel vm;
 
         Document documentHeader;
@@ -152,6 +153,8 @@ namespace CustomPackages.Views.Purchase
         //Първо извикване
         protected override async void OnAppearing()
         {
+            var version = ++appearanceVersion;
+
             #region Проверка на артиукулрният код
             // The order-multiple check and the image load are awaited before the scanner
             // subscription, so a scan cannot reach the view model before they finish.
@@ -160,6 +163,13 @@ namespace CustomPackages.Views.Purchase
             #region Зареждане на изоброжение
             await this.vm.LoadImage();
             #endregion
+
+            // The page was hidden (or shown again) while loading; subscriptions are not registered here.
+            if (version != appearanceVersion)
+            {
+                base.OnAppearing();
+                return;
+            }
             #region SubsRegion
             // Subscriptions are made on every appearance and removed in OnDisappearing; the two
             // must stay paired, otherwise returning to this page would register a second handler
@@ -185,6 +195,7 @@ namespace CustomPackages.Views.Purchase
         //При напускане на страницата
         protected override void OnDisappearing()
         {
+            appearanceVersion++;
             // Unsubscribing with the same message names and type arguments as in OnAppearing is
             // required; a mismatch leaves the handler registered.
             MessagingCenter.Unsubscribe<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner");

@@ -34,6 +34,7 @@ namespace SelveVik.Views.Base
         private LocationItemDetailedPageViewModel vm;
 
         private ItemLocation currentItemLocation;
+        private int appearanceVersion;
         #endregion
 
         public LocationItemDetailedPage (ItemLocation currentItemLocation)
@@ -50,9 +51,18 @@ namespace SelveVik.Views.Base
 
         protected override async void OnAppearing()
         {
+            var version = ++appearanceVersion;
+
             // The image is awaited before the scanner subscription is made, so a barcode scanned
             // while the image is still loading is not passed to the view model.
             await vm.LoadImage();
+
+            // The page was hidden (or shown again) while loading; subscriptions are not registered here.
+            if (version != appearanceVersion)
+            {
+                base.OnAppearing();
+                return;
+            }
 
             // The subscription is made on every appearance and removed in OnDisappearing, so scans
             // reach this page's view model only while it is on screen. Without the matching
@@ -68,6 +78,7 @@ namespace SelveVik.Views.Base
 
         protected override void OnDisappearing()
         {
+            appearanceVersion++;
             // The message name and the <object, string> type arguments must match the Subscribe
             // call exactly, or the handler stays registered.
             MessagingCenter.Unsubscribe<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner");

@@ -79,6 +79,7 @@ namespace SelveVik.Views.Base
 
         // Set once the page has disappeared, so the next appearance subscribes the focus again.
         bool hasDisappeared;
+        int appearanceVersion;
 
         public PurchaseItemDetailedPage(DocumentForCheckTypes documentForCheckType, Document documentHeader, GetDocumentLinesResultModel documentLines,
             DocumentLine currentDocumentLine, GetItemShelfLocationResultModel itemShelfLocations, string tmpShelfCode)
@@ -127,6 +128,8 @@ namespace SelveVik.Views.Base
         /// </summary>
         protected override async void OnAppearing()
         {
+            var version = ++appearanceVersion;
+
             if (hasDisappeared)
                 SubscribeEntryMarkQtySetFocus();
 
@@ -135,6 +138,13 @@ namespace SelveVik.Views.Base
             await vm.CheckOrderMultiple();
 
             await vm.LoadImage();
+
+            // The page was hidden (or shown again) while loading; subscriptions are not registered here.
+            if (version != appearanceVersion)
+            {
+                base.OnAppearing();
+                return;
+            }
 
             // Subscribed on every appearance and removed in OnDisappearing. Each visible period
             // therefore holds one handler, and a hidden page does not react to scans.
@@ -161,6 +171,7 @@ namespace SelveVik.Views.Base
         /// </summary>
         protected override void OnDisappearing()
         {
+            appearanceVersion++;
             MessagingCenter.Unsubscribe<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner");
             MessagingCenter.Unsubscribe<object>(this, $"MessagingCallback_EntryMarkQtySetFocus_{nameof(PurchaseItemDetailedPage)}");
             MessagingCenter.Unsubscribe<object>(this, $"MessagingCallback_PressedButton_Enter");

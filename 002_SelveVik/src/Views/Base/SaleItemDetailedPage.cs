@@ -66,6 +66,7 @@ namespace SelveVik.Views.Base
         public string currentShelfCodeCollection;
         // Set once the page has disappeared, so the next appearance subscribes again.
         bool hasDisappeared;
+        int appearanceVersion;
 
         /// <summary>
         /// The base constructor gets the same arguments. They are also kept in fields here because
@@ -97,6 +98,8 @@ namespace SelveVik.Views.Base
         /// </summary>
         protected override async void OnAppearing()
         {
+            var version = ++appearanceVersion;
+
             // OnDisappearing removed the focus and Enter subscriptions when a page opened on top.
             if (hasDisappeared)
                 MessagingCenterEvents();
@@ -106,6 +109,13 @@ namespace SelveVik.Views.Base
             await vm.CheckOrderMultiple();
 
             await vm.LoadImage();
+
+            // The page was hidden (or shown again) while loading; subscriptions are not registered here.
+            if (version != appearanceVersion)
+            {
+                base.OnAppearing();
+                return;
+            }
             
             // Subscribed on each appearance and removed in OnDisappearing. Without that pairing,
             // coming back to the page would add a second handler, and each scan would be processed
@@ -155,6 +165,7 @@ namespace SelveVik.Views.Base
         /// </summary>
         protected override void OnDisappearing()
         {
+            appearanceVersion++;
             MessagingCenter.Unsubscribe<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner");
             MessagingCenter.Unsubscribe<object>(this, "MessagingCallback_EntryMarkQtySetFocus_SaleItemDetailedPage");
             MessagingCenter.Unsubscribe<object>(this, "MessagingCallback_PressedButton_Enter");

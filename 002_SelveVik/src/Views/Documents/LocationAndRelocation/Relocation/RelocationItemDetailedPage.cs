@@ -34,6 +34,7 @@ namespace SelveVik.Views.Documents.LocationAndRelocation.Relocation
 
         RelocationItemDetailedPageViewModel vm;
         ItemLocation currentItemLocation;
+        int appearanceVersion;
         /// <summary>
         /// Builds the controls first, then the view model, then hands its shelf collection to the
         /// list. LoadListViewsControls reads vm, so it must run after LoadViewModel.
@@ -61,7 +62,16 @@ namespace SelveVik.Views.Documents.LocationAndRelocation.Relocation
         /// </summary>
         protected override async void OnAppearing()
         {
+            var version = ++appearanceVersion;
+
             await vm.LoadImage();
+
+            // The page was hidden (or shown again) while loading; subscriptions are not registered here.
+            if (version != appearanceVersion)
+            {
+                base.OnAppearing();
+                return;
+            }
 
             // The message name must match the scanner sender's string exactly. It is subscribed on
             // every appearance and removed in OnDisappearing, so scans reach this page only while
@@ -78,6 +88,7 @@ namespace SelveVik.Views.Documents.LocationAndRelocation.Relocation
 
         protected override void OnDisappearing()
         {
+            appearanceVersion++;
             // This must use the same message name and type arguments as the Subscribe call, or the
             // subscription stays active after the page is hidden.
             MessagingCenter.Unsubscribe<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner");
