@@ -84,7 +84,7 @@ namespace SelveVik.Tests.Harness
 
         /// <summary>
         /// Logs in as a user would, up to the vendor's licence check, which refuses; then does what
-        /// LoginPageViewModel.LogIn does after that check (PLAN section 6): the session data from
+        /// LoginPageViewModel.LogIn does after that check: the session data from
         /// the customer API's login, the form list, and the main menu.
         /// </summary>
         public string LogInBehindLicence(string businessGroupId, string userId, string password)
