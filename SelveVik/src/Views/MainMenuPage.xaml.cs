@@ -54,7 +54,7 @@ namespace SelveVik.Views
             }
             else//Additional Main Pages
             {
-                Children.Add(new Common.АdditionalМainPages()
+                Children.Add(new Common.AdditionalMainPages()
                 {
                     Title = "Други",
                     IconImageSource = FAIconOperations.GetFontImageSource("\uF141")

@@ -162,7 +162,7 @@ namespace CustomPackages.ViewModels.LoadPackages
         /// Opens the search page, waits for its result, then pops it. The list is reloaded even
         /// when nothing was picked, since a null Id means no selection.
         /// </summary>
-        public async Task ChоoseNewReceivers()
+        public async Task ChooseNewReceivers()
         {
             try
             {

@@ -31,7 +31,7 @@ namespace CustomPackages.ViewModels.Packages
         private byte scanType = 0;
 
         public Action<bool> FocusFromBoxEntry;
-        public Action<bool> FocusТоBoxEntry;
+        public Action<bool> FocusToBoxEntry;
         public Action<bool> FocusItemEntry;
         public Action<bool> FocusQtyEntry;
 
@@ -235,7 +235,7 @@ namespace CustomPackages.ViewModels.Packages
             }
             catch (Exception ex)
             {
-                RaiseEventToCall_FocusТоBoxEntry(true);
+                RaiseEventToCall_FocusToBoxEntry(true);
                 await ShowAlertAsync(ex.Message, "Грешка", SelveVik.Resources.Resx.SharedResources.Contunue);
             }
             finally
@@ -326,7 +326,7 @@ namespace CustomPackages.ViewModels.Packages
                     return;
                 }
 
-                RaiseEventToCall_FocusТоBoxEntry(true);
+                RaiseEventToCall_FocusToBoxEntry(true);
             }
             catch (Exception ex)
             {
@@ -355,7 +355,7 @@ namespace CustomPackages.ViewModels.Packages
 
                 if (string.IsNullOrEmpty(toBox?.BoxNo))
                 {
-                    RaiseEventToCall_FocusТоBoxEntry(true);
+                    RaiseEventToCall_FocusToBoxEntry(true);
                     throw new Exception("Не сте избрали в кой пакет искате да преместите артикула.");
                 }
 
@@ -470,11 +470,11 @@ namespace CustomPackages.ViewModels.Packages
                 FocusFromBoxEntry(result);
             }
         }
-        private void RaiseEventToCall_FocusТоBoxEntry(bool result)
+        private void RaiseEventToCall_FocusToBoxEntry(bool result)
         {
-            if (FocusТоBoxEntry != null)
+            if (FocusToBoxEntry != null)
             {
-                FocusТоBoxEntry(result);
+                FocusToBoxEntry(result);
             }
         }
         private void RaiseEventToCall_FocusQtyEntry(bool result)

@@ -22,7 +22,7 @@ namespace CustomPackages.ViewModels.Packages
         private BoxVelvaLix toBox;
 
         public Action<bool> FocusFromBoxSearchBar;
-        public Action<bool> FocusТоBoxSearchBar;
+        public Action<bool> FocusToBoxSearchBar;
 
         public ICommand FromBoxCommand { get; set; }
         public ICommand ToBoxCommand { get; set; }
@@ -202,7 +202,7 @@ namespace CustomPackages.ViewModels.Packages
             }
             catch (Exception ex)
             {
-                RaiseEventToCall_FocusТоBoxEntry(true);
+                RaiseEventToCall_FocusToBoxEntry(true);
                 await ShowAlertAsync(ex.Message, "Грешка", SelveVik.Resources.Resx.SharedResources.Contunue);
             }
             finally
@@ -229,7 +229,7 @@ namespace CustomPackages.ViewModels.Packages
                 }
                 if (toBox?.BoxNo == null || toBox.BoxNo == String.Empty)
                 {
-                    RaiseEventToCall_FocusТоBoxEntry(true);
+                    RaiseEventToCall_FocusToBoxEntry(true);
                     throw new Exception("Не сте избрали в кой пакет искате да слагате артикули.");
                 }
 
@@ -316,11 +316,11 @@ namespace CustomPackages.ViewModels.Packages
             }
         }
 
-        private void RaiseEventToCall_FocusТоBoxEntry(bool result)
+        private void RaiseEventToCall_FocusToBoxEntry(bool result)
         {
-            if (FocusТоBoxSearchBar != null)
+            if (FocusToBoxSearchBar != null)
             {
-                FocusТоBoxSearchBar(result);
+                FocusToBoxSearchBar(result);
             }
         }
     }

@@ -38,7 +38,7 @@ namespace CustomPackages.Views.Packages
         protected override void OnAppearing()
         {
             vm.FocusFromBoxEntry += FocusFromBoxEntry;
-            vm.FocusТоBoxEntry += FocusТоBoxEntry;
+            vm.FocusToBoxEntry += FocusToBoxEntry;
             vm.FocusItemEntry += FocusItemEntry;
             vm.FocusQtyEntry += FocusQtyEntry;
 
@@ -384,7 +384,7 @@ namespace CustomPackages.Views.Packages
             }
         }
 
-        void FocusТоBoxEntry(bool obj)
+        void FocusToBoxEntry(bool obj)
         {
             if (obj)
             {

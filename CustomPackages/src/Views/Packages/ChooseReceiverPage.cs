@@ -117,7 +117,7 @@ namespace CustomPackages.Views.Packages
             // the entry acts as a trigger, and its placeholder comes from the view model.
             enReceiver.Focused += async (object sender, FocusEventArgs e) =>
             {
-                await vm.ChоoseNewReceivers();
+                await vm.ChooseNewReceivers();
             };
 
             StackLayout rb = new StackLayout() { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.End };

@@ -47,9 +47,7 @@ namespace CustomPackages.Views.Packages
 			// Handlers are added on every appearance and never removed here, so each return to the
 			// page adds another subscription and focus requests run once per subscription.
 			vm.FocusFromBoxSearchBar += FocusFromBoxEntry;
-			// The name uses the same non-Latin letters as the view model's event and handler, so
-			// retyping it in plain Latin would give a different, unresolved identifier.
-			vm.FocusТоBoxSearchBar += FocusТоBoxEntry;
+			vm.FocusToBoxSearchBar += FocusToBoxEntry;
 
 			//Focus control
 			FocusFromBoxEntry(true);
@@ -282,7 +280,7 @@ namespace CustomPackages.Views.Packages
 			}
 		}
 
-		private void FocusТоBoxEntry(bool obj)
+		private void FocusToBoxEntry(bool obj)
 		{
 			if (obj)
 			{

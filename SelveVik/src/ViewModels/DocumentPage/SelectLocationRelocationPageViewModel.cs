@@ -16,36 +16,36 @@ namespace SelveVik.ViewModels.DocumentPage
 			Navigation = navigation;
 
 			// CanExecute always returns true, so the buttons are never disabled by the commands.
-			BtnОpenLocationPageCommand = new Command(async () =>
+			BtnOpenLocationPageCommand = new Command(async () =>
 			{
-				await ОpenLocationPage();
+				await OpenLocationPage();
 			}, () => true);
 
-			BtnОpenRelocationPageCommand = new Command(async () =>
+			BtnOpenRelocationPageCommand = new Command(async () =>
 			{
 				await OpenRelocationPage();
 			}, () => true);
 
-            BtnОpenShelfAvailabilityPageCommand = new Command(async () =>
+            BtnOpenShelfAvailabilityPageCommand = new Command(async () =>
 			{
-				await ОpenShelfAvailabilityPage();
+				await OpenShelfAvailabilityPage();
 			}, () => true);
 		}
 
-		public Command BtnОpenLocationPageCommand { get; set; }
-		public Command BtnОpenRelocationPageCommand { get; set; }
-		public Command BtnОpenShelfAvailabilityPageCommand { get; set; }
+		public Command BtnOpenLocationPageCommand { get; set; }
+		public Command BtnOpenRelocationPageCommand { get; set; }
+		public Command BtnOpenShelfAvailabilityPageCommand { get; set; }
 
 		/// <summary>
 		/// The relocation button is shown only when shelves are in use.
 		/// </summary>
-		public bool IsVisibleBtnОpenRelocation { get => useShelfs; }
+		public bool IsVisibleBtnOpenRelocation { get => useShelfs; }
 
 		/// <summary>
 		/// Navigation errors are shown as an alert instead of escaping the async command, where
 		/// they would go unobserved.
 		/// </summary>
-		private async Task ОpenLocationPage()
+		private async Task OpenLocationPage()
 		{
 			try
 			{
@@ -69,7 +69,7 @@ namespace SelveVik.ViewModels.DocumentPage
 			}
 		}
 
-		private async Task ОpenShelfAvailabilityPage()
+		private async Task OpenShelfAvailabilityPage()
         {
 			try
 			{

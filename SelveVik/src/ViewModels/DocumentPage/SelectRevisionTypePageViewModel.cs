@@ -24,7 +24,7 @@ namespace SelveVik.ViewModels.DocumentPage
             (
            execute: async () =>
            {
-               await ОpenRevisionByItem();
+               await OpenRevisionByItem();
            },
            canExecute: () =>
            {
@@ -67,10 +67,7 @@ namespace SelveVik.ViewModels.DocumentPage
 
         #region Private Methods
 
-        /// <summary>
-        /// The name begins with a Cyrillic "О", so the command must call this exact identifier.
-        /// </summary>
-        private async Task ОpenRevisionByItem()
+        private async Task OpenRevisionByItem()
         {
             try
             {

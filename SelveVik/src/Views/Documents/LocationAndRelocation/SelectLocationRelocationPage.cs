@@ -115,15 +115,15 @@ namespace SelveVik.Views.Documents.LocationAndRelocation
             // These binding paths are matched by exact name against the view model; a path that
             // matches no property leaves the button without a command and raises no error at build
             // time.
-            btnLocation.SetBinding(Button.CommandProperty, new Binding("BtnОpenLocationPageCommand"));
-            btnRelocation.SetBinding(Button.CommandProperty, new Binding("BtnОpenRelocationPageCommand"));
-            // The relocation button's visibility follows IsVisibleBtnОpenRelocation.
-            btnRelocation.SetBinding(Button.IsVisibleProperty, new Binding("IsVisibleBtnОpenRelocation"));
+            btnLocation.SetBinding(Button.CommandProperty, new Binding("BtnOpenLocationPageCommand"));
+            btnRelocation.SetBinding(Button.CommandProperty, new Binding("BtnOpenRelocationPageCommand"));
+            // The relocation button's visibility follows IsVisibleBtnOpenRelocation.
+            btnRelocation.SetBinding(Button.IsVisibleProperty, new Binding("IsVisibleBtnOpenRelocation"));
 
-            btnShelfAvailability.SetBinding(Button.CommandProperty, new Binding("BtnОpenShelfAvailabilityPageCommand"));
+            btnShelfAvailability.SetBinding(Button.CommandProperty, new Binding("BtnOpenShelfAvailabilityPageCommand"));
             // Shelf stock shares the relocation visibility flag, so both buttons always show or
             // hide together.
-            btnShelfAvailability.SetBinding(Button.IsVisibleProperty, new Binding("IsVisibleBtnОpenRelocation"));
+            btnShelfAvailability.SetBinding(Button.IsVisibleProperty, new Binding("IsVisibleBtnOpenRelocation"));
 
         }
     }

@@ -12,13 +12,13 @@ namespace SelveVik.Views.Common
     /// <summary>
     /// Menu page with a button for each extra page set up for the user, plus an exit button last.
     /// </summary>
-    public class АdditionalМainPages : BaseContentPage
+    public class AdditionalMainPages : BaseContentPage
     {
         Button btnExit = new Button { Text = SharedResources.Exit, Style = (Style)Application.Current.Resources["btnCenter"], Margin = new Thickness { Top = 0, Left = 10, Right = 10, Bottom = 10 } };
 
-        АdditionalМainPagesViewModel vm;
+        AdditionalMainPagesViewModel vm;
 
-        public АdditionalМainPages()
+        public AdditionalMainPages()
         {
             Title = SharedResources.Other;
 
@@ -31,7 +31,7 @@ namespace SelveVik.Views.Common
         protected virtual void LoadViewModel()
         {
             // The view model is created first because the page buttons use vm.OpenPageCommand.
-            BindingContext = vm = new АdditionalМainPagesViewModel(this.Navigation);
+            BindingContext = vm = new AdditionalMainPagesViewModel(this.Navigation);
         }
 
         void LoadMainControls()

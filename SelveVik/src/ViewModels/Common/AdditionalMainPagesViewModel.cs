@@ -12,9 +12,9 @@ namespace SelveVik.ViewModels.Common
     /// <summary>
     /// Menu page view model that opens extra pages by form id and confirms before leaving.
     /// </summary>
-    public class АdditionalМainPagesViewModel : BaseViewModel
+    public class AdditionalMainPagesViewModel : BaseViewModel
     {
-        public АdditionalМainPagesViewModel(INavigation navigation)
+        public AdditionalMainPagesViewModel(INavigation navigation)
         {
             Navigation = navigation;
             OpenPageCommand = new Command<object>(async (page) => await OpenPage(page));
