@@ -216,7 +216,7 @@ namespace CustomPackages.ViewModels.LoadPackages
         /// Deletes one receiver row by its row Id, not by ReceiverId. HideLoading runs in finally
         /// even when the confirm is cancelled and no loading was shown.
         /// </summary>
-        public async Task DeleteReciver(string id)
+        public async Task DeleteReceiver(string id)
         {
             try
             {

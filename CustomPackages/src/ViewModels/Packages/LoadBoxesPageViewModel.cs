@@ -176,9 +176,9 @@ namespace CustomPackages.ViewModels.Packages
 
                 CreateUpdateCollection();
             }
-            catch (Exception wtf)
+            catch (Exception ex)
             {
-                await ShowAlertAsync(wtf.Message, "Грешка", "Ok");
+                await ShowAlertAsync(ex.Message, "Грешка", "Ok");
                 await Navigation.PopAsync(true);
             }
             finally

@@ -359,7 +359,7 @@ namespace CustomPackages.ViewModels.Purchase
         private async Task<GetPendingLinesForStatisticResultModel> GetPendingLinesForStatistic(byte getAll = 0,
             byte checkType = 0)
         {
-            var resultPendingLInes = await velvaLixService.GetPendingLinesForStatistic(new GetPendingLinesForStatisticRequestModel
+            var resultPendingLines = await velvaLixService.GetPendingLinesForStatistic(new GetPendingLinesForStatisticRequestModel
             {
                 DocumentForCheckHeaderId = documentHeader.Id,
                 GetAll = getAll,
@@ -367,12 +367,12 @@ namespace CustomPackages.ViewModels.Purchase
                 BusinessGroup_Id = localBusinessGroup.Id,
                 User_Id = localUser.Id
             });
-            if (resultPendingLInes.Code != (int)ResultCode.Success)
+            if (resultPendingLines.Code != (int)ResultCode.Success)
             {
-                throw new Exception(resultPendingLInes.Message);
+                throw new Exception(resultPendingLines.Message);
             }
 
-            return resultPendingLInes;
+            return resultPendingLines;
         }
 
         protected virtual async Task<BaseResultModel> EndDocument()
@@ -791,13 +791,13 @@ namespace CustomPackages.ViewModels.Purchase
 
         private async Task<GetDocumentLinesResultModel> GetItemNotInDocument(string searchString, int page = 1)
         {
-            var resultNotInDocuemnt = await documentService.GetItemNotInDocument(new GetItemNotInDocumentRequestModel
+            var resultNotInDocument = await documentService.GetItemNotInDocument(new GetItemNotInDocumentRequestModel
             {
                 BusinessGroup_Id = documentHeader.BusinessGroup_Id,
                 User_Id = localUser.Id,
                 SearchString = searchString,
             });
-            return resultNotInDocuemnt;
+            return resultNotInDocument;
         }
 
         #endregion

@@ -811,7 +811,7 @@ namespace CustomPackages.ViewModels.Purchase
                     // surrounding whitespace is kept.
                     barcode = barcode.StartsWith("^") ? barcode.TrimStart('^') : barcode;
 
-                    var insertBarocdeResult = await itemService.InsertBarcode(new InsertBarcodeRequestModel
+                    var insertBarcodeResult = await itemService.InsertBarcode(new InsertBarcodeRequestModel
                     {
                         BusinessGroup_Id = businessGroupId,
                         User_Id = localUser.Id,
@@ -819,8 +819,8 @@ namespace CustomPackages.ViewModels.Purchase
                         Barcode = barcode
                     });
 
-                    if (insertBarocdeResult.Code != 1)
-                        throw new Exception(insertBarocdeResult.Message);
+                    if (insertBarcodeResult.Code != 1)
+                        throw new Exception(insertBarcodeResult.Message);
 
                     ShowToast("Успешно добавихте баркод с № " + barcode + " към артикул " + itemId + " .");
                 }

@@ -52,7 +52,7 @@ namespace CustomPackages.Views.Packages
             // parameter, and are handled only while this page is visible.
             MessagingCenter.Subscribe<object, string>(this, "MessagingCallback_DeleteReceiver_ChooseReceiverListView", async (obj, param) =>
             {
-                await vm.DeleteReciver(param);
+                await vm.DeleteReceiver(param);
             });
 
             // Builds or refreshes the receiver list on every appearance, so receivers picked on a
@@ -121,10 +121,10 @@ namespace CustomPackages.Views.Packages
             };
 
             StackLayout rb = new StackLayout() { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.End };
-            var xontragent = new RadioButton { Content = PackagesResource.Contragent, Value = "Contragent" };
-            var bgroup = new RadioButton() { Content = PackagesResource.BusinessGroup, Value = "BusinessGroup" };
-            rb.Children.Add(xontragent);
-            rb.Children.Add(bgroup);
+            var rbContragent = new RadioButton { Content = PackagesResource.Contragent, Value = "Contragent" };
+            var rbBusinessGroup = new RadioButton() { Content = PackagesResource.BusinessGroup, Value = "BusinessGroup" };
+            rb.Children.Add(rbContragent);
+            rb.Children.Add(rbBusinessGroup);
             // The group name and selected value are bound on the layout so both radio buttons form
             // one group; the view model reads "Contragent" or "BusinessGroup" through the two-way
             // selected value.
@@ -135,15 +135,15 @@ namespace CustomPackages.Views.Packages
             grReceiverInfo.Children.Add(enReceiver, 0, 1);
 
 
-            StackLayout slChooseReciverInfo = new StackLayout
+            StackLayout slChooseReceiverInfo = new StackLayout
             {
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 Style = (Style)Application.Current.Resources["mainContentStackLayout"],
                 BackgroundColor = (Color)Application.Current.Resources["backgroundColorPrimary"]
             };
-            slChooseReciverInfo.Children.Add(grReceiverInfo);
+            slChooseReceiverInfo.Children.Add(grReceiverInfo);
 
-            slChooseReciverInfo.SetCornerRadius(System.Convert.ToInt32(Application.Current.Resources["mediumCornerRadius"]));
+            slChooseReceiverInfo.SetCornerRadius(System.Convert.ToInt32(Application.Current.Resources["mediumCornerRadius"]));
             #region ListViews
             LoadDocumentsListViewControls();
 
@@ -176,7 +176,7 @@ namespace CustomPackages.Views.Packages
             slBottomButtons.Children.Add(btnNext);
 
             StackLayout slMainContent = new StackLayout { Style = (Style)Application.Current.Resources["mainContentStackLayout"], BackgroundColor = (Color)Application.Current.Resources["backgroundColorPrimary"] };
-            slMainContent.Children.Add(slChooseReciverInfo);
+            slMainContent.Children.Add(slChooseReceiverInfo);
             slMainContent.Children.Add(slListView);
             slMainContent.Children.Add(slBottomButtons);
             #endregion

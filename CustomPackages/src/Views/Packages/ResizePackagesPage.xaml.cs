@@ -176,7 +176,7 @@ namespace CustomPackages.Views.Packages
             };
             enWidth.SetBinding(Entry.TextProperty, new Binding(nameof(vm.Width), mode: BindingMode.TwoWay));
 
-            CustomEntry enEditPackageHeigth = new CustomEntry
+            CustomEntry enEditPackageHeight = new CustomEntry
             {
                 FontSize =  17,
                 TextColor = Color.FromHex("#898e91"),
@@ -191,10 +191,10 @@ namespace CustomPackages.Views.Packages
                 TabIndex = 2,
                 ReturnType = ReturnType.Done
             };
-            enEditPackageHeigth.SetBinding(Entry.TextProperty, new Binding(nameof(vm.Height), mode: BindingMode.TwoWay));
+            enEditPackageHeight.SetBinding(Entry.TextProperty, new Binding(nameof(vm.Height), mode: BindingMode.TwoWay));
             // Pressing Done on the height field runs the same EditCommand as the Save button, so
             // the worker can save without leaving the keyboard.
-            enEditPackageHeigth.SetBinding(Entry.ReturnCommandProperty, "EditCommand");
+            enEditPackageHeight.SetBinding(Entry.ReturnCommandProperty, "EditCommand");
             gridDimensions.Children.Add(lblLengthHeader, 0, 0);
             gridDimensions.Children.Add(enLength, 1, 0);
             gridDimensions.Children.Add(lblUomSmall, 2, 0);
@@ -204,7 +204,7 @@ namespace CustomPackages.Views.Packages
             gridDimensions.Children.Add(lblUomBasic, 2, 1);
 
             gridDimensions.Children.Add(lblHeightHeader, 0, 2);
-            gridDimensions.Children.Add(enEditPackageHeigth, 1, 2);
+            gridDimensions.Children.Add(enEditPackageHeight, 1, 2);
             gridDimensions.Children.Add(lblUomBigger, 2, 2);
 
             StackLayout stackDimensions = new StackLayout

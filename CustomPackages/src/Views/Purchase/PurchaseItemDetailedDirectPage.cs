@@ -381,24 +381,24 @@ namespace CustomPackages.Views.Purchase
         /// </summary>
         private async Task MarkQty<T>(object sender, T entry) where T : CustomEntry
         {
-            var tmpPackageentry = ((Entry)sender).Text;
+            var entryText = ((Entry)sender).Text;
             // A leading '^' means the entry holds only a package code; the quantity shown is reset
             // to the view model's current value so the code does not stay in the quantity field.
-            if (tmpPackageentry != null && tmpPackageentry.StartsWith("^"))
+            if (entryText != null && entryText.StartsWith("^"))
             {
                 var quantity = vm.MarkedQuantity;
                 enMarkQty.Text = quantity;
-                await this.vm.ScannerBarcodeOperations(tmpPackageentry);
+                await this.vm.ScannerBarcodeOperations(entryText);
             }
-            else if (tmpPackageentry != null && tmpPackageentry.Contains("^"))
+            else if (entryText != null && entryText.Contains("^"))
             {
-                var index = tmpPackageentry.IndexOf("^");
+                var index = entryText.IndexOf("^");
                 // Remove(0, index) keeps the '^' itself, so the code sent on keeps the same
                 // leading '^' form as the branch above.
-                var packageCode = tmpPackageentry.Remove(0, index);
+                var packageCode = entryText.Remove(0, index);
                 // Everything from the '^' to the end is dropped, leaving only the digits typed
                 // before it.
-                var quantity = tmpPackageentry.Remove(index, tmpPackageentry.Length - index);
+                var quantity = entryText.Remove(index, entryText.Length - index);
                 
                 // The quantity is written back before the scan is handled so the two-way binding
                 // has updated MarkedQuantity by the time ScannerBarcodeOperations runs.

@@ -22,7 +22,7 @@ namespace SelveVik.ViewModels.DocumentPage
 	/// </summary>
 	public class LocationPageViewModel : BaseViewModel
 	{
-		private readonly LoctionService loctionService;
+		private readonly LoctionService locationService;
         /// <summary>
         /// Set per search and read later by OpenItemDetailsPage, so it must stay unchanged between
         /// the search and the pick.
@@ -33,7 +33,7 @@ namespace SelveVik.ViewModels.DocumentPage
 		{
 			Navigation = navigation;
 
-			loctionService = new LoctionService(apiUrlAddress);
+			locationService = new LoctionService(apiUrlAddress);
 
             SearchCommand = new Command<string>(async (searchQuery) =>
             {
@@ -198,7 +198,7 @@ namespace SelveVik.ViewModels.DocumentPage
         /// </summary>
         private async Task<GetItemLocationsResultModel> GetItemLocations(string searchString)
         {
-            return await loctionService.GetItemLocations(new GetItemLocationsRequestModel
+            return await locationService.GetItemLocations(new GetItemLocationsRequestModel
             {
                 SearchString = searchString,
                 ItemLocationSearchType = itemLocationSearchType,

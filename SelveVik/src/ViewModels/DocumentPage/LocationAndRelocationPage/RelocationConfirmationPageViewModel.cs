@@ -21,7 +21,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
     {
         private ItemLocation currentItemLocation;
         private ItemLocationSearchTypes itemLocationSearchType;
-        private readonly LoctionService loctionService;
+        private readonly LoctionService locationService;
         public string searchText;
         private List<Shelf> itemShelfLocationsSource;
         private List<SerialNumber> itemSerialNumberSource;
@@ -42,7 +42,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
             FromShelfCode = fromShelfCode;
             Quantity = quantity;
             this.currentItemLocation = currentItemLocation;
-            loctionService = new LoctionService(apiUrlAddress);
+            locationService = new LoctionService(apiUrlAddress);
 
             InsertBarcodeCommand = new Command(async () => await InsertBarcode(localBusinessGroup.Id, this.currentItemLocation.ItemId));
             // SerialNo is set before UpdateContent because tracked items show it instead of a

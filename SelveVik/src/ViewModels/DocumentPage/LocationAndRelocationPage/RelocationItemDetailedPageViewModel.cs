@@ -41,7 +41,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
 
         private ItemLocation currentItemLocation;
         private ItemLocationSearchTypes itemLocationSearchType;
-        private readonly LoctionService loctionService;
+        private readonly LoctionService locationService;
         /// <summary>
         /// Not read by the class's own code: ScannerBarcodeOperations and ItemOperations use their
         /// parameter of the same name.
@@ -81,7 +81,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         public RelocationItemDetailedPageViewModel(INavigation navigation, ItemLocation currentItemLocation) : base(navigation)
         {
             this.currentItemLocation = currentItemLocation;
-            loctionService = new LoctionService(apiUrlAddress);
+            locationService = new LoctionService(apiUrlAddress);
             // Reads this.currentItemLocation when the command runs, so it follows the article
             // loaded later by UpdateDetailsPage.
             InsertBarcodeCommand = new Command(async () => await InsertBarcode(localBusinessGroup.Id, this.currentItemLocation.ItemId), () => true);
@@ -611,7 +611,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
 
                 rq.Shelf_Id = shelfCodeResult;
                 ShowLoading(SharedResources.PleaseWait);
-                var res = await loctionService.CheckIfShelfExists(rq);
+                var res = await locationService.CheckIfShelfExists(rq);
                 if (res.Id != null)
                 {
                     ToShelfId = res.Id;
@@ -667,7 +667,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
 
         private async Task<GetItemLocationsResultModel> GetItemLocations(string searchString)
         {
-            return await loctionService.GetItemLocations(new GetItemLocationsRequestModel
+            return await locationService.GetItemLocations(new GetItemLocationsRequestModel
             {
                 SearchString = searchString,
                 ItemLocationSearchType = itemLocationSearchType,
@@ -777,7 +777,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 // Cleared first, so a serial from a previous move is never sent with a quantity
                 // move.
                 SerialNo = "";
-                string scnanResult = "";
+                string scanResult = "";
                 RelocationRequestModel rq = new RelocationRequestModel();
 
                 if (currentItemLocation.ItemTracking)
@@ -787,31 +787,31 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                     await UpdateItemSerialNumbersCollection();
                     BaseScanBarcodePage newPage = new BaseScanBarcodePage("Избор на сериен номер", "Моля, въведете сериен номер.", "Моля, попълнете сериен номер.", false);
                     await Navigation.PushAsync(newPage);
-                    scnanResult = await newPage.ReturnPageResult();
+                    scanResult = await newPage.ReturnPageResult();
                     await Navigation.PopAsync();
                     // The serial must belong to this ItemId, sit on FromShelfId, and have a
                     // Direction of at least 1.
-                    var ser = itemSerials.ItemSerialsNo.FirstOrDefault(x => (x.Item_Id == ItemId && x.SerialNo == scnanResult));
+                    var ser = itemSerials.ItemSerialsNo.FirstOrDefault(x => (x.Item_Id == ItemId && x.SerialNo == scanResult));
                     if (ser == null)
-                        throw new InvalidOperationException($"Няма сериен номер " + scnanResult + " за артикул " + ItemId + ".");
+                        throw new InvalidOperationException($"Няма сериен номер " + scanResult + " за артикул " + ItemId + ".");
                     if (ser.ShelfId != FromShelfId)
-                        throw new InvalidOperationException($"Сериен номер " + scnanResult + " не е на рафт " + FromShelfCode);
+                        throw new InvalidOperationException($"Сериен номер " + scanResult + " не е на рафт " + FromShelfCode);
                     if (ser.Direction < 1)
-                        throw new InvalidOperationException("Няма наличност за сериен номер  " + scnanResult + " на рафт " + FromShelfCode);
+                        throw new InvalidOperationException("Няма наличност за сериен номер  " + scanResult + " на рафт " + FromShelfCode);
                     SerialNo = ser.SerialNo;
                 }
                 else
                 {
                     BaseScanBarcodePage newPage = new BaseScanBarcodePage("Попълване на количество", "Моля, въведете количество.", "Моля, попълнете количество.", true);
                     await Navigation.PushAsync(newPage);
-                    scnanResult = await newPage.ReturnPageResult();
+                    scanResult = await newPage.ReturnPageResult();
                     await Navigation.PopAsync();
-                    if (string.IsNullOrEmpty(scnanResult))
+                    if (string.IsNullOrEmpty(scanResult))
                         throw new InvalidOperationException("Не сте въвели количество!");
                     decimal quantity = 0.0M;
                     // If the text does not parse, Quantity stays 0 and nothing stops it from being
                     // sent.
-                    decimal.TryParse(scnanResult, out quantity);
+                    decimal.TryParse(scanResult, out quantity);
                     Quantity = quantity;
                     // With no matching source shelf, which is the put-on-shelf case, the limit is
                     // the total stock instead of that shelf's quantity.
@@ -834,7 +834,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 rq.User_Id = localUser.Id;
                 rq.Serial = SerialNo;
                 ShowLoading(SharedResources.PleaseWait);
-                result = await loctionService.ItemRelocation(rq);
+                result = await locationService.ItemRelocation(rq);
                 return result;
             }
             catch (InvalidOperationException ex)
@@ -868,7 +868,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 itemsForShelfRequestModel.Item_Id = ItemId;
                 itemsForShelfRequestModel.User_Id = LocalData.User.Id;
                 itemsForShelfRequestModel.BusinessGroup_Id = LocalData.BusinessGroup.Id;
-                itemSerials = await loctionService.GetRelocationItemSerialNoForShelfs(itemsForShelfRequestModel);
+                itemSerials = await locationService.GetRelocationItemSerialNoForShelfs(itemsForShelfRequestModel);
             }
             catch (Exception ex)
             {

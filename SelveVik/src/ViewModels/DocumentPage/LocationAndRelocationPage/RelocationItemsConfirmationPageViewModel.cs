@@ -110,28 +110,28 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         /// </summary>
         private void SplitItemQuantityString(string itemsQuantity)
         {
-            var arIItemsQuantity = itemsQuantity.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToArray();
-            foreach (var item in arIItemsQuantity)
+            var itemsQuantityEntries = itemsQuantity.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToArray();
+            foreach (var item in itemsQuantityEntries)
             {
                 var itemQuantity = new ItemRelocationModel();
-                var arIitem = item.Split(new string[] { "^" }, StringSplitOptions.None).ToArray();
+                var itemFields = item.Split(new string[] { "^" }, StringSplitOptions.None).ToArray();
 
-                var itemId = arIitem[0];
+                var itemId = itemFields[0];
                 var quantity = 0.0M;
                 var serialNum = "";
 
                 // Only the exact third field "SN" takes this branch. Any other value is shown as a
                 // serial number.
-                if (arIitem[2] == "SN")
+                if (itemFields[2] == "SN")
                 {
                     // decimal.Parse uses the current culture and throws FormatException on a
                     // non-numeric second field, which stops the constructor.
-                    quantity = decimal.Parse(arIitem[1]);
+                    quantity = decimal.Parse(itemFields[1]);
                     itemQuantity.QuantityOrSerialNum = StringHelper.ConvertDecimalToString(quantity)+" бр.";
                 }
                 else
                 {
-                    serialNum = arIitem[2];
+                    serialNum = itemFields[2];
                     itemQuantity.QuantityOrSerialNum = "SN "+serialNum;
                 }
 

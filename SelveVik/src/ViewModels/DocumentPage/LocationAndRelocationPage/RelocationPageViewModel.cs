@@ -32,7 +32,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
     {
         #region Fields
 
-        private readonly LoctionService loctionService;
+        private readonly LoctionService locationService;
         private readonly DocumentService documentService;
         /// <summary>
         /// Set per search and read again when the found item is picked.
@@ -54,7 +54,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         {
             Navigation = navigation;
 
-            loctionService = new LoctionService(apiUrlAddress);
+            locationService = new LoctionService(apiUrlAddress);
             documentService = new DocumentService(apiUrlAddress);
 
             relocationLines = new List<RelocationLine>();
@@ -443,7 +443,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
 
                 foreach (var line in relocationLines.ToList())
                 {
-                    var relocationResult = await loctionService.ItemRelocation(new RelocationRequestModel
+                    var relocationResult = await locationService.ItemRelocation(new RelocationRequestModel
                     {
                         BusinessGroup_Id = localBusinessGroup.Id,
                         User_Id = localUser.Id,
@@ -535,7 +535,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
 
         private async Task<GetItemLocationsResultModel> GetItemLocations(string searchString)
         {
-            return await loctionService.GetItemLocations(new GetItemLocationsRequestModel
+            return await locationService.GetItemLocations(new GetItemLocationsRequestModel
             {
                 SearchString = searchString,
                 ItemLocationSearchType = itemLocationSearchType,

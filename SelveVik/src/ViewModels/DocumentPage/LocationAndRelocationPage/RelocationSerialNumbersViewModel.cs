@@ -35,7 +35,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
 
         private GetRelocationItemSerialNoForShelfResultModel itemSerials;
 
-        private LoctionService loctionService;
+        private LoctionService locationService;
 
         public RelocationSerialNumbersViewModel(INavigation navigation, string shelfId, string itemId, string shelfCode)
         {
@@ -44,7 +44,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
             ItemId = itemId;
             ShelfCode = shelfCode;
             itemSerials = new GetRelocationItemSerialNoForShelfResultModel();
-            loctionService = new LoctionService(apiUrlAddress);
+            locationService = new LoctionService(apiUrlAddress);
             SearchCommand = new Command<string>(async searchQuery => await MarkItemSerialNo(searchQuery));
             ItemSerialNumbersCollection = new ObservableCollection<SerialNumber>();
             ItemSerialNumberSource = new Dictionary<string, string>();
@@ -178,7 +178,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 itemSerialsNoRequestModel.User_Id = LocalData.User.Id;
                 itemSerialsNoRequestModel.BusinessGroup_Id = LocalData.BusinessGroup.Id;
 
-                itemSerials = await loctionService.GetRelocationItemSerialNoForShelfs(itemSerialsNoRequestModel);
+                itemSerials = await locationService.GetRelocationItemSerialNoForShelfs(itemSerialsNoRequestModel);
             }
             catch (Exception ex)
             {

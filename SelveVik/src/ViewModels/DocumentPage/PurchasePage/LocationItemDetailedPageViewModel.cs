@@ -40,7 +40,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
 
         private ItemLocationSearchTypes itemLocationSearchType;
 
-        private readonly LoctionService loctionService;
+        private readonly LoctionService locationService;
 
         protected PictureService pictureService;
 
@@ -67,7 +67,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
         public LocationItemDetailedPageViewModel(INavigation navigation, ItemLocation currentItemLocation) : base(navigation)
         {
             this.currentItemLocation = currentItemLocation;
-            loctionService = new LoctionService(apiUrlAddress);
+            locationService = new LoctionService(apiUrlAddress);
             pictureService = new PictureService(apiUrlAddress);
 
             // източникът на данни за списъка с номенклатури-склдаови позиции в конкретния документ
@@ -498,7 +498,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
         /// </summary>
         private async Task<GetItemLocationsResultModel> GetItemLocations(string searchString)
         {
-            return await loctionService.GetItemLocations(new GetItemLocationsRequestModel()
+            return await locationService.GetItemLocations(new GetItemLocationsRequestModel()
             {
                 SearchString = searchString,
                 ItemLocationSearchType = itemLocationSearchType,

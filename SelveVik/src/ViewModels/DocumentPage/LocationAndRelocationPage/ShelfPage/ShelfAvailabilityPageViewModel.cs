@@ -31,7 +31,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage.ShelfPage
         /// </summary>
         public Action<bool> FocusSearchBar;
 
-        private readonly LoctionService loctionService;
+        private readonly LoctionService locationService;
 
         private string searchText;
 
@@ -45,7 +45,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage.ShelfPage
         {
             Navigation = navigation;
 
-            loctionService = new LoctionService(apiUrlAddress);
+            locationService = new LoctionService(apiUrlAddress);
 
             ShelfCollection = new ObservableCollection<ShelfAvailabilityLVModel>();
 
@@ -135,7 +135,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage.ShelfPage
                     throw new Exception("Моля въведете код на рафт!");
 
 
-                var result = await loctionService.GetShelfAvailability(new GetShelfAvailabilityRequestModel()
+                var result = await locationService.GetShelfAvailability(new GetShelfAvailabilityRequestModel()
                 {
                     ShelfCode = searchText,
                     BusinessGroup_Id = localBusinessGroup.Id,
