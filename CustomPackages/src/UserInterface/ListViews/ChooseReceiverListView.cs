@@ -96,7 +96,7 @@ namespace CustomPackages.UserInterface.ListViews
                 btnReceiverDelete.SetBinding(Button.CommandParameterProperty, "Id");
                 // The lambda captures this cell's own button, so each recycled cell reports the Id
                 // currently bound to it.
-                btnReceiverDelete.Clicked += (sender, e) => { BtnItemSerialNoDelete(btnReceiverDelete.CommandParameter.ToString()); };
+                btnReceiverDelete.Clicked += (sender, e) => { RequestReceiverDelete(btnReceiverDelete.CommandParameter.ToString()); };
 
                 layout.Children.Add(code, 0, 0);
                 layout.Children.Add(type, 1, 0);
@@ -123,7 +123,7 @@ namespace CustomPackages.UserInterface.ListViews
         /// Subscribers must listen for this exact message name with sender type object and a string
         /// argument, or the delete is never received. The list itself removes nothing.
         /// </summary>
-        private void BtnItemSerialNoDelete(string id)
+        private void RequestReceiverDelete(string id)
         {
             MessagingCenter.Send<object, string>(this, "MessagingCallback_DeleteReceiver_ChooseReceiverListView", id);
         }

@@ -27,7 +27,7 @@ namespace CustomPackages.UserInterface.ListViews
             header.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
             //header
-            Label lblNormalItemSerialNo = new Label
+            Label lblBoxCode = new Label
             {
                 Text = "Код",
                 TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
@@ -41,7 +41,7 @@ namespace CustomPackages.UserInterface.ListViews
                 Style = (Style)Application.Current.Resources["separator"],
             };
 
-            header.Children.Add(lblNormalItemSerialNo, 0, 0);
+            header.Children.Add(lblBoxCode, 0, 0);
             header.Children.Add(separator, 0, 1);
             // The separator spans both columns so it underlines the full width, including the
             // button column.
@@ -84,7 +84,7 @@ namespace CustomPackages.UserInterface.ListViews
                 {
                     // ToString throws if BoxId is null or the binding has not yet been applied, since
                     // CommandParameter is then null.
-                    BtnItemSerialNoDelete(btnBoxDelete.CommandParameter.ToString());
+                    RequestBoxDelete(btnBoxDelete.CommandParameter.ToString());
                 };
 
                 grid.Children.Add(lblValue, 0, 0);
@@ -104,7 +104,7 @@ namespace CustomPackages.UserInterface.ListViews
         /// Sends the id via MessagingCenter instead of deleting it here, so whoever subscribes to
         /// this message with sender type object and a string argument decides what happens.
         /// </summary>
-        private void BtnItemSerialNoDelete(string id)
+        private void RequestBoxDelete(string id)
         {
             // Subscribers must use exactly this message name and the <object, string> type
             // arguments, or they never receive the message.

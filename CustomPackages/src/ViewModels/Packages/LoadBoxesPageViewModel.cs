@@ -189,7 +189,7 @@ namespace CustomPackages.ViewModels.Packages
         /// <summary>
         /// The id is the box id sent to the service; nothing happens unless the user confirms.
         /// </summary>
-        public async Task DeleteItemSerialNo(string id)
+        public async Task DeleteBox(string id)
         {
             try
             {

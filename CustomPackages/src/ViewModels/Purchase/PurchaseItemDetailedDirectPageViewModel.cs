@@ -397,7 +397,7 @@ namespace CustomPackages.ViewModels.Purchase
                     // Any result code other than 1 counts as "not foreign", including service
                     // errors, so the country step is skipped and an empty country of origin is
                     // sent.
-                    if (await ShowCountryOfOrigin(currentDistributionList.ReceiverCode))
+                    if (await IsReceiverForeign(currentDistributionList.ReceiverCode))
                     {
                         var loadCountryOfOriginResult = await LoadCountryOfOrigin(currentDocumentLine.Item.Id);
 
@@ -412,7 +412,7 @@ namespace CustomPackages.ViewModels.Purchase
                         // The page result is awaited while the page is still on the stack, and the
                         // page is popped only after it returns; an empty selection aborts before
                         // any quantity is sent.
-                        countryOfOrigin = await newPage.ReturnEnterQtyPageResult();
+                        countryOfOrigin = await newPage.ReturnPageResult();
 
                         await Navigation.PopAsync();
 
@@ -433,7 +433,7 @@ namespace CustomPackages.ViewModels.Purchase
                 await ShowAlertAsync(x.Message, "Внимание", "Продължи");
             }
         }
-        private async Task<bool> ShowCountryOfOrigin(string receiverCode)
+        private async Task<bool> IsReceiverForeign(string receiverCode)
         {
             var isContragentForeignResult = await service.IsContragentForeign(new IsContragentForeignRequestModel
             {

@@ -136,21 +136,21 @@ namespace CustomPackages.Views.Packages
 
             // The three unit labels are separate instances because a Xamarin.Forms view can have
             // only one parent, so one label cannot sit in three grid cells.
-            Label lblLengthPercentage = new Label
+            Label lblLengthUnit = new Label
             {
                 Text = $"{CustomPackages.Resources.PackagesResource.Sm}",
                 FontSize = 17,
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"],
             };
 
-            Label lblWidthPercentage = new Label
+            Label lblWidthUnit = new Label
             {
                 Text = $"{CustomPackages.Resources.PackagesResource.Sm}",
                 FontSize = 17,
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"],
             };
 
-            Label lblHeightPercentage = new Label
+            Label lblHeightUnit = new Label
             {
                 Text = $"{CustomPackages.Resources.PackagesResource.Sm}",
                 FontSize = 17,
@@ -264,15 +264,15 @@ namespace CustomPackages.Views.Packages
 
             grdLengthWidthHeight.Children.Add(lblLength, 0, 0);
             grdLengthWidthHeight.Children.Add(enLength, 1, 0);
-            grdLengthWidthHeight.Children.Add(lblLengthPercentage, 2, 0);
+            grdLengthWidthHeight.Children.Add(lblLengthUnit, 2, 0);
 
             grdLengthWidthHeight.Children.Add(lblWidth, 0, 1);
             grdLengthWidthHeight.Children.Add(enWidth, 1, 1);
-            grdLengthWidthHeight.Children.Add(lblWidthPercentage, 2, 1);
+            grdLengthWidthHeight.Children.Add(lblWidthUnit, 2, 1);
 
             grdLengthWidthHeight.Children.Add(lblHeight, 0, 2);
             grdLengthWidthHeight.Children.Add(enHeight, 1, 2);
-            grdLengthWidthHeight.Children.Add(lblHeightPercentage, 2, 2);
+            grdLengthWidthHeight.Children.Add(lblHeightUnit, 2, 2);
 
             grdLengthWidthHeight.Children.Add(lblPackagesCount, 0, 3);
             grdLengthWidthHeight.Children.Add(enPackagesCount, 1, 3);

@@ -46,7 +46,7 @@ namespace CustomPackages.Views.Packages
 
             MessagingCenter.Subscribe<object, string>(this, "MessagingCallback_DeleteBox_LoadBoxesListView", async (obj, param) =>
             {
-                await vm.DeleteItemSerialNo(param);
+                await vm.DeleteBox(param);
             });
 
             // The collection is rebuilt before the field is cleared and focused, so the list is

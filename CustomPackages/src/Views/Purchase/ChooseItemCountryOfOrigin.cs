@@ -10,7 +10,7 @@ using CustomPackages.UserInterface.ListViews;
 namespace CustomPackages.Views.Purchase
 {
     /// <summary>
-    /// Page for picking a country of origin; the caller awaits ReturnEnterQtyPageResult and
+    /// Page for picking a country of origin; the caller awaits ReturnPageResult and
     /// receives the chosen country's Id.
     /// </summary>
     public class ChooseItemCountryOfOrigin : BaseContentPage
@@ -161,7 +161,7 @@ namespace CustomPackages.Views.Purchase
         /// Must be called before a result arrives; a result set while no task is pending is
         /// dropped.
         /// </summary>
-        public Task<string> ReturnEnterQtyPageResult()
+        public Task<string> ReturnPageResult()
         {
             _taskCompletionSource = new TaskCompletionSource<string>();
             return _taskCompletionSource.Task;
