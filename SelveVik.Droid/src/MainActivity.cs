@@ -177,8 +177,8 @@ namespace SelveVik.Droid
                         if (e.Action == KeyEventActions.Up && e.KeyCode != Keycode.ShiftLeft && e.KeyCode != Keycode.Enter)
                         {
                             barCodeMode = true;
-                            char uni_char = (char)e.UnicodeChar;
-                            barCode = barCode + uni_char.ToString();
+                            char unicodeChar = (char)e.UnicodeChar;
+                            barCode = barCode + unicodeChar.ToString();
                         }
                     }
                     else

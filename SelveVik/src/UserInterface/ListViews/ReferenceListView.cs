@@ -89,7 +89,7 @@ namespace SelveVik.UserInterface.ListViews
                     Margin = new Thickness(3, 0, 0, 0)
                 };
 
-                var valuetLabelPartNo = new Label()
+                var valueLabelPartNo = new Label()
                 {
                     TextColor = (Color)Application.Current.Resources["TextColorPrimary"],
                     HorizontalOptions = LayoutOptions.Start,
@@ -98,15 +98,15 @@ namespace SelveVik.UserInterface.ListViews
 
                 //hides all
                 labelPartNo.SetBinding(Label.IsVisibleProperty, nameof(DocumentLineModel.IsVisiblePartNo));
-                valuetLabelPartNo.SetBinding(Label.TextProperty, nameof(DocumentLineModel.PartNo));
-                valuetLabelPartNo.SetBinding(Label.IsVisibleProperty, nameof(DocumentLineModel.IsVisiblePartNo));
+                valueLabelPartNo.SetBinding(Label.TextProperty, nameof(DocumentLineModel.PartNo));
+                valueLabelPartNo.SetBinding(Label.IsVisibleProperty, nameof(DocumentLineModel.IsVisiblePartNo));
 
                 grid.Children.Add(labelPartNo, 0, 1);
-                grid.Children.Add(valuetLabelPartNo, 1, 1);
+                grid.Children.Add(valueLabelPartNo, 1, 1);
                 // The value spans columns 1 to 3 so a long batch number can use the space the
                 // three quantity columns take in the first row; a span of 3 from column 1 ends
                 // exactly at the last of the four columns.
-                Grid.SetColumnSpan(valuetLabelPartNo, 3);
+                Grid.SetColumnSpan(valueLabelPartNo, 3);
 
                 var labelExpiryDate = new Label()
                 {

@@ -306,9 +306,9 @@ namespace SelveVik.ViewModels.DocumentPage
 
                     // The order of these arguments is the constructor order that CreatePage
                     // expects for page id 40150.
-                    Object[] parametars = new Object[] { documentForCheckType, documentHeader, documentLinesResult, currentDocumentLine, itemShelfLocationResult, CurrentShelfCodeCollection };
+                    Object[] parameters = new Object[] { documentForCheckType, documentHeader, documentLinesResult, currentDocumentLine, itemShelfLocationResult, CurrentShelfCodeCollection };
 
-                    var createPage = CreatePage.CreateContentPage(40150, parametars) as BaseItemDetailedPage;
+                    var createPage = CreatePage.CreateContentPage(40150, parameters) as BaseItemDetailedPage;
 
                     await Navigation.PushAsync(createPage);
                     return;
@@ -421,9 +421,9 @@ namespace SelveVik.ViewModels.DocumentPage
 
                 // The order of these arguments is the one CreatePage expects for page id 40120.
                 // The last slot is passed as null.
-                Object[] parametars = new Object[] { documentForCheckTypes, documentHeader, currentDocumentLine, getSerialNumbers, currentShelf, null };
+                Object[] parameters = new Object[] { documentForCheckTypes, documentHeader, currentDocumentLine, getSerialNumbers, currentShelf, null };
 
-                var createPage = CreatePage.CreateContentPage(40120, parametars) as BaseItemSerialNumbersPage;
+                var createPage = CreatePage.CreateContentPage(40120, parameters) as BaseItemSerialNumbersPage;
 
                 await Navigation.PushAsync(createPage);
             }

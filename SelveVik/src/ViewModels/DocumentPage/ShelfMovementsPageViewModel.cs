@@ -23,14 +23,14 @@ namespace SelveVik.ViewModels.DocumentPage
 
         public ShelfMovementsPageViewModel(GetShelfMovementsRequestModel requestModel)
         {
-            ShelfMovementColletion = new ObservableCollection<ShelfMovementModel>();
+            ShelfMovementCollection = new ObservableCollection<ShelfMovementModel>();
             shelfMovements = new List<ShelfMovement>();
             this.documentService = new DocumentService(apiUrlAddress);
             shelfMovementsRequestModel = requestModel;
-            ShelfMovementColletion.Clear();
+            ShelfMovementCollection.Clear();
         }
 
-        public ObservableCollection<ShelfMovementModel> ShelfMovementColletion { get; set; }
+        public ObservableCollection<ShelfMovementModel> ShelfMovementCollection { get; set; }
 
         public async Task UpdateShelfMovementLinesCollection()
         {
@@ -78,7 +78,7 @@ namespace SelveVik.ViewModels.DocumentPage
             shelfMovements.AddRange(result.ShelfMovements);
             foreach (var item in shelfMovements)
             {
-                ShelfMovementColletion.Add(new ShelfMovementModel
+                ShelfMovementCollection.Add(new ShelfMovementModel
                 {
                     Date = item.Date.ToString("MM/dd/yyyy HH:mm"),
                     Quantity = item.Quantity,

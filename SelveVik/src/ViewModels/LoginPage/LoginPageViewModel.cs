@@ -125,7 +125,7 @@ namespace SelveVik.ViewModels.LoginPage
                 if (nomenclatureResult.Code == 1) //Sucessful
                 {
                     BusinessGroups = nomenclatureResult.BusinessGroups;
-                    LoadBussinessGroup();
+                    LoadBusinessGroup();
                 }
                 else
                 {
@@ -142,14 +142,14 @@ namespace SelveVik.ViewModels.LoginPage
             }
         }
 
-        private void LoadBussinessGroup()
+        private void LoadBusinessGroup()
         {
             if (BusinessGroups.Count > 0)
             {
-                var bussinessGroup = BusinessGroups.Find(e => e.Id == AWMSData.Settings.BussinesGroupId);
-                if (bussinessGroup != null)
+                var savedBusinessGroup = BusinessGroups.Find(e => e.Id == AWMSData.Settings.BussinesGroupId);
+                if (savedBusinessGroup != null)
                 {
-                    BusinessGroup = bussinessGroup;
+                    BusinessGroup = savedBusinessGroup;
                 }
                 else
                 {

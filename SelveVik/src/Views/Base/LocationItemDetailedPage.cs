@@ -255,7 +255,7 @@ namespace SelveVik.Views.Base
                     new RowDefinition { Height = GridLength.Auto },
                 }
             };
-            var lblSerialNumberss = new Label()
+            var lblSerialNumbers = new Label()
             {
                 Text = "Серийни номера:",
                 TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
@@ -264,7 +264,7 @@ namespace SelveVik.Views.Base
                 Margin = new Thickness(3, 6, 0, 6)
             };
 
-            serialNumbersHeader.Children.Add(lblSerialNumberss, 0, 0);
+            serialNumbersHeader.Children.Add(lblSerialNumbers, 0, 0);
 
             var serialNumbersListViewBorder = new Frame
             {
@@ -275,7 +275,7 @@ namespace SelveVik.Views.Base
             // IsVisibleSerialNumbers, so they show or hide together.
             serialNumbersListViewBorder.SetBinding(Frame.IsVisibleProperty, nameof(LocationItemDetailedPageViewModel.IsVisibleSerialNumbers));
 
-            LoadSerialNumberssListViewControls();
+            LoadSerialNumbersListViewControls();
 
 
             // The order of these children is the top-to-bottom order on screen, and each header
@@ -331,7 +331,7 @@ namespace SelveVik.Views.Base
 
         }
 
-        private void LoadSerialNumberssListViewControls()
+        private void LoadSerialNumbersListViewControls()
         {
             slSerialNumbersListView.Children.Add(new Frame
             {

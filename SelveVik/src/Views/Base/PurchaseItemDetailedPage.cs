@@ -694,7 +694,7 @@ namespace SelveVik.Views.Base
 
             #region ItemsCount
 
-            Label labeItemsCount = new Label
+            Label labelItemsCount = new Label
             {
                 FontSize = 17,
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"],
@@ -702,7 +702,7 @@ namespace SelveVik.Views.Base
                 VerticalOptions = LayoutOptions.Center
             };
 
-            labeItemsCount.SetBinding(Label.TextProperty, new Binding { Path = "ItemsCount" });
+            labelItemsCount.SetBinding(Label.TextProperty, new Binding { Path = "ItemsCount" });
 
             #endregion
 
@@ -720,7 +720,7 @@ namespace SelveVik.Views.Base
             #endregion
 
             gridArrowBtn.Children.Add(btnArrowPrevious, 0, 0);
-            gridArrowBtn.Children.Add(labeItemsCount, 1, 0);
+            gridArrowBtn.Children.Add(labelItemsCount, 1, 0);
             gridArrowBtn.Children.Add(btnArrowNext, 2, 0);
         }
 
@@ -749,38 +749,38 @@ namespace SelveVik.Views.Base
         {
             // Read from the sender so the same routine serves both fields. The entry argument is
             // only the field whose text gets rewritten.
-            var scanedCode = ((Entry)sender).Text;
+            var scannedCode = ((Entry)sender).Text;
 
             // The text is a code with nothing typed before it. The field is reset to the quantity
             // the view model already holds, so the code is not left in the box.
-            if (scanedCode != null && scanedCode.StartsWith("^"))
+            if (scannedCode != null && scannedCode.StartsWith("^"))
             {
                 // MarkedQuantity is bound TwoWay. Writing entry.Text pushes this value straight
                 // back into the view model, and that happens before the scan is processed.
                 var markedQuantity = vm.MarkedQuantity;
                 entry.Text = markedQuantity;
 
-                await vm.ScannerBarcodeOperations(scanedCode);
+                await vm.ScannerBarcodeOperations(scannedCode);
             }
-            else if (scanedCode != null && scanedCode.Contains("^"))
+            else if (scannedCode != null && scannedCode.Contains("^"))
             {
                 // IndexOf returns the first "^", so any later "^" stays inside the part sent to
                 // the scanner handler.
-                int positionChar = scanedCode.IndexOf("^");
+                int positionChar = scannedCode.IndexOf("^");
 
                 // This removes everything before the "^", so it keeps the "^" and the rest. For
                 // "12^ABC", positionChar is 2 and this yields "^ABC".
-                var scanedCodeFirstPart = scanedCode.Remove(0, positionChar);
+                var barcodePart = scannedCode.Remove(0, positionChar);
                 // This removes from the "^" to the end, keeping only what was typed before it. For
                 // "12^ABC" it removes 4 chars from index 2 and yields "12".
-                var scanedCodeLastPart = scanedCode.Remove(positionChar, scanedCode.Length - positionChar);
+                var quantityPart = scannedCode.Remove(positionChar, scannedCode.Length - positionChar);
 
                 // The typed prefix goes back into the field. Through the TwoWay binding it
                 // becomes MarkedQuantity before the code is handled, so the scan sees that
                 // quantity.
-                entry.Text = scanedCodeLastPart;
+                entry.Text = quantityPart;
 
-                await vm.ScannerBarcodeOperations(scanedCodeFirstPart);
+                await vm.ScannerBarcodeOperations(barcodePart);
             }
             else
             {

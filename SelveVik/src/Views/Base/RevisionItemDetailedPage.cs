@@ -483,16 +483,16 @@ namespace SelveVik.Views.Base
                     // Only the first "^" counts. Any later "^" stays inside the barcode part.
                     var positionSymbol = enteredParam.IndexOf("^");
 
-                    // Worked example for "12^ABC": positionSymbol = 2, sSymbol = "^ABC" (the
-                    // barcode, keeping its "^"), fSymbol = "12" (the quantity).
-                    var sSymbol = enteredParam.Remove(0, positionSymbol);
-                    var fSymbol = enteredParam.Remove(positionSymbol,enteredParam.Length - positionSymbol);
+                    // Worked example for "12^ABC": positionSymbol = 2, barcodePart = "^ABC" (the
+                    // barcode, keeping its "^"), quantityPart = "12" (the quantity).
+                    var barcodePart = enteredParam.Remove(0, positionSymbol);
+                    var quantityPart = enteredParam.Remove(positionSymbol,enteredParam.Length - positionSymbol);
 
                     // The entry keeps only the quantity part. Through the two-way binding,
                     // MarkedQuantity gets that value before the barcode is handled.
-                    enMarkQty.Text = fSymbol;
+                    enMarkQty.Text = quantityPart;
 
-                    await vm.ScannerBarcodeOperations(sSymbol);
+                    await vm.ScannerBarcodeOperations(barcodePart);
                 }
                 else
                 {

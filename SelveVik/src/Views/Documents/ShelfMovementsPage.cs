@@ -145,7 +145,7 @@ namespace SelveVik.Views.Documents
 
         protected virtual void LoadDocumentsListViewControls()
         {
-            _listView.ItemsSource = vm.ShelfMovementColletion;
+            _listView.ItemsSource = vm.ShelfMovementCollection;
             // Loads more only when the row appearing is the last one in the list; earlier rows
             // scrolling in do nothing.
             _listView.ItemAppearing += async (sender, e) =>

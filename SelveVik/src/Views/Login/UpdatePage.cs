@@ -79,7 +79,7 @@ namespace SelveVik.Views.Login
             // The corner radius resource is converted to int, so it must hold a numeric value.
             RoundCornersEffect.SetCornerRadius(grdMain, Convert.ToInt32(Application.Current.Resources[StaticResourceKeys.MediumCornerRadius]));
 
-            var lblInstalledVersiomText = new Label
+            var lblInstalledVersionText = new Label
             {
                 Text = LoginResources.InstaledVersion,
                 FontSize = 17,
@@ -140,7 +140,7 @@ namespace SelveVik.Views.Login
 
             // Children.Add(view, column, row): captions go in column 0, values and the update
             // button in column 1.
-            grdMain.Children.Add(lblInstalledVersiomText, 0, 0);
+            grdMain.Children.Add(lblInstalledVersionText, 0, 0);
             grdMain.Children.Add(lblInstalledVersionValue, 1, 0);
             grdMain.Children.Add(lblNewVersionTitle1, 0, 1);
             grdMain.Children.Add(lblNewVersionValue, 1, 1);

@@ -31,8 +31,8 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         private string qtyInStockFormatted;
         private string freeQtyFormatted;
         private decimal quantity;
-        private string quantityFormated;
-        private string toSheldCode;
+        private string quantityFormatted;
+        private string toShelfCode;
         private string fromShelfCode;
         private string serialNo;
 
@@ -123,8 +123,8 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
 
         public string ToShelfCode
         {
-            get => toSheldCode;
-            set => SetProperty(ref toSheldCode, value);
+            get => toShelfCode;
+            set => SetProperty(ref toShelfCode, value);
         }
 
         public decimal Quantity
@@ -179,10 +179,10 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
             get => !useShelfs && currentItemLocation.ItemSerialNumbers.Any() ? true : false; 
         }
 
-        public string QuantityFormated
+        public string QuantityFormatted
         {
-            get => quantityFormated;
-            set => SetProperty(ref quantityFormated, value);
+            get => quantityFormatted;
+            set => SetProperty(ref quantityFormatted, value);
         }
 
         public string SerialNo
@@ -206,11 +206,11 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 // number, and Quantity is not displayed.
                 if (currentItemLocation.ItemTracking)
                 {
-                    QuantityFormated = "SN " + SerialNo;
+                    QuantityFormatted = "SN " + SerialNo;
                 }
                 else
                 {
-                    QuantityFormated = StringHelper.ConvertDecimalToString(Quantity) + " бр.";
+                    QuantityFormatted = StringHelper.ConvertDecimalToString(Quantity) + " бр.";
                 }
 
                 // These flags are computed properties with no setters, so they must be announced

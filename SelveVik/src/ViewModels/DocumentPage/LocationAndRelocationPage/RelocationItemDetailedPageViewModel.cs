@@ -63,10 +63,10 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         string fromShelfId;
         string toShelfId;
         decimal quantity;
-        string toSheldCode;
+        string toShelfCode;
         string fromShelfCode;
         bool showPutOnShelfBtn;
-        bool relocationCompleated;
+        bool relocationCompleted;
         double listViewHeight;
         /// <summary>
         /// Starts empty rather than null, so non-tracked relocations send and display an empty
@@ -272,12 +272,12 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
 
         public bool IsHeight => false;
 
-        public string ToSheldCode
+        public string ToShelfCode
         {
-            get { return toSheldCode; }
+            get { return toShelfCode; }
             set
             {
-                SetProperty(ref toSheldCode, value);
+                SetProperty(ref toShelfCode, value);
             }
         }
 
@@ -560,7 +560,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                             throw new Exception(relocationResult.Message);
                         if (relocationResult.Code == 0)
                         {
-                            relocationCompleated = true;
+                            relocationCompleted = true;
                             await OpenRelocationConfirmationPage();
                         }
                     }
@@ -576,14 +576,14 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 // them so the next relocation starts empty.
                 FromShelfCode = null;
                 FromShelfId = null;
-                ToSheldCode = null;
+                ToShelfCode = null;
                 ToShelfId = null;
                 Quantity = 0;
             }
         }
 
         /// <summary>
-        /// Sets ToShelfId and ToSheldCode only when the scanned code matches an existing shelf.
+        /// Sets ToShelfId and ToShelfCode only when the scanned code matches an existing shelf.
         /// Otherwise they keep their previous values, which the callers clear in their finally
         /// blocks.
         /// </summary>
@@ -615,7 +615,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 if (res.Id != null)
                 {
                     ToShelfId = res.Id;
-                    ToSheldCode = res.ShelfCode;
+                    ToShelfCode = res.ShelfCode;
                 }
                 else await ShowAlertAsync($"Не е намерен рафт с код {shelfCodeResult}! Моля, проверете сканираният етикет.", "Грешка", "Ok");
             }
@@ -649,7 +649,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 if (itemLocationsResult.ItemLocations.Count > 0)
                 {
                     var itemView = itemLocationsResult.ItemLocations.First();
-                    await Navigation.PushAsync(new RelocationConfirmationPage(itemView, FromShelfCode, ToSheldCode, Quantity, SerialNo), true);
+                    await Navigation.PushAsync(new RelocationConfirmationPage(itemView, FromShelfCode, ToShelfCode, Quantity, SerialNo), true);
                 }
                 else
                     throw new Exception("Възникна грешка при отваряне на страница за потвърждение!");
@@ -754,7 +754,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
                 // Clears only the target shelf. The source shelf was never set on this path.
                 HideLoading();
                 IsBusy = false;
-                ToSheldCode = null;
+                ToShelfCode = null;
                 ToShelfId = null;
             }
         }

@@ -11,7 +11,7 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
 {
     public class RelocationItemsConfirmationPageViewModel : BaseItemDetailedPageViewModel
     {
-        private string toSheldCode;
+        private string toShelfCode;
         private string fromShelfCode;
         private string fromShelfDescr;
         private string toShelfDescr;
@@ -19,12 +19,12 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         private string itemsQuantity;
         private List<ItemRelocationModel> itemsQuantitySource;
 
-        public RelocationItemsConfirmationPageViewModel(INavigation navigation, string toShelfCode, string fromShelfCode,string itemsQuantity,string fromshelfDescr,string toShelfDescr)
+        public RelocationItemsConfirmationPageViewModel(INavigation navigation, string toShelfCode, string fromShelfCode,string itemsQuantity,string fromShelfDescr,string toShelfDescr)
             : base(navigation)
         {
             ToShelfCode = toShelfCode;
             FromShelfCode = fromShelfCode;
-            FromShelfDescr = fromshelfDescr;
+            FromShelfDescr = fromShelfDescr;
             ToShelfDescr = toShelfDescr;
             ItemsQuantityCollection = new ObservableCollection<ItemRelocationModel>();
             itemsQuantitySource = new List<ItemRelocationModel>();
@@ -52,11 +52,11 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         {
             get
             {
-                return toSheldCode;
+                return toShelfCode;
             }
             set
             {
-                SetProperty(ref toSheldCode, value);
+                SetProperty(ref toShelfCode, value);
             }
         }
         

@@ -65,7 +65,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
             // user is warned. The page still opens.
             if (this.currentDocumentLine.DocumentQuantity == 0)
             {
-                ShowMessageForItemNotFoundIndocument();
+                ShowMessageForItemNotFoundInDocument();
             }
 
             UpdateContent();
@@ -383,13 +383,13 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
 
                 // The '^' prefix only forces search type 0 (see ReturnSearchType). It is stripped
                 // before the code is used, so the service never receives it.
-                var trimedBarcode = barcode.TrimStart('^').Trim();
+                var trimmedBarcode = barcode.TrimStart('^').Trim();
 
                 // Codes starting with '#' are read as shelves, but only when shelves are in use.
                 // Otherwise they fall through to the item search.
-                if (useShelfs && trimedBarcode.StartsWith("#"))
+                if (useShelfs && trimmedBarcode.StartsWith("#"))
                 {
-                    await ShelfOperations(trimedBarcode);
+                    await ShelfOperations(trimmedBarcode);
 
                     IsBusy = false;
                     return;
@@ -399,7 +399,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
                 // MarkQuantity, which returns early while IsBusy is true.
                 IsBusy = false;
 
-                await ItemOperations(trimedBarcode, type);
+                await ItemOperations(trimmedBarcode, type);
 
             }
             catch (Exception ex)
@@ -745,7 +745,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
 
             if (itemScanned && currentDocumentLine != null && currentDocumentLine.DocumentQuantity == 0)
             {
-                ShowMessageForItemNotFoundIndocument();
+                ShowMessageForItemNotFoundInDocument();
             }
 
             // Leaves the page when the line is gone from the result or, outside a scan, when the
@@ -900,7 +900,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
             }
         }
 
-        private void ShowMessageForItemNotFoundIndocument()
+        private void ShowMessageForItemNotFoundInDocument()
         {
             ShowAlert("Артикул с №" + currentDocumentLine.Item.Id + " не присъства в документа.", "Внимание!", "Продължи");
         }

@@ -75,7 +75,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
 
         #region Get set
 
-        public bool IsVisableElement
+        public bool IsVisibleElement
         {
             get
             {

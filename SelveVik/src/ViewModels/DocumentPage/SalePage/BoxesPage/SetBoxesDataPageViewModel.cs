@@ -100,7 +100,7 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
         #endregion
 
         #region Properties
-        public bool IsVisableElement { get { return AWMSData.LocalData.BoxesTypeCheck == Services.Models.Documents.Boxes.BoxesTypeCheck.PalletCheck; } }
+        public bool IsVisibleElement { get { return AWMSData.LocalData.BoxesTypeCheck == Services.Models.Documents.Boxes.BoxesTypeCheck.PalletCheck; } }
         /// <summary>
         /// Read only when UpdatePrevNextBtnState raises its change notification, because allBoxes
         /// is not observable.

@@ -177,11 +177,11 @@ namespace SelveVik.Views.Documents.LocationAndRelocation.Relocation
 
 
             // A single row shows either the quantity or the serial number. The view model decides
-            // which through QuantityFormated.
+            // which through QuantityFormatted.
             palletListGrid.Children.Add(new Label { Text = "Количество/Сериен номер:", FontSize = 17, TextColor = (Color)Application.Current.Resources["textColorPrimary"] }, 0, 2);
             Grid.SetColumnSpan(palletListGrid.Children[4] as Label, 2);
             Label quantityLabel = new Label { FontSize = 17, TextColor = (Color)Application.Current.Resources["textColorPrimary"] };
-            quantityLabel.SetBinding(Label.TextProperty, nameof(vm.QuantityFormated));
+            quantityLabel.SetBinding(Label.TextProperty, nameof(vm.QuantityFormatted));
             palletListGrid.Children.Add(quantityLabel, 2, 2);
             Grid.SetColumnSpan(palletListGrid.Children[5] as Label, 2);
 

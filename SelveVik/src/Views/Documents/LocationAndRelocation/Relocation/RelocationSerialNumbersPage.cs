@@ -30,7 +30,7 @@ namespace SelveVik.Views.Documents.LocationAndRelocation.Relocation
 		private readonly string itemId;
 		private readonly string shelfCode;
 
-		public RelocationSerialNumbersPage(string shelfIf, string itemId, string shelfCode)
+		public RelocationSerialNumbersPage(string shelfId, string itemId, string shelfCode)
 		{
 			_sbSearchBar = new SearchBar
 			{
@@ -71,7 +71,7 @@ namespace SelveVik.Views.Documents.LocationAndRelocation.Relocation
 			
 			// These fields must be set before LoadViewModel, which passes them to the view model;
 			// LoadViewModel is virtual and runs from this constructor.
-			this.shelfId = shelfIf;
+			this.shelfId = shelfId;
 			this.itemId = itemId;
 			this.shelfCode = shelfCode;
 

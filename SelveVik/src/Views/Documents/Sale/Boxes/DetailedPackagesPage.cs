@@ -174,7 +174,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
             // SelectedIndex is bound, so a change from the view model also raises
             // SelectedIndexChanged below, not only a user pick.
             pickerSelectedBox.SetBinding(Picker.SelectedIndexProperty, "SelectedIndexOfBox");
-            pickerSelectedBox.SetBinding(IsVisibleProperty, "IsVisableElement");
+            pickerSelectedBox.SetBinding(IsVisibleProperty, "IsVisibleElement");
             // The handler is async void through the lambda, so an exception thrown by
             // UpdateSelectedBoxData is not observed by the caller.
             pickerSelectedBox.SelectedIndexChanged += async (sender, e) => await SelectedBox_SelectedIndexChanged(sender, e);
@@ -209,7 +209,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 TextColor = ((Color)Application.Current.Resources["textColorPrimary"]),
                 FontSize = 17,
             };
-            sm1.SetBinding(IsVisibleProperty, "IsVisableElement");
+            sm1.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             Label sm2 = new Label
             {
@@ -217,7 +217,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 TextColor = ((Color)Application.Current.Resources["textColorPrimary"]),
                 FontSize = 17,
             };
-            sm2.SetBinding(IsVisibleProperty, "IsVisableElement");
+            sm2.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             Label sm3 = new Label
             {
@@ -225,7 +225,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 TextColor = ((Color)Application.Current.Resources["textColorPrimary"]),
                 FontSize = 17,
             };
-            sm3.SetBinding(IsVisibleProperty, "IsVisableElement");
+            sm3.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             Label kg1 = new Label
             {
@@ -240,7 +240,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 TextColor = ((Color)Application.Current.Resources["textColorPrimary"]),
                 FontSize = 17,
             };
-            labelHeight.SetBinding(IsVisibleProperty, "IsVisableElement");
+            labelHeight.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             CustomEntry enHeight = new CustomEntry
             {
@@ -259,17 +259,17 @@ namespace SelveVik.Views.Documents.Sale.Boxes
             // still allow separators and empty text, so any parsing of the value happens on the
             // view model side.
             enHeight.SetBinding(Entry.TextProperty, new Binding("Height", BindingMode.TwoWay));
-            enHeight.SetBinding(IsVisibleProperty, "IsVisableElement");
+            enHeight.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
-            Label labelWight = new Label
+            Label labelWidth = new Label
             {
                 Text = SelveVik.Resources.Resx.BoxesResources.Width + ":",
                 TextColor = ((Color)Application.Current.Resources["textColorPrimary"]),
                 FontSize = 17,
             };
-            labelWight.SetBinding(IsVisibleProperty, "IsVisableElement");
+            labelWidth.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
-            CustomEntry enWight = new CustomEntry
+            CustomEntry enWidth = new CustomEntry
             {
                 TextColor = Color.FromHex("#898e91"),
                 FontSize = 17,
@@ -282,16 +282,16 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 PlaceholderColor = Color.Gray,
                 FontAttributes = FontAttributes.Bold
             };
-            enWight.SetBinding(Entry.TextProperty, new Binding("Width", BindingMode.TwoWay));
-            enWight.SetBinding(IsVisibleProperty, "IsVisableElement");
+            enWidth.SetBinding(Entry.TextProperty, new Binding("Width", BindingMode.TwoWay));
+            enWidth.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
-            Label labeLength = new Label
+            Label labelLength = new Label
             {
                 Text = SelveVik.Resources.Resx.BoxesResources.Length + ":",
                 TextColor = ((Color)Application.Current.Resources["textColorPrimary"]),
                 FontSize = 17,
             };
-            labeLength.SetBinding(IsVisibleProperty, "IsVisableElement");
+            labelLength.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             CustomEntry enLength = new CustomEntry
             {
@@ -307,18 +307,18 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 FontAttributes = FontAttributes.Bold
             };
             enLength.SetBinding(Entry.TextProperty, new Binding("Length", BindingMode.TwoWay));
-            enLength.SetBinding(IsVisibleProperty, "IsVisableElement");
+            enLength.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             // Row index is the second argument: height, width and length occupy rows 0 to 2.
             gridWeightModel.Children.Add(labelHeight, 0, 0);
             gridWeightModel.Children.Add(enHeight, 1, 0);
             gridWeightModel.Children.Add(sm1, 2, 0);
 
-            gridWeightModel.Children.Add(labelWight, 0, 1);
-            gridWeightModel.Children.Add(enWight, 1, 1);
+            gridWeightModel.Children.Add(labelWidth, 0, 1);
+            gridWeightModel.Children.Add(enWidth, 1, 1);
             gridWeightModel.Children.Add(sm3, 2, 1);
 
-            gridWeightModel.Children.Add(labeLength, 0, 2);
+            gridWeightModel.Children.Add(labelLength, 0, 2);
             gridWeightModel.Children.Add(enLength, 1, 2);
             gridWeightModel.Children.Add(sm2, 2, 2);
 

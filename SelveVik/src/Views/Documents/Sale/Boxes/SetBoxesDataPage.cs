@@ -39,7 +39,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
         };
         /// <summary>
         /// This is kept as a field, unlike the other dimension entries, so FocusEntryWeight can
-        /// focus it. Its label and unit do not bind IsVisableElement, so weight stays visible while
+        /// focus it. Its label and unit do not bind IsVisibleElement, so weight stays visible while
         /// the other dimensions hide.
         /// </summary>
         CustomEntry enWeight = new CustomEntry
@@ -193,7 +193,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
             // the index, the picker raises SelectedIndexChanged, so UpdateSelectedBoxData also
             // runs for changes made in code.
             pickerBoxes.SetBinding(Picker.SelectedIndexProperty, "SelectedIndexOfBox");
-            pickerBoxes.SetBinding(IsVisibleProperty, "IsVisableElement");
+            pickerBoxes.SetBinding(IsVisibleProperty, "IsVisibleElement");
             // The handler is async void in effect, so an exception from UpdateSelectedBoxData is
             // not returned to the picker.
             pickerBoxes.SelectedIndexChanged += async (sender, e) => await SelectedBox_SelectedIndexChanged(sender, e);
@@ -227,7 +227,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"],
             };
 
-            lblHeight.SetBinding(IsVisibleProperty, "IsVisableElement");
+            lblHeight.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
 
             Label lblWidth = new Label
@@ -238,7 +238,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
 
             };
 
-            lblWidth.SetBinding(IsVisibleProperty, "IsVisableElement");
+            lblWidth.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             Label lblLength = new Label
             {
@@ -247,7 +247,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"],
 
             };
-            lblLength.SetBinding(IsVisibleProperty, "IsVisableElement");
+            lblLength.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
 
             Label lblWeight = new Label
@@ -263,7 +263,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 FontSize = 17,
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"]
             };
-            lblHeightText.SetBinding(IsVisibleProperty, "IsVisableElement");
+            lblHeightText.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             CustomEntry enHeight = new CustomEntry
             {
@@ -279,7 +279,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 FontAttributes = FontAttributes.Bold,
             };
             enHeight.SetBinding(Xamarin.Forms.Entry.TextProperty, new Binding("Height", BindingMode.TwoWay));
-            enHeight.SetBinding(IsVisibleProperty, "IsVisableElement");
+            enHeight.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
 
             Label lblWidthText = new Label
@@ -288,7 +288,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 FontSize = 17,
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"]
             };
-            lblWidthText.SetBinding(IsVisibleProperty, "IsVisableElement");
+            lblWidthText.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             CustomEntry enWidth = new CustomEntry
             {
@@ -304,7 +304,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 FontAttributes = FontAttributes.Bold,
             };
             enWidth.SetBinding(Xamarin.Forms.Entry.TextProperty, new Binding("Width", BindingMode.TwoWay));
-            enWidth.SetBinding(IsVisibleProperty, "IsVisableElement");
+            enWidth.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             Label lblLengthText = new Label
             {
@@ -312,7 +312,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 FontSize = 17,
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"]
             };
-            lblLengthText.SetBinding(IsVisibleProperty, "IsVisableElement");
+            lblLengthText.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             CustomEntry enLength = new CustomEntry
             {
@@ -328,11 +328,11 @@ namespace SelveVik.Views.Documents.Sale.Boxes
                 FontAttributes = FontAttributes.Bold
             };
             enLength.SetBinding(Xamarin.Forms.Entry.TextProperty, new Binding("Length", BindingMode.TwoWay));
-            enLength.SetBinding(IsVisibleProperty, "IsVisableElement");
+            enLength.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
 
 
-            Label lblWeigthText = new Label
+            Label lblWeightText = new Label
             {
                 Text = BoxesResources.Weight + ":",
                 FontSize = 17,
@@ -357,7 +357,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
             scrollViewDimentions_Grid.Children.Add(enLength, 1, 2);
             scrollViewDimentions_Grid.Children.Add(lblLength, 2, 2);
 
-            scrollViewDimentions_Grid.Children.Add(lblWeigthText, 0, 3);
+            scrollViewDimentions_Grid.Children.Add(lblWeightText, 0, 3);
             scrollViewDimentions_Grid.Children.Add(enWeight, 1, 3);
             scrollViewDimentions_Grid.Children.Add(lblWeight, 2, 3);
 
@@ -376,7 +376,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
 
             // The whole box panel, with the picker and dimension grid, is shown or hidden as one
             // unit by IsVisibleScrollViewDimensions. Individual fields inside it also bind
-            // IsVisableElement.
+            // IsVisibleElement.
             scrollViewDimentions_BoxStackLayout.SetBinding(IsVisibleProperty, "IsVisibleScrollViewDimensions");
             #endregion
 
