@@ -160,7 +160,7 @@ namespace SelveVik.Droid
                     // is not sent.
                     if (e.Action == KeyEventActions.Multiple && e.Characters.StartsWith('^') && e.Characters.Length > 1)
                     {
-                        Xamarin.Forms.MessagingCenter.Send<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner", e.Characters.ToString());
+                        Xamarin.Forms.MessagingCenter.Send<object, string>(this, "MessagingCallback_SendCode_FromBarcodeScanner", e.Characters);
                     }
                 }
                 else

@@ -305,7 +305,7 @@ namespace SelveVik.ViewModels.DocumentPage
                 {
                     // TrimStart removes every leading "^", not only the first one, and the
                     // following Trim drops surrounding spaces.
-                    searchText = searchText.TrimStart(Convert.ToChar("^")).Trim();
+                    searchText = searchText.TrimStart('^').Trim();
                     revisionSearchItemType = RevisionSearchItemTypes.Shelf;
                 }
 

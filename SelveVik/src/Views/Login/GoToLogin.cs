@@ -46,7 +46,7 @@ namespace SelveVik.Views.Login
                     {
                         if (page is MainMenuPage p)
                         {
-                            (p as MultiPage<Page>).CurrentPage = (p as MultiPage<Page>).Children[0];
+                            p.CurrentPage = p.Children[0];
                         }
                     }
                 }

@@ -110,11 +110,11 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         /// </summary>
         private void SplitItemQuantityString(string itemsQuantity)
         {
-            var itemsQuantityEntries = itemsQuantity.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToArray();
+            var itemsQuantityEntries = itemsQuantity.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in itemsQuantityEntries)
             {
                 var itemQuantity = new ItemRelocationModel();
-                var itemFields = item.Split(new string[] { "^" }, StringSplitOptions.None).ToArray();
+                var itemFields = item.Split(new string[] { "^" }, StringSplitOptions.None);
 
                 var itemId = itemFields[0];
                 var quantity = 0.0M;

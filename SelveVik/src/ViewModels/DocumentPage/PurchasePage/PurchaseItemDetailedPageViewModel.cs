@@ -650,7 +650,7 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
                     ShelfCode = useShelfs ? currentItemShelf?.ShelfCode : null,
                     ItemId = currentDocumentLine.Item.Id,
                     Quantity = quantity,
-                    CheckType = (Byte)0,
+                    CheckType = 0,
                     TmpShelf_Code = null,
                     LineDetail_Id = currentAllocateOfReceivedGoods != null ? currentAllocateOfReceivedGoods.DocumentForCheckSubDetailId : null,
                     PrinterNo = printerNumber,

@@ -86,20 +86,20 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
                 // The current tab stays as it is when its own types appear in the server info at
                 // all; otherwise the first type group with a nonzero count is chosen, with
                 // incoming checked before transfer.
-                if (documentForCheckType == DocumentForCheckTypes.Incoming && documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 3 || (int)d.DocumentType == 4))
+                if (documentForCheckType == DocumentForCheckTypes.Incoming && documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.Purchase || d.DocumentType == DocumentForCheckTypes.CreditSale))
                 {
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_PurchaseDocumentListPage", documentForCheckType);
                 }
-                else if (documentForCheckType == DocumentForCheckTypes.TransferRecive && documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 5))
+                else if (documentForCheckType == DocumentForCheckTypes.TransferRecive && documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.TransferRecive))
                 {
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_PurchaseDocumentListPage", documentForCheckType);
                 }
-                else if (documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 3 && d.Count > 0 || (int)d.DocumentType == 4 && d.Count > 0 ))
+                else if (documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.Purchase && d.Count > 0 || d.DocumentType == DocumentForCheckTypes.CreditSale && d.Count > 0 ))
                 {
                     ChangeDocumentForCheckType(DocumentForCheckTypes.Incoming);
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_PurchaseDocumentListPage", documentForCheckType);
                 }
-                else if (documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 5 && d.Count > 0))
+                else if (documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.TransferRecive && d.Count > 0))
                 {
                     ChangeDocumentForCheckType(DocumentForCheckTypes.TransferRecive);
                     MessagingCenter.Send<object, DocumentForCheckTypes>(this, "MessagingCallback_UpdateDocument_PurchaseDocumentListPage", documentForCheckType);
@@ -140,20 +140,20 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
             }
             // Types 3 and 4 are summed into one incoming count; for example counts 2 and 5 show
             // "7".
-            if (documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 3) || documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 4))
+            if (documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.Purchase) || documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.CreditSale))
             {
-                var purchaseCount = documentsForCheck.DocumentsInfo.Where(x => (int)x.DocumentType == 3 || (int)x.DocumentType == 4).Sum(x => x.Count);
+                var purchaseCount = documentsForCheck.DocumentsInfo.Where(x => x.DocumentType == DocumentForCheckTypes.Purchase || x.DocumentType == DocumentForCheckTypes.CreditSale).Sum(x => x.Count);
                 PurchaseCountText = purchaseCount.ToString();
             }
             else
             {
                 PurchaseCountText = "0";
             }
-            if (documentsForCheck.DocumentsInfo.Any(d => (int)d.DocumentType == 5))
+            if (documentsForCheck.DocumentsInfo.Any(d => d.DocumentType == DocumentForCheckTypes.TransferRecive))
             {
                 // Only the first entry of type 5 is shown; any further type 5 entries are not
                 // added together.
-                TransferCountText = documentsForCheck.DocumentsInfo.First(d => (int)d.DocumentType == 5).Count.ToString();
+                TransferCountText = documentsForCheck.DocumentsInfo.First(d => d.DocumentType == DocumentForCheckTypes.TransferRecive).Count.ToString();
             }
             else
             {
