@@ -757,8 +757,7 @@ namespace SelveVik.Views.Base
             {
                 // MarkedQuantity is bound TwoWay. Writing entry.Text pushes this value straight
                 // back into the view model, and that happens before the scan is processed.
-                var markedQuantity = vm.MarkedQuantity;
-                entry.Text = markedQuantity;
+                entry.Text = vm.MarkedQuantity;
 
                 await vm.ScannerBarcodeOperations(scannedCode);
             }

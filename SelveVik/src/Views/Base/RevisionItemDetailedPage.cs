@@ -469,11 +469,9 @@ namespace SelveVik.Views.Base
                 // The text is only a barcode, with no quantity typed before it.
                 if (enteredParam != null && enteredParam.StartsWith("^"))
                 {
-                    var _markQty = vm.MarkedQuantity;
-
                     // The entry text is reset to the view model's MarkedQuantity, so the scanned
                     // code is not left standing as the quantity.
-                    enMarkQty.Text = _markQty;
+                    enMarkQty.Text = vm.MarkedQuantity;
 
                     // The whole text, leading "^" included, goes to the barcode handler.
                     await vm.ScannerBarcodeOperations(enteredParam);

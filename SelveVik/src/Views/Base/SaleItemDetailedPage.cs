@@ -587,9 +587,7 @@ namespace SelveVik.Views.Base
             if (currentQuantity != null && currentQuantity.StartsWith("^"))
             {
                 // Read before the scan is processed, because the scan may change MarkedQuantity.
-                var old_mark_qty = vm.MarkedQuantity;
-
-                enMarkQty.Text = old_mark_qty;
+                enMarkQty.Text = vm.MarkedQuantity;
                 await vm.ScannerBarcodeOperations(currentQuantity);
             }
             else if (currentQuantity != null && currentQuantity.Contains("^"))
