@@ -42,9 +42,9 @@ namespace SelveVik.ViewModels.Base
             // Settings must be loaded before the fields below read the API address, user, printer
             // number and business group from them.
             AWMSData.LoadSettings();
-            pageSize = 10;
-            pageSizeForList = 100000;
-            pageSizeReference = 20;
+            pageSize = AWMSData.LocalData.Constants.PageSize;
+            pageSizeForList = AWMSData.LocalData.Constants.PageSizeForList;
+            pageSizeReference = AWMSData.LocalData.Constants.PageSizeReference;
             apiUrlAddress = AWMSData.GetApiURL();
             localUser = AWMSData.LocalData.User;
             printerNumber = AWMSData.GetPrinterNo();
