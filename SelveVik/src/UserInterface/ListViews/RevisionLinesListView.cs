@@ -36,24 +36,24 @@ namespace SelveVik.UserInterface.ListViews
 
                 // Image size in device-independent units, applied to both width and height so the
                 // picture stays square.
-                var HeightLines = 35.0;
+                var imageSize = 35.0;
 
-                Xamarin.Forms.Image imTaskStatus = new Xamarin.Forms.Image
+                Xamarin.Forms.Image imgItem = new Xamarin.Forms.Image
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
-                    WidthRequest = HeightLines,
-                    HeightRequest = HeightLines
+                    WidthRequest = imageSize,
+                    HeightRequest = imageSize
                 };
-                imTaskStatus.SetBinding(Xamarin.Forms.Image.SourceProperty, "ImageSource");
+                imgItem.SetBinding(Xamarin.Forms.Image.SourceProperty, "ImageSource");
 
-                Label lblLineNo = new Label
+                Label lblItemId = new Label
                 {
                     TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
                     FontAttributes = FontAttributes.Bold,
                     HorizontalTextAlignment = TextAlignment.Start
                 };
-                lblLineNo.SetBinding(Label.TextProperty, "ItemId");
+                lblItemId.SetBinding(Label.TextProperty, "ItemId");
 
                 // At most two wrapped lines, so a long description can't grow the row without
                 // limit.
@@ -75,10 +75,10 @@ namespace SelveVik.UserInterface.ListViews
 
                 // The image spans rows 0 to 2 only, leaving row 3 without it; the quantity sits
                 // there in column 1 alone, not spanning column 2.
-                grid.Children.Add(imTaskStatus, 0, 0);
-                Grid.SetRowSpan(imTaskStatus, 3);
-                grid.Children.Add(lblLineNo, 1, 0);
-                Grid.SetColumnSpan(lblLineNo, 2);
+                grid.Children.Add(imgItem, 0, 0);
+                Grid.SetRowSpan(imgItem, 3);
+                grid.Children.Add(lblItemId, 1, 0);
+                Grid.SetColumnSpan(lblItemId, 2);
                 grid.Children.Add(lblDescription, 1, 1);
                 Grid.SetColumnSpan(lblDescription, 2);
 

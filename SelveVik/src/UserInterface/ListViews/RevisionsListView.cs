@@ -31,46 +31,45 @@ namespace SelveVik.UserInterface.ListViews
                         }
                 };
 
-                Xamarin.Forms.Image imTaskStatus = new Xamarin.Forms.Image
+                Xamarin.Forms.Image imgDocument = new Xamarin.Forms.Image
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
                     Source = FAOperations.GetFontImageSource("\uF15B", (Color)Application.Current.Resources["colorAccentLightBlue"], 35),
                 };
 
-                Label lbltasktypeTitle = new Label
+                Label lblDocumentNo = new Label
                 {
                     TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
                     FontAttributes = FontAttributes.Bold,
                     HorizontalTextAlignment = TextAlignment.Center
                 };
-                lbltasktypeTitle.SetBinding(Label.TextProperty, "DocumentNo");
+                lblDocumentNo.SetBinding(Label.TextProperty, "DocumentNo");
 
-                Label lbltasktypeSubtitle = new Label
+                Label lblDocumentDate = new Label
                 {
                     TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],                    
                     HorizontalTextAlignment = TextAlignment.Center
                 };
-                lbltasktypeSubtitle.SetBinding(Label.TextProperty, "DocumentDateText");
+                lblDocumentDate.SetBinding(Label.TextProperty, "DocumentDateText");
 
-                Label lblquantity = new Label
+                Label lblComment = new Label
                 {
                     TextColor = (Color)Application.Current.Resources["textColorPrimary"],
                     HorizontalTextAlignment = TextAlignment.Start
                 };
-                // Despite its name, this label shows the document comment, not a quantity.
-                lblquantity.SetBinding(Label.TextProperty, "Comment");
+                lblComment.SetBinding(Label.TextProperty, "Comment");
                 // When IsVisibleComment is false the label is hidden, and row 2, being auto-sized,
                 // adds no height.
-                lblquantity.SetBinding(Label.IsVisibleProperty, "IsVisibleComment");
+                lblComment.SetBinding(Label.IsVisibleProperty, "IsVisibleComment");
 
-                grid.Children.Add(imTaskStatus, 0, 0);
+                grid.Children.Add(imgDocument, 0, 0);
                 // Spanning all three rows keeps the icon vertically centred against the whole text
                 // block.
-                Grid.SetRowSpan(imTaskStatus, 3);
-                grid.Children.Add(lbltasktypeTitle, 1, 0);
-                grid.Children.Add(lbltasktypeSubtitle, 1, 1);
-                grid.Children.Add(lblquantity, 1, 2);
+                Grid.SetRowSpan(imgDocument, 3);
+                grid.Children.Add(lblDocumentNo, 1, 0);
+                grid.Children.Add(lblDocumentDate, 1, 1);
+                grid.Children.Add(lblComment, 1, 2);
 
                 return new ViewCell
                 {

@@ -180,7 +180,7 @@ namespace SelveVik.Views.Documents.Sale.Boxes
             pickerSelectedBox.SelectedIndexChanged += async (sender, e) => await SelectedBox_SelectedIndexChanged(sender, e);
 
             // Columns are label, entry and unit, at 45%, 45% and 10% of the width.
-            Grid gridWeightModel = new Grid
+            Grid gridDimensions = new Grid
             {
                 Padding = new Thickness(8, 8),
                 BackgroundColor = Color.White,
@@ -201,31 +201,31 @@ namespace SelveVik.Views.Documents.Sale.Boxes
             };
             // The corner radius comes from a shared resource and is converted to int because the
             // effect takes an integer radius.
-            RoundCornersEffect.SetCornerRadius(gridWeightModel, Convert.ToInt32(Application.Current.Resources["mediumCornerRadius"]));
+            RoundCornersEffect.SetCornerRadius(gridDimensions, Convert.ToInt32(Application.Current.Resources["mediumCornerRadius"]));
 
-            Label sm1 = new Label
+            Label lblHeightUnit = new Label
             {
                 Text = SelveVik.Resources.Resx.BoxesResources.Sm + ".",
                 TextColor = ((Color)Application.Current.Resources["textColorPrimary"]),
                 FontSize = 17,
             };
-            sm1.SetBinding(IsVisibleProperty, "IsVisibleElement");
+            lblHeightUnit.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
-            Label sm2 = new Label
+            Label lblLengthUnit = new Label
             {
                 Text = SelveVik.Resources.Resx.BoxesResources.Sm + ".",
                 TextColor = ((Color)Application.Current.Resources["textColorPrimary"]),
                 FontSize = 17,
             };
-            sm2.SetBinding(IsVisibleProperty, "IsVisibleElement");
+            lblLengthUnit.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
-            Label sm3 = new Label
+            Label lblWidthUnit = new Label
             {
                 Text = SelveVik.Resources.Resx.BoxesResources.Sm + ".",
                 TextColor = ((Color)Application.Current.Resources["textColorPrimary"]),
                 FontSize = 17,
             };
-            sm3.SetBinding(IsVisibleProperty, "IsVisibleElement");
+            lblWidthUnit.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             Label kg1 = new Label
             {
@@ -310,24 +310,24 @@ namespace SelveVik.Views.Documents.Sale.Boxes
             enLength.SetBinding(IsVisibleProperty, "IsVisibleElement");
 
             // Row index is the second argument: height, width and length occupy rows 0 to 2.
-            gridWeightModel.Children.Add(labelHeight, 0, 0);
-            gridWeightModel.Children.Add(enHeight, 1, 0);
-            gridWeightModel.Children.Add(sm1, 2, 0);
+            gridDimensions.Children.Add(labelHeight, 0, 0);
+            gridDimensions.Children.Add(enHeight, 1, 0);
+            gridDimensions.Children.Add(lblHeightUnit, 2, 0);
 
-            gridWeightModel.Children.Add(labelWidth, 0, 1);
-            gridWeightModel.Children.Add(enWidth, 1, 1);
-            gridWeightModel.Children.Add(sm3, 2, 1);
+            gridDimensions.Children.Add(labelWidth, 0, 1);
+            gridDimensions.Children.Add(enWidth, 1, 1);
+            gridDimensions.Children.Add(lblWidthUnit, 2, 1);
 
-            gridWeightModel.Children.Add(labelLength, 0, 2);
-            gridWeightModel.Children.Add(enLength, 1, 2);
-            gridWeightModel.Children.Add(sm2, 2, 2);
+            gridDimensions.Children.Add(labelLength, 0, 2);
+            gridDimensions.Children.Add(enLength, 1, 2);
+            gridDimensions.Children.Add(lblLengthUnit, 2, 2);
 
             StackLayout stackLayoutContainerPicker = new StackLayout
             {
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 Style = (Style)Application.Current.Resources["mainContentStackLayout"],
                 BackgroundColor = (Color)Application.Current.Resources["backgroundColorPrimary"],
-                Children = { pickerSelectedBox, gridWeightModel }
+                Children = { pickerSelectedBox, gridDimensions }
             };
             RoundCornersEffect.SetCornerRadius(stackLayoutContainerPicker, Convert.ToInt32(Application.Current.Resources["mediumCornerRadius"]));
             // The picker and dimension grid form one block that is shown or hidden together by
