@@ -44,21 +44,21 @@ namespace SelveVik.UserInterface.ListViews
                     Margin = new Thickness(3, 6, 0, 6)
                 };
 
-                var labelMissingQuantity = new Label()
+                var labelDocumentQuantity = new Label()
                 {
                     TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
                     HorizontalOptions = LayoutOptions.Center,
                     Margin = new Thickness(0, 6, 0, 6)
                 };
 
-                var labelAddedQuantity = new Label()
+                var labelCollectedQuantity = new Label()
                 {
                     TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
                     HorizontalOptions = LayoutOptions.Center,
                     Margin = new Thickness(0, 6, 0, 6)
                 };
 
-                var labelQuantityNotReceived = new Label()
+                var labelDifferenceQuantity = new Label()
                 {
                     TextColor = (Color)Application.Current.Resources["textColorPrimaryDark"],
                     HorizontalOptions = LayoutOptions.Center,
@@ -66,20 +66,20 @@ namespace SelveVik.UserInterface.ListViews
                 };
 
                 labelItem.SetBinding(Label.TextProperty, nameof(DocumentLineModel.ItemId));
-                labelMissingQuantity.SetBinding(Label.TextProperty, nameof(DocumentLineModel.DocumentQuantityShortFormatted));
-                labelAddedQuantity.SetBinding(Label.TextProperty, nameof(DocumentLineModel.CollectedQuantityShortFormatted));
+                labelDocumentQuantity.SetBinding(Label.TextProperty, nameof(DocumentLineModel.DocumentQuantityShortFormatted));
+                labelCollectedQuantity.SetBinding(Label.TextProperty, nameof(DocumentLineModel.CollectedQuantityShortFormatted));
                 // The colour property is passed through LabelTextColorConverter before reaching
                 // TextColor, so the view model value is not used as a Color directly; both
                 // coloured labels share this conversion.
-                labelAddedQuantity.SetBinding(Label.TextColorProperty, new Binding(nameof(DocumentLineModel.CollectedQuantityLabelTextColor), converter: new LabelTextColorConverter()));
-                labelQuantityNotReceived.SetBinding(Label.TextProperty, nameof(DocumentLineModel.DifferenceQuantityShortFormatted));
-                labelQuantityNotReceived.SetBinding(Label.TextColorProperty, new Binding(nameof(DocumentLineModel.DifferenceQuantityLabelTextColor), converter: new LabelTextColorConverter()));
+                labelCollectedQuantity.SetBinding(Label.TextColorProperty, new Binding(nameof(DocumentLineModel.CollectedQuantityLabelTextColor), converter: new LabelTextColorConverter()));
+                labelDifferenceQuantity.SetBinding(Label.TextProperty, nameof(DocumentLineModel.DifferenceQuantityShortFormatted));
+                labelDifferenceQuantity.SetBinding(Label.TextColorProperty, new Binding(nameof(DocumentLineModel.DifferenceQuantityLabelTextColor), converter: new LabelTextColorConverter()));
 
                 // Grid.Children.Add takes column first, then row.
                 grid.Children.Add(labelItem, 0, 0);
-                grid.Children.Add(labelMissingQuantity, 1, 0);
-                grid.Children.Add(labelAddedQuantity, 2, 0);
-                grid.Children.Add(labelQuantityNotReceived, 3, 0);
+                grid.Children.Add(labelDocumentQuantity, 1, 0);
+                grid.Children.Add(labelCollectedQuantity, 2, 0);
+                grid.Children.Add(labelDifferenceQuantity, 3, 0);
 
                 var labelPartNo = new Label()
                 {

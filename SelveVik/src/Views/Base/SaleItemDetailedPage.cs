@@ -334,14 +334,14 @@ namespace SelveVik.Views.Base
             };
             lblShelf.SetBinding(VisualElement.IsVisibleProperty, "IsVisibleShelfControls");
 
-            var entryShelfCode = new Label()
+            var lblShelfCodeValue = new Label()
             {
                 FontSize = 17,
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"],
                 IsVisible = false
             };
-            entryShelfCode.SetBinding(Label.TextProperty, "ShelfCode");
-            entryShelfCode.SetBinding(VisualElement.IsVisibleProperty, "IsVisibleShelfControls");
+            lblShelfCodeValue.SetBinding(Label.TextProperty, "ShelfCode");
+            lblShelfCodeValue.SetBinding(VisualElement.IsVisibleProperty, "IsVisibleShelfControls");
 
             // Tick icon shown only after the shelf has been confirmed.
             var imgCheckShelf = new Image()
@@ -370,14 +370,14 @@ namespace SelveVik.Views.Base
             };
             lblShelfQuantity.SetBinding(VisualElement.IsVisibleProperty, "IsVisibleShelfControls");
 
-            var entryShelfQuantity = new Label()
+            var lblShelfQuantityValue = new Label()
             {
                 FontSize = 17,
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"],
                 IsVisible = false
             };
-            entryShelfQuantity.SetBinding(Label.TextProperty, "ShelfQuantity");
-            entryShelfQuantity.SetBinding(VisualElement.IsVisibleProperty, "IsVisibleShelfControls");
+            lblShelfQuantityValue.SetBinding(Label.TextProperty, "ShelfQuantity");
+            lblShelfQuantityValue.SetBinding(VisualElement.IsVisibleProperty, "IsVisibleShelfControls");
 
             var openAllItemShelfsBtn = new Button()
             {
@@ -419,7 +419,7 @@ namespace SelveVik.Views.Base
             itemShelfControlsLayout.Children.Add(lblShelf, 0, 0);
             Grid.SetColumnSpan(lblShelf, 2);
 
-            itemShelfControlsLayout.Children.Add(entryShelfCode, 2, 0);
+            itemShelfControlsLayout.Children.Add(lblShelfCodeValue, 2, 0);
             itemShelfControlsLayout.Children.Add(imgCheckShelf, 3, 0);
 
             itemShelfControlsLayout.Children.Add(lblShelfDescription, 0, 1);
@@ -428,7 +428,7 @@ namespace SelveVik.Views.Base
             itemShelfControlsLayout.Children.Add(lblShelfQuantity, 0, 2);
             Grid.SetColumnSpan(lblShelfQuantity, 2);
 
-            itemShelfControlsLayout.Children.Add(entryShelfQuantity, 2, 2);
+            itemShelfControlsLayout.Children.Add(lblShelfQuantityValue, 2, 2);
             itemShelfControlsLayout.Children.Add(openAllItemShelfsBtn, 3, 2);
 
             itemShelfControlsLayout.Children.Add(notFoundMsgLbl, 0, 3);
@@ -474,20 +474,20 @@ namespace SelveVik.Views.Base
             };
             lblDocumentQtyInfo.SetBinding(Label.TextProperty, "DocumentQuantityFormatted");
 
-            var lblCreatedQty = new Label()
+            var lblCollectedQty = new Label()
             {
                 Text = "Маркирани",
                 FontSize = 17,
                 TextColor = (Color)Application.Current.Resources["textColorPrimary"]
             };
 
-            var lblCreatedQtyInfo = new Label()
+            var lblCollectedQtyInfo = new Label()
             {
                 FontSize = 17,
                 TextColor = Color.FromHex("#898e91")
             };
 
-            lblCreatedQtyInfo.SetBinding(Label.TextProperty, "CollectedQuantityFormatted");
+            lblCollectedQtyInfo.SetBinding(Label.TextProperty, "CollectedQuantityFormatted");
 
             qtyText.SetBinding(VisualElement.IsVisibleProperty, "IsVisibleEntryMarkQty");
             // Two-way, so the view model can reset or prefill the quantity. MarkQty also reads
@@ -505,11 +505,11 @@ namespace SelveVik.Views.Base
             markQtyLayout.Children.Add(lblDocumentQtyInfo, 2, 0);
             Grid.SetColumnSpan(lblDocumentQtyInfo, 2);
 
-            markQtyLayout.Children.Add(lblCreatedQty, 0, 1);
-            Grid.SetColumnSpan(lblCreatedQty, 2);
+            markQtyLayout.Children.Add(lblCollectedQty, 0, 1);
+            Grid.SetColumnSpan(lblCollectedQty, 2);
 
-            markQtyLayout.Children.Add(lblCreatedQtyInfo, 2, 1);
-            Grid.SetColumnSpan(lblCreatedQtyInfo, 2);
+            markQtyLayout.Children.Add(lblCollectedQtyInfo, 2, 1);
+            Grid.SetColumnSpan(lblCollectedQtyInfo, 2);
 
             markQtyLayout.Children.Add(qtyText, 0, 2);
             markQtyLayout.Children.Add(enMarkQty, 1, 2);
