@@ -95,7 +95,7 @@ namespace CustomPackages.ViewModels.Packages
         /// Both boxes start as empty objects, so this stays false until both scans succeed; it is
         /// raised by hand after each operation.
         /// </summary>
-        public bool IsVisibleBtnMergePackage
+        public bool IsVisibleBtnTransfer
         {
             get => !string.IsNullOrEmpty(toBox.BoxNo) && !string.IsNullOrEmpty(fromBox.BoxNo);
         }
@@ -188,7 +188,7 @@ namespace CustomPackages.ViewModels.Packages
                 HideLoading();
                 this.IsBusy = false;
 
-                OnPropertyChanged("IsVisibleBtnMergePackage");
+                OnPropertyChanged("IsVisibleBtnTransfer");
             }
         }
         public async Task ToBoxSearchOperations()
@@ -243,7 +243,7 @@ namespace CustomPackages.ViewModels.Packages
                 HideLoading();
                 this.IsBusy = false;
 
-                OnPropertyChanged("IsVisibleBtnMergePackage");
+                OnPropertyChanged("IsVisibleBtnTransfer");
             }
         }
         public async Task ItemSearchOperations()
@@ -337,7 +337,7 @@ namespace CustomPackages.ViewModels.Packages
                 HideLoading();
                 this.IsBusy = false;
 
-                OnPropertyChanged("IsVisibleBtnMergePackage");
+                OnPropertyChanged("IsVisibleBtnTransfer");
             }
         }
         public async Task TransferItem()
@@ -435,7 +435,7 @@ namespace CustomPackages.ViewModels.Packages
         }
 
         /// <summary>
-        /// Empty objects are used instead of null so the BoxNo checks and IsVisibleBtnMergePackage
+        /// Empty objects are used instead of null so the BoxNo checks and IsVisibleBtnTransfer
         /// do not dereference null.
         /// </summary>
         private void ClearPageData()

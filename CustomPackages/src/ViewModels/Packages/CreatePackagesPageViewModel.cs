@@ -128,8 +128,7 @@ namespace CustomPackages.ViewModels.Packages
                     // every path, including cancel and early return.
                     ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
 
-                    var vm = service;
-                    var add = new CreateBoxRequestModel
+                    var request = new CreateBoxRequestModel
                     {
                         DocumentForCheckHeaderId = documentHeader.Id,
                         Receiver = selectedClient.Id,
@@ -143,12 +142,12 @@ namespace CustomPackages.ViewModels.Packages
                         BusinessGroup_Id = localBusinessGroup.Id
                     };
 
-                    var result_function = await vm.CreateBox(add);
+                    var createResult = await service.CreateBox(request);
                     // Any code other than 1 is treated as failure, and the server message is
                     // appended to the alert text.
-                    if (result_function.Code != 1) { throw new Exception($"{Resources.PackagesResource.UnSuccessfullyCreatePackage}! {result_function.Message}"); }
+                    if (createResult.Code != 1) { throw new Exception($"{Resources.PackagesResource.UnSuccessfullyCreatePackage}! {createResult.Message}"); }
 
-                    await ShowAlertAsync(string.Format(Resources.PackagesResource.SuccessfullyCreateBox, Count, result_function.Message) + ".", "", SelveVik.Resources.Resx.SharedResources.Contunue);
+                    await ShowAlertAsync(string.Format(Resources.PackagesResource.SuccessfullyCreateBox, Count, createResult.Message) + ".", "", SelveVik.Resources.Resx.SharedResources.Contunue);
                     // The page is popped only on success, so after a failure the user can correct
                     // the values and try again.
                     await Navigation.PopAsync();

@@ -180,8 +180,7 @@ namespace CustomPackages.ViewModels.Packages
                 {
                     ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
 
-                    var vm = service;
-                    var add = new EndRevisionPackageRequestModel
+                    var request = new EndRevisionPackageRequestModel
                     {
                         BoxId = currentBox.BoxNo,
 
@@ -195,8 +194,8 @@ namespace CustomPackages.ViewModels.Packages
                         }).ToList()
                     };
 
-                    var result_function = await vm.EndRevisionPackage(add);
-                    if (result_function.Code != 1) { throw new Exception($"{string.Format(Resources.PackagesResource.RevisionUnSuccess, currentBox.BoxNo)}.  {result_function.Message}"); }
+                    var revisionResult = await service.EndRevisionPackage(request);
+                    if (revisionResult.Code != 1) { throw new Exception($"{string.Format(Resources.PackagesResource.RevisionUnSuccess, currentBox.BoxNo)}.  {revisionResult.Message}"); }
 
                     // The page is popped before the result callback runs, so the listener sees the
                     // page already closed.

@@ -253,8 +253,7 @@ namespace CustomPackages.ViewModels.Packages
                 {
                     ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
 
-                    var vm = service;
-                    var add = new MergeBoxesRequestModel
+                    var request = new MergeBoxesRequestModel
                     {
                         FromBoxId = fromBox.BoxNo,
                         ToBoxId = toBox.BoxNo,
@@ -263,8 +262,8 @@ namespace CustomPackages.ViewModels.Packages
                         BusinessGroup_Id = localBusinessGroup.Id
                     };
 
-                    var result_function = await vm.MergeBoxes(add);
-                    if (result_function.Code != 1) { throw new Exception($"{ string.Format(Resources.PackagesResource.UnSuccessfullyMergePackage, fromBox.BoxNo, toBox.BoxNo)}.  {result_function.Message}"); }
+                    var mergeResult = await service.MergeBoxes(request);
+                    if (mergeResult.Code != 1) { throw new Exception($"{ string.Format(Resources.PackagesResource.UnSuccessfullyMergePackage, fromBox.BoxNo, toBox.BoxNo)}.  {mergeResult.Message}"); }
 
                     base.ShowToast(string.Format(Resources.PackagesResource.SuccessfullyMergePackage, fromBox.BoxNo, toBox.BoxNo), 2, ToastMessageType.Success, Acr.UserDialogs.ToastPosition.Top);
                     // Clearing the fields also replaces both boxes with empty ones, which hides

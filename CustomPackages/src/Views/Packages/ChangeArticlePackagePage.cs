@@ -338,9 +338,9 @@ namespace CustomPackages.Views.Packages
             };
 
             // The transfer button runs the view model's edit command. The view model shows the
-            // button through IsVisibleBtnMergePackage.
+            // button through IsVisibleBtnTransfer.
             btnEdit.SetBinding(Button.CommandProperty, "EditCommand", BindingMode.Default);
-            btnEdit.SetBinding(Button.IsVisibleProperty, "IsVisibleBtnMergePackage", BindingMode.Default);
+            btnEdit.SetBinding(Button.IsVisibleProperty, "IsVisibleBtnTransfer", BindingMode.Default);
 
             var layoutButton = new StackLayout
             {
