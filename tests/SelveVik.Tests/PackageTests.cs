@@ -40,7 +40,7 @@ namespace SelveVik.Tests
         internal static decimal Held(AppSession app, string boxNo, string itemId) =>
             Package(app, boxNo).Items.FirstOrDefault(i => i.ItemId == itemId)?.Quantity ?? 0;
 
-        private const string FromBox = "entry \"Search by box no\" = \"\"";
+        private const string EmptyBoxEntry = "entry \"Search by box no\" = \"\"";
 
         [Fact]
         public void ThePackagesMenuOpensFromItsCaption()
@@ -77,8 +77,8 @@ namespace SelveVik.Tests
             using var app = new AppSession();
             Open(app, "Операции с пакети", "Merge packages");
 
-            Type(app, FromBox, "@100001");
-            Assert.Contains("от пакет @100001 в пакет @100002", Type(app, FromBox, "@100002"));
+            Type(app, EmptyBoxEntry, "@100001");
+            Assert.Contains("от пакет @100001 в пакет @100002", Type(app, EmptyBoxEntry, "@100002"));
             Assert.Contains("toast: Successfully merge package: from box @100001 to box @100002", app.Run("ok"));
 
             Assert.Empty(Package(app, "@100001").Items);
@@ -91,13 +91,13 @@ namespace SelveVik.Tests
             using var app = new AppSession();
             Open(app, "Операции с пакети", "Change article packages");
 
-            Type(app, FromBox, "@100001");
+            Type(app, EmptyBoxEntry, "@100001");
             app.Run("scan ^3809900100015");
             var item = app.Run("enter");
             Assert.Contains("label PK-1001", item);
             Assert.Contains("entry = \"5\" (off)", item);
             app.Run("set " + app.Item("entry = \"1\"").Number + " 2");
-            Assert.Contains("артикул PK-1001 от пакет @100001 в пакет @100002", Type(app, FromBox, "@100002"));
+            Assert.Contains("артикул PK-1001 от пакет @100001 в пакет @100002", Type(app, EmptyBoxEntry, "@100002"));
             Assert.Contains("toast: Successfully change article package: item PK-1001, from box @100001 to box @100002", app.Run("ok"));
 
             Assert.Equal((3m, 2m), (Held(app, "@100001", "PK-1001"), Held(app, "@100002", "PK-1001")));
@@ -152,16 +152,16 @@ namespace SelveVik.Tests
         {
             using var app = new AppSession();
             Open(app, "Операции с пакети", "Merge packages");
-            Type(app, FromBox, "@100001");
-            Assert.Contains("Двата пакета @100001 и @100003 не са за един и същи клиент!", Type(app, FromBox, "@100003"));
+            Type(app, EmptyBoxEntry, "@100001");
+            Assert.Contains("Двата пакета @100001 и @100003 не са за един и същи клиент!", Type(app, EmptyBoxEntry, "@100003"));
 
             app.Run("ok");
             app.Run("back");
             app.Run("wait 1100");
             app.Run("tap " + app.Item("button [Change article packages]").Number);
-            Type(app, FromBox, "@100001");
+            Type(app, EmptyBoxEntry, "@100001");
             Type(app, "entry \"Search by item\"", "PK-2001");
-            Assert.Contains("Двата пакета @100001 и @100004 не са за един и същи клиент!", Type(app, FromBox, "@100004"));
+            Assert.Contains("Двата пакета @100001 и @100004 не са за един и същи клиент!", Type(app, EmptyBoxEntry, "@100004"));
 
             Assert.Equal((5m, 2m, 4m, 6m), (Held(app, "@100001", "PK-1001"), Held(app, "@100001", "PK-2001"), Held(app, "@100003", "PK-1001"), Held(app, "@100004", "PK-2002")));
         }
@@ -172,10 +172,10 @@ namespace SelveVik.Tests
             using var app = new AppSession();
             Open(app, "Операции с пакети", "Change article packages");
 
-            Type(app, FromBox, "@100001");
+            Type(app, EmptyBoxEntry, "@100001");
             Type(app, "entry \"Search by item\"", "PK-1001");
             app.Run("set " + app.Item("entry = \"1\"").Number + " 6");
-            Assert.Contains("Исканото количество е по-голямо от наличното.", Type(app, FromBox, "@100002"));
+            Assert.Contains("Исканото количество е по-голямо от наличното.", Type(app, EmptyBoxEntry, "@100002"));
 
             Assert.Equal((5m, 0m), (Held(app, "@100001", "PK-1001"), Held(app, "@100002", "PK-1001")));
         }
@@ -194,7 +194,7 @@ namespace SelveVik.Tests
             app.Run("back");
             app.Run("wait 1100");
             app.Run("tap " + app.Item("button [Merge packages]").Number);
-            Assert.Contains("Моля въведете код на пакет!", Type(app, FromBox, "100001"));
+            Assert.Contains("Моля въведете код на пакет!", Type(app, EmptyBoxEntry, "100001"));
 
             app.Run("ok");
             app.Run("back");
