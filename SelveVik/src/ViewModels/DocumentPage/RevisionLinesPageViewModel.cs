@@ -36,7 +36,6 @@ namespace SelveVik.ViewModels.DocumentPage
         private RevisionHeader revisionHeader;
         private RevisionTypes revisionType;
         private GetItemsForRevisionResultModel revisionLines;
-        private List<ItemForRevision> revisionLinesSource;
         private readonly DocumentService documentService;
         private readonly RevisionService revisionService;
         protected PictureService pictureService;
@@ -67,7 +66,6 @@ namespace SelveVik.ViewModels.DocumentPage
             this.pictureService = new PictureService(apiUrlAddress);
 
             RevisionLinesCollection = new ObservableCollection<RevisionLineModel>();
-            revisionLinesSource = new List<ItemForRevision>();
             RevisionLines = new GetItemsForRevisionResultModel();
             this.revisionHeader = revisionHeader;
             this.revisionType = revisionType;
@@ -223,7 +221,6 @@ namespace SelveVik.ViewModels.DocumentPage
                 }
                 RevisionLines = result;
                 RevisionLinesCollection.Clear();
-                revisionLinesSource.Clear();
                 // Set before CreateUpdateCollection so the last-page check compares TotalPages
                 // against page one.
                 currentPage = 1;
@@ -264,10 +261,6 @@ namespace SelveVik.ViewModels.DocumentPage
                 }
 
                 currentPage++;
-                // revisionLinesSource is cleared so that CreateUpdateCollection adds only this
-                // page's rows and does not duplicate earlier pages.
-                revisionLinesSource.Clear();
-
                 var result = await GetRevisionLines(RevisionSearchItemTypes.RevisionItems, null, pageSize, currentPage);
 
                 if (result.Code != 1)
@@ -456,7 +449,6 @@ namespace SelveVik.ViewModels.DocumentPage
                 revisionLines.ItemsForRevision.FirstOrDefault(x => x.ItemId == item.ItemId).PictureInfo = item;
             }
 
-            revisionLinesSource.AddRange(revisionLines.ItemsForRevision);
             // Adds only the rows of the page passed in, so rows are not added twice.
             foreach (var item in revisionLines.ItemsForRevision)
             {
