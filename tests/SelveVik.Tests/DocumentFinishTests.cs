@@ -68,11 +68,18 @@ namespace SelveVik.Tests
             app.Run("back");
 
             Assert.Contains("== Пакет: ПР-1001/1 ==", app.Run("tap t3"));
-            Assert.Contains("Сигурни ли сте, че искате да приключите пакет ПР-1001/1 и да създадете нов?", Tap(app, "[Приключи и създай нов]"));
+            var endAndCreate = No(app.Run("show"), "[Приключи и създай нов]");
+            Assert.Contains("Сигурни ли сте, че искате да приключите пакет ПР-1001/1 и да създадете нов?", app.Run("tap " + endAndCreate));
+            // Taps while the question is open are dropped and leave the first tap's busy flag set.
+            app.Run("tap " + endAndCreate);
+            Assert.DoesNotContain("(under)", app.Run("tap " + endAndCreate));
             Assert.Contains("label Пакет: ПР-1001/2", app.Run("ok"));
 
             app.Run("tap t3");
-            Tap(app, "[Приключи]");
+            var end = No(app.Run("show"), "[Приключи]");
+            app.Run("tap " + end);
+            app.Run("tap " + end);
+            Assert.DoesNotContain("(under)", app.Run("tap " + end));
             var lines = app.Run("ok");
             Assert.DoesNotContain("Пакет:", lines);
             Assert.Equal(new[] { "ПР-1001/1", "ПР-1001/2" }, app.Server.Store.DocumentPackages.Where(p => p.Closed).Select(p => p.Id));
@@ -97,6 +104,9 @@ namespace SelveVik.Tests
             Assert.Contains("2. Палет | 15 | 80 | 120 | 21", summary);
 
             Assert.Contains("Документ ПР-1002 има непроверени редове.", app.Run("enter"));
+            var save = app.Item("button [Приключи]").Number;
+            app.Run("tap " + save);
+            Assert.DoesNotContain("(under)", app.Run("tap " + save));
             var menu = app.Run("ok");
             Assert.Contains("== Изписване ==", menu);
             Assert.DoesNotContain("ПР-1002", AppSession.Page(menu));

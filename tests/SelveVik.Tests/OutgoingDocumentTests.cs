@@ -142,7 +142,10 @@ namespace SelveVik.Tests
             var serials = app.Run("tap " + app.Item("button [Серийни номера]").Number);
             Assert.Contains("1 от 2 бр", serials);
             Assert.Contains("LT-0002 |", serials);
-            Assert.Contains("Сигурни ли сте, че желаете да изтриете серийния номер?", app.Run("tap " + Regex.Match(serials, @"(\d+) imagebutton").Groups[1]));
+            var delete = Regex.Match(serials, @"(\d+) imagebutton").Groups[1];
+            Assert.Contains("Сигурни ли сте, че желаете да изтриете серийния номер?", app.Run("tap " + delete));
+            app.Run("tap " + delete);
+            Assert.DoesNotContain("(under)", app.Run("tap " + delete));
             serials = app.Run("ok");
             Assert.Contains("0 от 2 бр", serials);
             Assert.Contains("list (empty)", serials);

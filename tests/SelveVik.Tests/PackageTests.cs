@@ -141,7 +141,10 @@ namespace SelveVik.Tests
             var differences = app.RunAwaitingPage("tap t1");
             Assert.Contains("row: PK-1001 | 5 | 3 | 2", differences);
             Assert.Contains("row: PK-2001 | 2 | 0 | 2", differences);
-            app.Run("tap " + app.Item("button [End]").Number);
+            var end = app.Item("button [End]").Number;
+            app.Run("tap " + end);
+            app.Run("tap " + end);
+            Assert.DoesNotContain("(under)", app.Run("tap " + end));
             Assert.Contains("Revision success: @100001", app.Run("ok"));
 
             Assert.Equal((3m, 0m), (Held(app, "@100001", "PK-1001"), Held(app, "@100001", "PK-2001")));

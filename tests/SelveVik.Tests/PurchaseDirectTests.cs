@@ -144,6 +144,8 @@ namespace SelveVik.Tests
             app.Run("set 6 30");
             app.Run("set 9 20");
             Assert.Contains("с дължина: 40 см., ширина: 30 см. и височина: 20 см.?", app.Run("type 12 2"));
+            app.Run("type 12 2");
+            Assert.DoesNotContain("(under)", app.Run("type 12 2"));
             Assert.Contains("Successfully create box (count: 2). @380773, @380774.", app.Run("ok"));
             Assert.Contains("== Clients ==", app.Run("ok"));
 

@@ -218,11 +218,11 @@ namespace CustomPackages.ViewModels.LoadPackages
         /// </summary>
         public async Task DeleteReceiver(string id)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 // Asking for confirmation happens after IsBusy is set, so a second tap while the
@@ -297,10 +297,11 @@ namespace CustomPackages.ViewModels.LoadPackages
 
         async Task OpenLoadBoxesPage()
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
                 IsBusy = true;
 
                 ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);

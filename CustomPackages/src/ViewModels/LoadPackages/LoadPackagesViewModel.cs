@@ -84,11 +84,11 @@ namespace CustomPackages.ViewModels.LoadPackages
         /// </summary>
         public async Task UpdatePageCollection(string searchByDocumentNo = null)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
@@ -156,11 +156,11 @@ namespace CustomPackages.ViewModels.LoadPackages
         /// </summary>
         async Task CreatePackageList()
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 bool answer = await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig

@@ -71,11 +71,11 @@ namespace CustomPackages.ViewModels.LoadPackages
 
         public async Task SearchOperations(string searchText)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);

@@ -142,9 +142,10 @@ namespace CustomPackages.ViewModels.Packages
 
         public async Task FromBoxSearchOperations()
         {
+            if (IsBusy) { return; }
+
             try
             {
-                if (IsBusy) { return; }
                 this.IsBusy = true;
 
                 ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
@@ -193,9 +194,10 @@ namespace CustomPackages.ViewModels.Packages
         }
         public async Task ToBoxSearchOperations()
         {
+            if (IsBusy) { return; }
+
             try
             {
-                if (IsBusy) { return; }
                 this.IsBusy = true;
 
                 ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
@@ -248,9 +250,10 @@ namespace CustomPackages.ViewModels.Packages
         }
         public async Task ItemSearchOperations()
         {
+            if (IsBusy) { return; }
+
             try
             {
-                if (IsBusy) { return; }
                 this.IsBusy = true;
 
                 ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
@@ -342,9 +345,10 @@ namespace CustomPackages.ViewModels.Packages
         }
         public async Task TransferItem()
         {
+            if (IsBusy) { return; }
+
             try
             {
-                if (IsBusy) { return; }
                 this.IsBusy = true;
 
                 if (string.IsNullOrEmpty(fromBox?.BoxNo))

@@ -102,11 +102,11 @@ namespace CustomPackages.ViewModels.Packages
 
         public async Task CreatePackage()
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 // Validation runs before the confirm dialog, so bad input throws into the catch
@@ -125,7 +125,7 @@ namespace CustomPackages.ViewModels.Packages
                 if (result)
                 {
                     // Loading is shown only after the user confirms; the finally block hides it on
-                    // every path, including cancel and early return.
+                    // every path, including cancel.
                     ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
 
                     var request = new CreateBoxRequestModel

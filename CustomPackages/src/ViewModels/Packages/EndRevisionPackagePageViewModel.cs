@@ -158,13 +158,13 @@ namespace CustomPackages.ViewModels.Packages
 
         public async Task EndRevision()
         {
+            // A second tap while a request is running returns here, before the try, so the
+            // running request keeps IsBusy.
+            if (IsBusy)
+                return;
+
             try
             {
-                // A second tap while a request is running returns here; the finally block still
-                // sets IsBusy to false.
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 bool result = await Acr.UserDialogs.UserDialogs.Instance

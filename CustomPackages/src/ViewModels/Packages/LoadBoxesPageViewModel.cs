@@ -72,11 +72,12 @@ namespace CustomPackages.ViewModels.Packages
         }
         public async Task SearchOperations(string searchText)
         {
+            // Drops a scan that arrives while another operation is running, before the try, so
+            // the running call keeps its busy state.
+            if (this.IsBusy) { return; }
+
             try
             {
-                // Drops a scan that arrives while another operation is running; the finally block
-                // still clears IsBusy, which can end the running call's busy state early.
-                if (this.IsBusy) { return; }
                 this.IsBusy = true;
 
                 ShowLoading(SharedResources.PleaseWait);
@@ -139,7 +140,7 @@ namespace CustomPackages.ViewModels.Packages
             }
             finally
             {
-                // Runs on success, failure and the busy early return alike, so the entry is always
+                // Runs on success and failure alike, so the entry is always
                 // cleared and refocused for the next scan.
                 this.SearchText = string.Empty;
 
@@ -191,9 +192,10 @@ namespace CustomPackages.ViewModels.Packages
         /// </summary>
         public async Task DeleteBox(string id)
         {
+            if (IsBusy) { return; }
+
             try
             {
-                if (IsBusy) { return; }
                 this.IsBusy = true;
 
                 var option = await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig
@@ -247,9 +249,10 @@ namespace CustomPackages.ViewModels.Packages
         /// </summary>
         public async Task EndPackage()
         {
+            if (this.IsBusy) { return; }
+
             try
             {
-                if (this.IsBusy) { return; }
                 this.IsBusy = true;
 
                 var option = await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig

@@ -126,11 +126,11 @@ namespace CustomPackages.ViewModels.Packages
 
         public async Task FromBoxSearchOperations()
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
@@ -173,11 +173,11 @@ namespace CustomPackages.ViewModels.Packages
 
         public async Task ToBoxSearchOperations()
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);
@@ -215,10 +215,11 @@ namespace CustomPackages.ViewModels.Packages
 
         public async Task EditPackage()
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
                 IsBusy = true;
                 // Each missing box moves focus to its own field before throwing, so the user is
                 // sent to the gap that needs filling.

@@ -109,11 +109,11 @@ namespace CustomPackages.ViewModels.Packages
         /// </summary>
         public async Task CreatePackage()
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);

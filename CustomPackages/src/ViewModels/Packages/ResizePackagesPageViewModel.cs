@@ -79,9 +79,10 @@ namespace CustomPackages.ViewModels.Packages
 
         public async Task SearchOperations(string searchText)
         {
+            if (IsBusy) return;
+
             try
             {
-                if (IsBusy) return;
                 IsBusy = true;
 
                 ShowLoading(SharedResources.PleaseWait);

@@ -91,9 +91,10 @@ namespace CustomPackages.ViewModels.Packages
 
         public async Task MarkQuantity()
         {
+            if (IsBusy) return;
+
             try
             {
-                if (IsBusy) return;
                 IsBusy = true;
 
                 ShowLoading(SharedResources.PleaseWait);

@@ -142,12 +142,13 @@ namespace CustomPackages.ViewModels.Packages
         /// </summary>
         public async Task SearchOperations(string searchText)
         {
+            // Drops a scan that arrives while the previous one is still running, so two
+            // requests never overlap.
+            if (IsBusy)
+                return;
+
             try
             {
-                // Drops a scan that arrives while the previous one is still running, so two
-                // requests never overlap.
-                if (IsBusy)
-                    return;
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
                 // A leading '^' marks a barcode scan (ScanType 1); anything else is a typed item

@@ -57,10 +57,11 @@ namespace CustomPackages.ViewModels.Packages
         }
         public async Task SearchOperations(string searchText)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
                 if (searchText.StartsWith("^") && searchText.Length > 1)

@@ -65,10 +65,11 @@ namespace CustomPackages.ViewModels.Packages
         }
         public async Task SearchOperations(string searchText)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
                 // Same '^' barcode rule as the check screen, but the minimum length here is 2, not

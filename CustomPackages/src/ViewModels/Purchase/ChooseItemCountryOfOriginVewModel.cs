@@ -162,14 +162,15 @@ namespace CustomPackages.ViewModels.Purchase
 
         public async Task CreatePageCollection(string searchText, byte searchType)
         {
+            // A load already in progress makes the call return at once, so overlapping
+            // searches do not run together.
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                // A load already in progress makes the call return at once, so overlapping
-                // searches do not run together.
-                if (IsBusy)
-                {
-                    return;
-                }
                 IsBusy = true;
 
                 ShowLoading(SharedResources.PleaseWait);

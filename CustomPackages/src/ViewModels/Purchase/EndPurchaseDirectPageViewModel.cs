@@ -163,11 +163,12 @@ namespace CustomPackages.ViewModels.Purchase
 
 		public async Task EndDocumentForCheck()
 		{
-			try
-			{
 				// Stops a second tap from starting another confirm dialog or end request while one
 				// is running.
 				if (IsBusy) return;
+
+			try
+			{
 				IsBusy = true;
 
 				var answer = await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig
@@ -208,9 +209,10 @@ namespace CustomPackages.ViewModels.Purchase
 
 		public async Task AddMissingItem()
 		{
+				if (IsBusy) return;
+
 			try
 			{
-				if (IsBusy) return;
 				IsBusy = true;
 
 				var currentItem = DocumentLinesCollection.FirstOrDefault();

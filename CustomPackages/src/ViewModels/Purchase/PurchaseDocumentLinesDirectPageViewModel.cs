@@ -391,11 +391,12 @@ namespace CustomPackages.ViewModels.Purchase
 
         public async Task OpenItemDetails(DocumentLineModel docLine)
         {
+            // IsBusy blocks a second tap while a details page is opening.
+            if (IsBusy)
+                return;
+
             try
             {
-                // IsBusy blocks a second tap while a details page is opening.
-                if (IsBusy)
-                    return;
                 IsBusy = true;
 
                 ShowLoading(SharedResources.PleaseWait);
@@ -573,10 +574,11 @@ namespace CustomPackages.ViewModels.Purchase
 
         private async Task ItemOperations(string searchText, int type)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
                 if (!string.IsNullOrEmpty(searchText))
@@ -729,10 +731,11 @@ namespace CustomPackages.ViewModels.Purchase
         /// </summary>
         private async Task OpenClientsPage()
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
                 await Navigation.PushAsync(new PurchaseDirectClientsPage(documentHeader, foundClients));

@@ -254,11 +254,11 @@ namespace CustomPackages.ViewModels.Purchase
 
         public async Task ScannerBarcodeOperations(string barcode)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 BaseViewModel.ShowLoading(SharedResources.PleaseWait);

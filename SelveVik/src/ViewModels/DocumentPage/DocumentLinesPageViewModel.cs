@@ -399,15 +399,15 @@ namespace SelveVik.ViewModels.DocumentPage
 
         public async Task OpenItemDetails(DocumentLineModel docLine)
         {
+            // This guard stops a second tap, or a scan, from opening details while a load is
+            // running. IsBusy is reset in finally.
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                // This guard stops a second tap, or a scan, from opening details while a load is
-                // running. IsBusy is reset in finally.
-                if (IsBusy)
-                {
-                    return;
-                }
-
                 IsBusy = true;
 
                 ShowLoading(SharedResources.PleaseWait);
@@ -605,13 +605,13 @@ namespace SelveVik.ViewModels.DocumentPage
 
         private async Task ItemOperations(string searchText, int type)
         {
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                if (IsBusy)
-                {
-                    return;
-                }
-
                 IsBusy = true;
 
                 ShowLoading(SharedResources.PleaseWait);

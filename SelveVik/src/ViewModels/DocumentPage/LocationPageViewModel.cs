@@ -83,12 +83,12 @@ namespace SelveVik.ViewModels.DocumentPage
 
         private async Task ItemOperations(string searchText)
         {
+            // Drops a second search started while one is still running.
+            if (IsBusy)
+                return;
+
             try
             {
-                // Drops a second search started while one is still running.
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 
@@ -147,11 +147,11 @@ namespace SelveVik.ViewModels.DocumentPage
 
         public async Task OpenItemDetailsPage(ItemLocation itemLocation)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 

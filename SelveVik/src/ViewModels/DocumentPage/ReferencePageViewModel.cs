@@ -206,14 +206,15 @@ namespace SelveVik.ViewModels.DocumentPage
         /// <returns></returns>
         public async Task ClickedItemOpenDetailedPage(DocumentLineModel document)
         {
+            // IsBusy stops a second tap from opening a duplicate page while one is still
+            // loading. It is reset in finally, so an error does not leave taps blocked.
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                // IsBusy stops a second tap from opening a duplicate page while one is still
-                // loading. It is reset in finally, so an error does not leave taps blocked.
-                if (IsBusy)
-                {
-                    return;
-                }
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
                 await OpenSaleItemDetailedPage(document);
@@ -356,12 +357,13 @@ namespace SelveVik.ViewModels.DocumentPage
         /// <returns></returns>
         public async Task ClickedItemOpenItemSerialNumbersPage(DocumentLineModel document)
         {
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                if (IsBusy)
-                {
-                    return;
-                }
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
                 await OpenSerialNumbersPage(document);

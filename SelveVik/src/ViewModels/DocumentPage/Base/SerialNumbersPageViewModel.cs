@@ -192,14 +192,15 @@ namespace SelveVik.ViewModels.DocumentPage.Base
             }
         }
         /// <summary>
-        /// IsBusy drops repeated scans while one request is running; the check is inside the try,
-        /// so the finally still resets IsBusy and hides loading on that early return.
+        /// IsBusy drops repeated scans while one request is running; the check is before the try,
+        /// so that early return leaves the running request's IsBusy and loading alone.
         /// </summary>
         public async Task MarkItemSerialNo(string serialNo = null)
         {
+            if (IsBusy) { return; }
+
             try
             {
-                if (IsBusy) { return; }
                 IsBusy = true;
 
                 ShowLoading(SharedResources.PleaseWait);
@@ -277,9 +278,10 @@ namespace SelveVik.ViewModels.DocumentPage.Base
         /// </summary>
         public async Task DeleteItemSerialNo(string itemSerialNoId)
         {
+            if (IsBusy) { return; }
+
             try
             {
-                if (IsBusy) { return; }
                 IsBusy = true;
 
                 var res = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(new Acr.UserDialogs.ConfirmConfig

@@ -181,11 +181,11 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         /// </summary>
         private async Task ShelfOperations(string shelfCode, bool isFromShelf)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 
@@ -253,11 +253,11 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         /// </summary>
         private async Task ItemOperations(string searchText)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 
@@ -306,11 +306,11 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         /// </summary>
         private async Task SelectItem(ItemLocation itemLocation)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 
@@ -427,12 +427,12 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         /// </summary>
         private async Task Relocate()
         {
+            // The button shows only once both shelves and some lines are chosen.
+            if (IsBusy)
+                return;
+
             try
             {
-                // The button shows only once both shelves and some lines are chosen.
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 

@@ -192,11 +192,11 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage
         /// </summary>
         public async Task MarkItemSerialNo(string serialNo = null)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 

@@ -416,10 +416,11 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
 
         public async Task UpdateDetailsPage(ItemLocation itemLocation)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 

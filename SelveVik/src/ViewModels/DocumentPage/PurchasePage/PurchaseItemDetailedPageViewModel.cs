@@ -370,11 +370,11 @@ namespace SelveVik.ViewModels.DocumentPage.PurchasePage
 
         public async Task ScannerBarcodeOperations(string barcode)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 ShowLoading(SharedResources.PleaseWait);

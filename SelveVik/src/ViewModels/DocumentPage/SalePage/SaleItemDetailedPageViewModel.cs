@@ -337,12 +337,12 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
 
         public async Task ScannerBarcodeOperations(string barcode)
         {
+        
+            if (IsBusy)
+                return;
+
             try
             {
-            
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 
@@ -626,11 +626,11 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage
 
         private async Task PreviousNextOperations(string param)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 

@@ -121,12 +121,12 @@ namespace SelveVik.Views.Documents.BasePage
         {
             enMarkQty.Completed += async (sender, e) =>
             {
+                // Guards against Completed firing again while a value is still being handled.
+                if (IsBusy)
+                    return;
+
                 try
                 {
-                    // Guards against Completed firing again while a value is still being handled.
-                    if (IsBusy)
-                        return;
-
                     IsBusy = true;
 
                     UserDialogs.Instance.ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);

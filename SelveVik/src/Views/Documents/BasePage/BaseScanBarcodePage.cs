@@ -126,15 +126,15 @@ namespace SelveVik.Views.Documents.BasePage
         {
             enMarkQty.Completed += async (sender, e) =>
             {
+                // Scanners can fire Completed again while a scan is being handled; IsBusy
+                // drops those repeats.
+                if (IsBusy)
+                {
+                    return;
+                }
+
                 try
                 {
-                    // Scanners can fire Completed again while a scan is being handled; IsBusy
-                    // drops those repeats.
-                    if (IsBusy)
-                    {
-                        return;
-                    }
-
                     IsBusy = true;
 
                     UserDialogs.Instance.ShowLoading(SharedResources.PleaseWait);

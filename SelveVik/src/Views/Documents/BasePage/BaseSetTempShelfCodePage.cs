@@ -147,15 +147,15 @@ namespace SelveVik.Views.Documents.BasePage
         {
             enMarkQty.Completed += async (sender, e) =>
             {
+                // Guards against repeated Completed events while the server check is still
+                // running.
+                if (IsBusy)
+                {
+                    return;
+                }
+
                 try
                 {
-                    // Guards against repeated Completed events while the server check is still
-                    // running.
-                    if (IsBusy)
-                    {
-                        return;
-                    }
-
                     IsBusy = true;
 
                     UserDialogs.Instance.ShowLoading(SelveVik.Resources.Resx.SharedResources.PleaseWait);

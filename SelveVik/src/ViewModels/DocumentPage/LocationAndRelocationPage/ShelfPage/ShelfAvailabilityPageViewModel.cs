@@ -118,10 +118,11 @@ namespace SelveVik.ViewModels.DocumentPage.LocationAndRelocationPage.ShelfPage
         /// </summary>
         public async Task SearchOperations(string searchText)
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
                 IsBusy = true;
                 ShowLoading(SharedResources.PleaseWait);
 

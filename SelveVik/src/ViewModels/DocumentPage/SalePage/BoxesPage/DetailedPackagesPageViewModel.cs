@@ -217,13 +217,13 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
         /// </summary>
         public async Task CreatePackage()
         {
+            // IsBusy guards against a second tap starting another request while one is
+            // running; the finally resets it.
+            if (IsBusy)
+                return;
+
             try
             {
-                // IsBusy guards against a second tap starting another request while one is
-                // running; the finally resets it.
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
                 BaseViewModel.ShowLoading(SharedResources.PleaseWait);
 
@@ -250,11 +250,11 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
         /// </summary>
         public async Task EndPackage()
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 // The confirmation is awaited inside the busy window, so other commands are
@@ -295,11 +295,11 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
         /// </summary>
         public async Task EndAndCreatePackage()
         {
+            if (IsBusy)
+                return;
+
             try
             {
-                if (IsBusy)
-                    return;
-
                 IsBusy = true;
 
                 var confirmResult = await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig

@@ -80,15 +80,16 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
 
         public async Task SaveBoxes()
         {
+            // IsBusy guards against a second tap starting a parallel save; the check is before the
+            // try, and the finally block clears it when the save ends, so it cannot stay stuck
+            // true.
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                // IsBusy guards against a second tap starting a parallel save; the finally block
-                // always clears it again, including on the early return, so it cannot stay stuck
-                // true.
-                if (IsBusy)
-                {
-                    return;
-                }
                 IsBusy = true;
 
                 #region btnCompeteSave

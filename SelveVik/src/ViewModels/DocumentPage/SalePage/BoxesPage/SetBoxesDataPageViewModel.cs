@@ -269,12 +269,13 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
 
         public async Task OpenReference()
         {
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                if (IsBusy)
-                {
-                    return;
-                }
                 IsBusy = true;
                 ShowLoading(Resources.Resx.SharedResources.PleaseWait);
 
@@ -318,12 +319,13 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
 
         async Task PreviousNextOperations(string param)
         {
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                if (IsBusy)
-                {
-                    return;
-                }
                 IsBusy = true;
                 ShowLoading(Resources.Resx.SharedResources.PleaseWait);
 
