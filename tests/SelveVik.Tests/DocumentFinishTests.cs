@@ -115,6 +115,20 @@ namespace SelveVik.Tests
         }
 
         [Fact]
+        public void BoxesOfOneTypeKeepTheirOwnData()
+        {
+            using var app = new AppSession();
+            OpenBoxData(app);
+            var weight = Focused(app.Run("type " + app.Item("entry").Number + " 2"));
+            app.Pick("Изберете вид кашон", "Голям кашон");
+            app.Run("type " + weight + " 4,5");
+            app.Pick("Изберете вид кашон", "Голям кашон");
+            var summary = app.Run("type " + weight + " 7");
+            Assert.Contains("1. Голям кашон | 40 | 40 | 60 | 4.5", summary);
+            Assert.Contains("2. Голям кашон | 40 | 40 | 60 | 7", summary);
+        }
+
+        [Fact]
         public void GoingBackToABoxSelectsItsType()
         {
             using var app = new AppSession();

@@ -210,7 +210,10 @@ namespace SelveVik.ViewModels.DocumentPage.SalePage.BoxesPage
         }
         public async Task UpdateSelectedBoxData(Box selectedBox)
         {
-            currentBox = selectedBox;
+            // A newly chosen type is copied, so boxes of one type keep their own data. Reselecting
+            // the current box's type (on going back to it) keeps the box as it is.
+            if (currentBox.Id != selectedBox.Id)
+                currentBox = new Box { Id = selectedBox.Id, Description = selectedBox.Description, Height = selectedBox.Height, Length = selectedBox.Length, Weight = selectedBox.Weight, Width = selectedBox.Width };
             // The one-millisecond delay yields once before the fields are refreshed from the
             // selected box.
             await Task.Delay(1);
